@@ -1,0 +1,444 @@
+namespace GleamTech.FileVista
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Data;
+    using System.Data.Common;
+    using GleamTech.Data;
+    using GleamTech.FileVista.Models;
+    using GleamTech.FileSystems;
+    
+    public partial class DataContext : DbProvider
+    {
+        /// <summary>
+        /// Compares names as the database compares them. Any row with that name counts, whatever
+        /// its Id.
+        /// </summary>
+        public bool RootFolderExists(string name)
+        {
+            using (DbConnection connection = OpenConnection())
+                return SelectCount<RootFolderModel>(connection,
+                    c => c.Id, w => w.Name == name) > 0;
+        }
+
+        /// <summary>
+        /// Replaces every access control list of the root folder with the given set. A null
+        /// location keeps the stored location and updates only the description and timestamp.
+        /// </summary>
+        public void UpdateRootFolder(int rootFolderId, string location, string description,
+            IEnumerable<AccessControlListModel> accessControlLists)
+        {
+            using (DbConnection connection = OpenConnection())
+            {
+                // A null location means "leave Location unchanged", so only Description and
+                // LastModifiedTime are written.
+                if (location is null)
+                {
+                    Update<RootFolderModel>(connection, new RootFolderModel
+                    {
+                        Description = description,
+                        LastModifiedTime = DateTime.Now
+                    }, u => u.Description, u => u.LastModifiedTime, w => w.Id == rootFolderId);
+                }
+                else
+                {
+                    Update<RootFolderModel>(connection, new RootFolderModel
+                    {
+                        Location = Location.Parse(location).ToSecuredString(_Qe),
+                        Description = description,
+                        LastModifiedTime = DateTime.Now
+                    }, u => u.Location, u => u.Description, u => u.LastModifiedTime, w => w.Id == rootFolderId);
+                }
+
+                // Entries go first, then their lists, then the new lists are inserted. Reversing
+                // the first two would orphan entries that still reference the deleted lists.
+                DeleteAccessControlEntries(connection, rootFolderId);
+                Delete<AccessControlListModel>(connection, w => w.RootFolderId == rootFolderId);
+                InsertAccessControlLists(connection, rootFolderId, accessControlLists, false);
+            }
+        }
+
+        /// <summary>
+        /// Touches only the entries and lists that the group-scoped helpers select for this group,
+        /// manager and administrators group. Entries of other groups on the same root folder are
+        /// kept.
+        /// </summary>
+        public void UpdateRootFolderOfGroup(int rootFolderId, IEnumerable<AccessControlListModel> accessControlLists,
+            int groupId, int groupManagerId, int administratorsGroupId)
+        {
+            using (DbConnection connection = OpenConnection())
+            {
+                // Only the timestamp changes on the root folder row itself.
+                Update<RootFolderModel>(connection, new RootFolderModel
+                {
+                    LastModifiedTime = DateTime.Now
+                }, u => u.LastModifiedTime, w => w.Id == rootFolderId);
+
+                // Entries are removed before their lists because each entry points to a list
+                // through AccessControlListId.
+                DeleteAccessControlEntriesOfGroup(connection, rootFolderId, groupId, groupManagerId, 
+                    administratorsGroupId);
+                DeleteAccessControlListsOfGroup(connection, rootFolderId, groupId, groupManagerId, administratorsGroupId);
+                // Passes true here, while the full update in UpdateRootFolder passes false.
+                InsertAccessControlLists(connection, rootFolderId, accessControlLists, true);
+            }
+        }
+
+        /// <summary>
+        /// Only Name is written; location, description and access lists are kept.
+        /// </summary>
+        public void RenameRootFolder(int rootFolderId, string newName)
+        {
+            using (DbConnection connection = OpenConnection())
+            {
+                Update<RootFolderModel>(connection, new RootFolderModel
+                {
+                    Name = newName
+                }, u => u.Name, w => w.Id == rootFolderId);
+            }
+        }
+
+        /// <summary>
+        /// Child rows are removed before the root folder row: entries, then lists, then public
+        /// links. This way nothing is left referencing a missing RootFolderId.
+        /// </summary>
+        public void DeleteRootFolder(int rootFolderId)
+        {
+            using (DbConnection connection = OpenConnection())
+            {
+                DeleteAccessControlEntries(connection, rootFolderId);
+                Delete<AccessControlListModel>(connection, w => w.RootFolderId == rootFolderId); ;
+                Delete<PublicLinkModel>(connection, w => w.RootFolderId == rootFolderId);
+                
+                Delete<RootFolderModel>(connection, w => w.Id == rootFolderId);
+            }
+        }
+
+        /// <summary>
+        /// Lists the root-level entry of every group on the root folder, with each group's name.
+        /// Only entries whose list Path equals AccessControlListModel.Root are returned.
+        /// </summary>
+        public IEnumerable<AccessControlEntryModel> GetAccessControlEntries(int rootFolderId)
+        {
+            const string selectSql = @"
+                        SELECT [AccessControlEntry].[GroupId],
+                               [AccessControlEntry].[LimitDiskUsage],
+                               [AccessControlEntry].[QuotaSize],
+                               [AccessControlEntry].[QuotaUnit],
+                               [AccessControlEntry].[RestrictFileTypes],
+                               [AccessControlEntry].[AllowedFileTypes],
+                               [AccessControlEntry].[DeniedFileTypes],
+                               [AccessControlEntry].[AllowedPermissions],
+                               [AccessControlEntry].[DeniedPermissions],
+                               [AccessControlEntry].[AllowedNotifications],
+                               [AccessControlEntry].[DeniedNotifications],
+                               [Group].[Name]
+                        FROM   [AccessControlEntry]
+                               INNER JOIN [AccessControlList]
+                                       ON [AccessControlEntry].[AccessControlListId] = [AccessControlList].[Id]
+                               INNER JOIN [Group]
+                                       ON [AccessControlEntry].[GroupId] = [Group].[Id]
+                        WHERE  [AccessControlList].[RootFolderId] = @RootFolderId AND [AccessControlList].[Path] = @Root
+                    ";
+
+            // This is an iterator, so the connection opens only when enumeration starts. It stays
+            // open until enumeration finishes or the enumerator is disposed.
+            using (var connection = OpenConnection())
+                using (var command = connection.CreateCommand())
+                {
+                    command.CommandText = selectSql;
+
+                    command.AddParameter<AccessControlListModel>("@RootFolderId", r => r.RootFolderId, rootFolderId);
+                    command.AddParameter("@Root", AccessControlListModel.Root);
+
+                    // Values are read by position in SELECT order, and the group name is last.
+                    using (var reader = command.ExecuteOrdinalReader())
+                        while (reader.Read())
+                        {
+                            yield return
+                                new AccessControlEntryModel
+                                {
+                                    GroupId = reader.GetNullableInt32(),
+                                    LimitDiskUsage = reader.GetNullableBoolean(),
+                                    QuotaSize = reader.GetNullableInt32(),
+                                    QuotaUnit = reader.GetNullableInt32(),
+                                    RestrictFileTypes = reader.GetNullableBoolean(),
+                                    AllowedFileTypes = reader.GetNullableString(),
+                                    DeniedFileTypes = reader.GetNullableString(),
+                                    AllowedPermissions = reader.GetInt32(),
+                                    DeniedPermissions = reader.GetInt32(),
+                                    AllowedNotifications = reader.GetInt32(),
+                                    DeniedNotifications = reader.GetInt32(),
+                                    GroupModel = new GroupModel
+                                    {
+                                        Name = reader.GetString()
+                                    }
+                                };
+                        }
+                }
+        }
+
+        /// <summary>
+        /// A user gets one row for every group they belong to that has a root-level entry. The same
+        /// root folder can therefore appear several times.
+        /// </summary>
+        public IEnumerable<AccessControlEntryModel> GetAccessControlEntriesOfUser(int userId)
+        {
+            // Within each root folder, rows with higher DeniedPermissions come first, and ties go
+            // to lower AllowedPermissions. Callers that take the first row per folder get the most
+            // restrictive entry.
+            const string selectSql = @"
+                        SELECT        [AccessControlEntry].[LimitDiskUsage],
+                                      [AccessControlEntry].[QuotaSize],
+                                      [AccessControlEntry].[QuotaUnit],
+                                      [AccessControlEntry].[RestrictFileTypes],
+                                      [AccessControlEntry].[AllowedFileTypes],
+                                      [AccessControlEntry].[DeniedFileTypes],
+                                      [AccessControlEntry].[AllowedPermissions],
+                                      [AccessControlEntry].[DeniedPermissions],
+                                      [AccessControlEntry].[AllowedNotifications],
+                                      [AccessControlEntry].[DeniedNotifications],
+                                      [RootFolder].[Id],
+                                      [RootFolder].[Location],
+                                      [RootFolder].[Name]
+                        FROM          [AccessControlEntry]
+                        INNER JOIN    [AccessControlList] ON [AccessControlEntry].[AccessControlListId] = [AccessControlList].[Id]
+                        INNER JOIN    [RootFolder] ON [AccessControlList].[RootFolderId] = [RootFolder].[Id]
+                        INNER JOIN    [GroupUser] ON [AccessControlEntry].[GroupId] = [GroupUser].[GroupId]
+                        WHERE         [AccessControlList].[Path] = @Root AND [GroupUser].[UserId] = @UserId
+                        ORDER BY      [RootFolder].[Name] ASC, [AccessControlEntry].[DeniedPermissions] DESC,
+                                      [AccessControlEntry].[AllowedPermissions] ASC
+                    ";
+
+            // The connection is deferred until enumeration and stays open until enumeration ends.
+            using (var connection = OpenConnection())
+                using (var command = connection.CreateCommand())
+                {
+                    command.CommandText = selectSql;
+
+                    command.AddParameter<AccessControlListModel>("@Root", r => r.Path, AccessControlListModel.Root);
+                    command.AddParameter<GroupUserModel>("@UserId", r => r.UserId, userId);
+
+                    // Reading is by position, so the property order below must follow the SELECT
+                    // column order exactly.
+                    using (var reader = command.ExecuteOrdinalReader())
+                        while (reader.Read())
+                        {
+                            yield return
+                                new AccessControlEntryModel
+                                {
+                                    LimitDiskUsage = reader.GetNullableBoolean(),
+                                    QuotaSize = reader.GetNullableInt32(),
+                                    QuotaUnit = reader.GetNullableInt32(),
+                                    RestrictFileTypes = reader.GetNullableBoolean(),
+                                    AllowedFileTypes = reader.GetNullableString(),
+                                    DeniedFileTypes = reader.GetNullableString(),
+                                    AllowedPermissions = reader.GetInt32(),
+                                    DeniedPermissions = reader.GetInt32(),
+                                    AllowedNotifications = reader.GetInt32(),
+                                    DeniedNotifications = reader.GetInt32(),
+                                    RootFolderModel = new RootFolderModel
+                                    {
+                                        Id = reader.GetInt32(),
+                                        Location = reader.GetSecuredString(_Qe),
+                                        Name = reader.GetString()
+                                    }
+                                };
+                        }
+                }
+        }
+
+        /// <summary>
+        /// Returns the root-level entry of one group on one root folder, plus a computed free-space
+        /// figure. The manager and administrators group ids are left out of that computation.
+        /// </summary>
+        public IEnumerable<AccessControlEntryModel> GetAccessControlEntriesOfGroup(int rootFolderId,
+            int groupId, int groupManagerId, int administratorsGroupId)
+        {
+            // The FreeDiskSpace column is NULL when the entry's AllowedPermissions is 0. Otherwise
+            // it is the group's quota left over, capped by the smallest remaining space among the
+            // other matching entries. For example, with TotalQuotaSize 100 and usage s 30:
+            // FreeDiskSpace 50 gives 50, and FreeDiskSpace 90 gives 70. Once usage s reaches 120,
+            // the result is 0.
+            const string selectSql = @"
+                        SELECT [AccessControlEntry].[LimitDiskUsage],
+                               [AccessControlEntry].[QuotaSize] TotalQuotaSize,
+                               [AccessControlEntry].[QuotaUnit],
+                               [AccessControlEntry].[RestrictFileTypes],
+                               [AccessControlEntry].[AllowedFileTypes],
+                               [AccessControlEntry].[DeniedFileTypes],
+                               [AccessControlEntry].[AllowedPermissions],
+                               [AccessControlEntry].[DeniedPermissions],
+                               [AccessControlEntry].[AllowedNotifications],
+                               [AccessControlEntry].[DeniedNotifications],
+                               [RootFolder].[Id],
+                               [RootFolder].[Name],
+                               CASE WHEN [AccessControlEntry].[AllowedPermissions] <> 0
+                                    THEN (SELECT        CASE WHEN s >= TotalQuotaSize THEN 0
+                                                             WHEN TotalQuotaSize - s > FreeDiskSpace THEN FreeDiskSpace
+                                                             WHEN TotalQuotaSize - s <= FreeDiskSpace THEN TotalQuotaSize - s END
+                                          FROM          (SELECT ISNULL(SUM([AccessControlEntryUsage].[QuotaSize]) , 0) s
+                                                         FROM          [AccessControlEntryUsage]
+                                                         INNER JOIN    [AccessControlEntry] ON [AccessControlEntryUsage].[AccessControlEntryId] = [AccessControlEntry].[GroupId],
+                                                         (SELECT MIN([AccessControlEntry].[QuotaSize] - ISNULL(SUM([AccessControlEntryUsage].[QuotaSize]) , 0)) FreeDiskSpace
+                                                          FROM          [AccessControlEntry]
+                                                          INNER JOIN    [AccessControlList] ON [AccessControlEntry].[AccessControlListId] = [AccessControlList].[Id]
+                                                          INNER JOIN    [GroupUser] ON [AccessControlEntry].[GroupId] = [GroupUser].[GroupId]
+                                                          WHERE         [AccessControlList].[RootFolderId] = @RootFolderId AND [AccessControlList].[Path] = @Root
+                                                                        AND [AccessControlEntry].[GroupId] != @GroupManagerId
+                                                                        AND ([AccessControlEntry].[LimitDiskUsage] = 0 OR [GroupId] != [GroupUser].[UserId])) AccessControlEntry
+                                                         WHERE         [AccessControlEntryUsage].[RootFolderId] = @RootFolderId AND [AccessControlEntry].[GroupId] != @AdministratorsGroupId) FoundFreeDiskSpace)
+                               END 'FreeDiskSpace'
+                        FROM   [AccessControlEntry]
+                               INNER JOIN [AccessControlList]
+                                       ON [AccessControlEntry].[AccessControlListId] = [AccessControlList].[Id]
+                               INNER JOIN [RootFolder]
+                                       ON [AccessControlList].[RootFolderId] = [RootFolder].[Id]
+                        WHERE  [AccessControlList].[RootFolderId] = @RootFolderId
+                               AND [AccessControlList].[Path] = @Root
+                               AND [AccessControlEntry].[GroupId] = @GroupId
+                    ";
+
+            using (var connection = OpenConnection())
+                using (var command = connection.CreateCommand())
+                {
+                    command.CommandText = selectSql;
+
+                    command.AddParameter<AccessControlListModel>("@RootFolderId", r => r.RootFolderId, rootFolderId);
+                    command.AddParameter("@Root", AccessControlListModel.Root);
+                    command.AddParameter<AccessControlEntryModel>("@GroupId", r => r.GroupId, groupId);
+                    command.AddParameter("@GroupManagerId", groupManagerId);
+                    command.AddParameter("@AdministratorsGroupId", administratorsGroupId);
+
+                    // Fields are read by position, so the reading order below must stay the same
+                    // as the SELECT column order. TotalQuotaSize is only an alias of QuotaSize and
+                    // is still read by position.
+                    using (var reader = command.ExecuteOrdinalReader())
+                        while (reader.Read())
+                        {
+                            yield return
+                                new AccessControlEntryModel
+                                {
+                                    GroupId = groupId,
+                                    LimitDiskUsage = reader.GetNullableBoolean(),
+                                    QuotaSize = reader.GetNullableInt32(),
+                                    QuotaUnit = reader.GetNullableInt32(),
+                                    RestrictFileTypes = reader.GetNullableBoolean(),
+                                    AllowedFileTypes = reader.GetNullableString(),
+                                    DeniedFileTypes = reader.GetNullableString(),
+                                    AllowedPermissions = reader.GetInt32(),
+                                    DeniedPermissions = reader.GetInt32(),
+                                    AllowedNotifications = reader.GetInt32(),
+                                    DeniedNotifications = reader.GetInt32(),
+                                    QuotaProgress = reader.GetNullableInt64("FreeDiskSpace"),
+                                    RootFolderModel = new RootFolderModel
+                                    {
+                                        Id = reader.GetInt32(),
+                                        Name = reader.GetString()
+                                    }
+                                };
+                        }
+                }
+        }
+
+        /// <summary>
+        /// Returns the first matching row only, or null when the group has no root-level entry on
+        /// the folder.
+        /// </summary>
+        public AccessControlEntryModel GetRootAccessControlEntryOfGroup(int rootFolderId, int groupId)
+        {
+            const string selectSql = @"
+                        SELECT [AccessControlEntry].[GroupId],
+                               [AccessControlEntry].[LimitDiskUsage],
+                               [AccessControlEntry].[QuotaSize],
+                               [AccessControlEntry].[QuotaUnit],
+                               [AccessControlEntry].[RestrictFileTypes],
+                               [AccessControlEntry].[AllowedFileTypes],
+                               [AccessControlEntry].[DeniedFileTypes],
+                               [AccessControlEntry].[AllowedPermissions],
+                               [AccessControlEntry].[DeniedPermissions],
+                               [AccessControlEntry].[AllowedNotifications],
+                               [AccessControlEntry].[DeniedNotifications],
+                               [Group].[Name]
+                        FROM   [AccessControlEntry]
+                               INNER JOIN [AccessControlList]
+                                       ON [AccessControlEntry].[AccessControlListId] = [AccessControlList].[Id]
+                               INNER JOIN [Group]
+                                       ON [AccessControlEntry].[GroupId] = [Group].[Id]
+                        WHERE  [AccessControlList].[RootFolderId] = @RootFolderId
+                               AND [AccessControlList].[Path] = @Root
+                               AND [AccessControlEntry].[GroupId] = @GroupId
+                    ";
+
+            using (var connection = OpenConnection())
+                using (var command = connection.CreateCommand())
+                {
+                    command.CommandText = selectSql;
+
+                    command.AddParameter<AccessControlListModel>("@RootFolderId", r => r.RootFolderId, rootFolderId);
+                    command.AddParameter("@Root", AccessControlListModel.Root);
+                    command.AddParameter<AccessControlEntryModel>("@GroupId", r => r.GroupId, groupId);
+
+                    // Values are read by position in SELECT order.
+                    using (var reader = command.ExecuteOrdinalReader())
+                        if (reader.Read())
+                        {
+                            return
+                                new AccessControlEntryModel
+                                {
+                                    GroupId = reader.GetNullableInt32(),
+                                    LimitDiskUsage = reader.GetNullableBoolean(),
+                                    QuotaSize = reader.GetNullableInt32(),
+                                    QuotaUnit = reader.GetNullableInt32(),
+                                    RestrictFileTypes = reader.GetNullableBoolean(),
+                                    AllowedFileTypes = reader.GetNullableString(),
+                                    DeniedFileTypes = reader.GetNullableString(),
+                                    AllowedPermissions = reader.GetInt32(),
+                                    DeniedPermissions = reader.GetInt32(),
+                                    AllowedNotifications = reader.GetInt32(),
+                                    DeniedNotifications = reader.GetInt32(),
+                                    GroupModel = new GroupModel
+                                    {
+                                        Name = reader.GetString()
+                                    }
+                                };
+                        }
+
+                    // Reached when no row matched.
+                    return null;
+                }
+        }
+
+        /// <summary>
+        /// True when at least one root-level entry exists for the group on the folder.
+        /// </summary>
+        public bool AccessControlOfGroupExists(int rootFolderId, int groupId)
+        {
+            const string selectSql = @"
+                        SELECT COUNT([AccessControlEntry].[GroupId])
+                        FROM   [AccessControlEntry]
+                               INNER JOIN [AccessControlList]
+                                       ON [AccessControlEntry].[AccessControlListId] = [AccessControlList].[Id]
+                        WHERE  [AccessControlList].[RootFolderId] = @RootFolderId 
+                                AND [AccessControlList].[Path] = @Root
+                                AND [AccessControlEntry].[GroupId] = @GroupId
+                    ";
+
+            using (var connection = OpenConnection())
+                using (var command = connection.CreateCommand())
+                {
+                    command.CommandText = selectSql;
+
+                    command.AddParameter<AccessControlListModel>("@RootFolderId", r => r.RootFolderId, rootFolderId);
+                    command.AddParameter("@Root", AccessControlListModel.Root);
+                    command.AddParameter<AccessControlEntryModel>("@GroupId", r => r.GroupId, groupId);
+
+                    var result = command.ExecuteScalar();
+
+                    // COUNT yields 0 when nothing matches. The DBNull check still maps a missing
+                    // value to 0, so the result is false.
+                    return (result != DBNull.Value ? Convert.ToInt32(result) : 0) > 0;
+                }
+        }
+    }
+}

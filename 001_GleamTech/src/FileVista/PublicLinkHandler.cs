@@ -1,0 +1,245 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Web;
+using GleamTech.AspNet;
+using GleamTech.Cryptography;
+using GleamTech.FileSystems;
+using GleamTech.FileUltimate.AspNet.UI;
+using GleamTech.FileVista.Models;
+using GleamTech.IO;
+using GleamTech.Security;
+
+namespace GleamTech.FileVista
+{
+    /// <summary>
+    /// ReadOnly session lets requests run alongside other requests holding the session.
+    /// </summary>
+    [HandlerSession(HandlerSessionMode.ReadOnly)]
+    public class PublicLinkHandler : Handler
+    {
+        #region Properties
+
+        public HttpContext Context { get; private set; }
+
+        public HttpRequest Request { get; private set; }
+
+        public HttpResponse Response { get; private set; }
+
+        #endregion
+
+        #region Public Methods
+
+        /// <summary>
+        /// Keeps typed System.Web objects for Server.Transfer and request lookups.
+        /// </summary>
+        public override void SetContext(IHttpContext context)
+        {
+            base.SetContext(context);
+
+            Context = (HttpContext)base.Context.OriginalContext;
+            Request = (HttpRequest)base.Request.OriginalRequest;
+            Response = (HttpResponse)base.Response.OriginalResponse;
+        }
+
+        public override void Execute()
+        {
+            string resourceName = RoutePathInfo;
+
+            if (resourceName.Length == 0)
+            {
+                resourceName = !string.IsNullOrEmpty(Request.PathInfo)
+                    ? Request.PathInfo.TrimStart('/')
+                    : Request.Url.Query.TrimStart('?').Split('&')[0];
+            }
+
+            // Server.Transfer ends the request by throwing ThreadAbortException, so no return is
+            // needed after it.
+            if (resourceName == string.Empty)
+                Context.Server.Transfer("~/publiclinkerror.aspx?error=linknotfound");
+
+            int publicLinkId;
+            string nameForUrl;
+            int? urlVersion = GetIdAndNameForUrlFromResourceName(resourceName, out publicLinkId, out nameForUrl);
+
+            PublicLinkModel publicLinkModel = ApplicationContext.DataContext.GetPublicLink(publicLinkId, nameForUrl, urlVersion);
+
+            if (publicLinkModel == null)
+            {
+                Context.Server.Transfer("~/publiclinkerror.aspx?error=linknotfound");
+                return;
+            }
+
+            // Checks run in this order, so the first failing rule decides the error page. Policy
+            // limits come before the link's own limits.
+            if (publicLinkModel.IsDisabled)
+                Context.Server.Transfer("~/publiclinkerror.aspx?error=linkisdisabled");
+            else if (IsPolicyExpired(publicLinkModel))
+                Context.Server.Transfer("~/publiclinkerror.aspx?error=linkhasexpiredpolicy");
+            else if (IsExpired(publicLinkModel))
+                Context.Server.Transfer("~/publiclinkerror.aspx?error=linkhasexpired");
+            else if (IsPolicyHitLimitReached(publicLinkModel))
+                Context.Server.Transfer("~/publiclinkerror.aspx?error=linklimitreachedpolicy");
+            else if (IsHitLimitReached(publicLinkModel))
+                Context.Server.Transfer("~/publiclinkerror.aspx?error=linklimitreached");
+            else if (IsPasswordProtected(publicLinkModel))
+            {
+                string password = Request["password"];
+
+                // The error page gets resourceName back so it can post the password to the same
+                // link.
+                if (string.IsNullOrEmpty(password))
+                    Context.Server.Transfer("~/publiclinkerror.aspx?passwordfor=" + resourceName);
+                else if (!CheckPassword(publicLinkModel, password))
+                    Context.Server.Transfer("~/publiclinkerror.aspx?passwordfor=" + resourceName + "&error=invalidpassword");
+            }
+
+            UserNameInfo userNameInfo = new UserNameInfo(publicLinkModel.UserName);
+
+            FileManagerFolder folder = new FileManagerRootFolder
+            {
+                Name = RootFolder.ReplaceVariables(publicLinkModel.RootFolderName, userNameInfo),
+                Location = RootFolder.ReplaceVariables(Location.Parse(publicLinkModel.RootFolderLocation), userNameInfo) 
+            }.GetFolder(publicLinkModel.Path);
+
+            bool resourceFound = false;
+
+            using (FileSystem fileSystem = folder.GetFileSystem())
+            {
+                // A folder link only counts as found; no content is sent for it.
+                if (publicLinkModel.IsFolder && fileSystem.FolderExists(publicLinkModel.Name))
+                    resourceFound = true;
+                else if (fileSystem.FileExists(publicLinkModel.Name))
+                {
+                    resourceFound = true;
+
+                    // A null threshold is passed through when no
+                    // DownloadWithChunkedTransferThreshold is set.
+                    FileResponse fileResponse = new FileResponse(
+                        base.Context, ApplicationContext.Settings.DownloadWithChunkedTransferThreshold?.SizeInBytes
+                    );
+
+                    IFile file = fileSystem.GetFile(publicLinkModel.Name);
+
+                    using (Stream outputStream = fileSystem.OpenFile(publicLinkModel.Name, FileAccessOption.Read))
+                        fileResponse.Transmit(outputStream, publicLinkModel.Name, file.DateModified, 
+                            file.Size, publicLinkModel.ForceSave, null, false, false, false);
+                }
+            }
+
+            if (!resourceFound)
+                Context.Server.Transfer("~/publiclinkerror.aspx?error=resourcenotfound");
+
+            // The hit is counted after a successful file or folder lookup; HitCount + 1 is written
+            // from the value read at the start of this request.
+            ApplicationContext.DataContext.UpdatePublicLink(publicLinkModel.Id, publicLinkModel.HitCount + 1);
+            
+            ApplicationContext.FireAfterPublicLinkHitEvent(Context, publicLinkModel);
+        }
+
+        #endregion
+
+        #region Private Methods
+
+        /// <summary>
+        /// Returns the URL version: 1 for "name" with id 0, 2 for "123/name", null for a hashed id,
+        /// and -1 when the hash does not decode to exactly one id.
+        /// </summary>
+        private int? GetIdAndNameForUrlFromResourceName(string resourceName, out int publicLinkId, out string nameForUrl)
+        {
+            int index = resourceName.IndexOf('/');
+
+            if (index == -1)
+            {
+                publicLinkId = 0;
+                nameForUrl = resourceName;
+
+                return 1;
+            }
+
+            string encoded = resourceName.Substring(0, index);
+            nameForUrl = resourceName.Substring(index + 1);
+
+            if (int.TryParse(encoded, out publicLinkId))
+                return 2;
+
+            int[] ids = ApplicationContext.IdHasher.Decode(encoded);
+
+            if (ids.Length == 1)
+            {
+                publicLinkId = ids[0];
+                return null;
+            }
+
+            return -1;
+        }
+
+        #endregion
+
+        #region Public Static Methods
+
+        public static string GetAbsolutePath(PublicLinkModel publicLinkModel)
+        {
+            return (string)FileManagerRootFolder.GetFullPath(
+                RootFolder.ReplaceVariables(publicLinkModel.RootFolderName, new UserNameInfo(publicLinkModel.UserName)), publicLinkModel.Path
+            ).Append(publicLinkModel.Name);
+        }
+
+        public static bool IsPolicyExpired(PublicLinkModel publicLinkModel)
+        {
+            // Zero or less turns off the age policy. For example, a 30 day limit on a link created
+            // on day 1 expires after the same time on day 31.
+            if (ApplicationContext.Settings.MaximumPublicLinkAge > 0)
+                return DateTime.Now > publicLinkModel.CreationTime.AddDays(ApplicationContext.Settings.MaximumPublicLinkAge);
+
+            return false;
+        }
+
+        public static bool IsExpired(PublicLinkModel publicLinkModel)
+        {
+            return publicLinkModel.ExpirationTime.HasValue && DateTime.Now > publicLinkModel.ExpirationTime;
+        }
+
+        public static bool IsPolicyHitLimitReached(PublicLinkModel publicLinkModel)
+        {
+            // At HitCount equal to the limit the link is already blocked, so a limit of 5 allows
+            // hits 0 through 4, five downloads in all.
+            return ApplicationContext.Settings.MaximumPublicLinkHits > 0 && publicLinkModel.HitCount >= ApplicationContext.Settings.MaximumPublicLinkHits;
+        }
+
+        public static bool IsHitLimitReached(PublicLinkModel publicLinkModel)
+        {
+            return publicLinkModel.HitLimit.HasValue && publicLinkModel.HitCount >= publicLinkModel.HitLimit;
+        }
+
+        public static bool IsPasswordProtected(PublicLinkModel publicLinkModel)
+        {
+            // A non-null password means protection, even an empty string.
+            return publicLinkModel.Password != null;
+        }
+
+        public static bool CheckPassword(PublicLinkModel publicLinkModel, string password)
+        {
+            return CryptoManager.PasswordEquals(password, publicLinkModel.Password);
+        }
+
+        /// <summary>
+        /// Builds the inverse of GetIdAndNameForUrlFromResourceName; any version other than 1 or 2
+        /// uses the hashed id.
+        /// </summary>
+        public static string GetResourceName(PublicLinkModel publicLinkModel)
+        {
+            switch (publicLinkModel.UrlVersion)
+            {
+                case 1:
+                    return publicLinkModel.NameForUrl;
+                case 2:
+                    return publicLinkModel.Id + "/" + publicLinkModel.NameForUrl;
+                default:
+                    return ApplicationContext.IdHasher.Encode(publicLinkModel.Id) + "/" + publicLinkModel.NameForUrl;
+            }
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,9 @@
+namespace GleamTech.FileVista.Resources
+{
+    /// <summary>
+    /// Has no members; only its type is of use.
+    /// </summary>
+    internal class AssemblyResourceLocator
+    {
+    }
+}

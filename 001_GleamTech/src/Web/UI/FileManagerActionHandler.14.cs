@@ -1,0 +1,8 @@
+using System.Web.SessionState;
+
+namespace GleamTech.Web.UI
+{
+    public partial class FileManagerActionHandler : JsonMethodHandler, IReadOnlySessionState
+    {
+    }
+}

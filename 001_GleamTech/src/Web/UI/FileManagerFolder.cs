@@ -1,0 +1,228 @@
+using System;
+using System.Text.RegularExpressions;
+using System.Web;
+using GleamTech.IO;
+
+namespace GleamTech.Web.UI
+{
+    [Serializable]
+    public class FileManagerFolder
+    {
+        protected QuotaUnit quotaUnit;
+        protected string allowedFileTypes;
+        protected string allowedFileTypesPattern;
+        
+        private Regex allowedFileTypesRegex;
+
+        public FileManagerFolder(string name, string path)
+        {
+            Name = name;
+            Path = path;
+            QuotaUnlimited = true;
+            AllowedFileTypes = string.Empty;
+        }
+
+        public FileManagerFolder(string name, string path, FileManagerPermissions permissions, bool quotaUnlimited, int quotaSize, QuotaUnit quotaUnit, string allowedFileTypes)
+        {
+            Name = name;
+            Path = path;
+            Permissions = permissions;
+            QuotaUnlimited = quotaUnlimited;
+            QuotaSize = quotaSize;
+            this.quotaUnit = quotaUnit;
+            // Converts the quota to bytes as quotaSize * 1024^(unit index + 1), so enum value 0
+            // means kilobytes: 5 with index 1 gives 5 * 1024^2 = 5242880.
+            QuotaSizeInBytes = (long)(quotaSize * Math.Pow(1024, (int)quotaUnit + 1));
+            AllowedFileTypes = allowedFileTypes;
+        }
+
+        public string Name { get; set; }
+
+        public string Path { get; set; }
+
+        public FileManagerPermissions Permissions { get; set; }
+
+        public string Quota
+        {
+            set
+            {
+                var quota = value.Trim();
+                // An empty or whitespace-only quota leaves the current quota settings unchanged.
+                if (quota == string.Empty) return;
+                
+                try
+                {
+                    // The last two characters are taken as the unit name and the rest as the
+                    // number, so "500 MB" gives size 500 and unit "MB", parsed case-insensitively.
+                    QuotaSize = int.Parse(quota.Substring(0, quota.Length - 2).Trim());
+                    quotaUnit = (QuotaUnit)Enum.Parse(typeof(QuotaUnit), quota.Substring(quota.Length - 2, 2), true);
+
+                    QuotaUnlimited = false;
+                    QuotaSizeInBytes = (long)(QuotaSize * Math.Pow(1024, (int)quotaUnit + 1));
+                }
+                catch
+                {
+                    // Any parse failure, including a value shorter than two characters or an
+                    // unknown unit, is reported as a single invalid-quota error.
+                    throw new ApplicationException(Res.GetFileManager("Error_InvalidQuota"));
+                }
+            }
+        }
+        
+        public string AllowedFileTypes
+        {
+            get
+            {
+                return allowedFileTypes;
+            }
+            set
+            {
+                // Null, empty or whitespace becomes "*.*", which disables filtering.
+                allowedFileTypes = string.IsNullOrWhiteSpace(value) ? "*.*" : value.Trim();
+
+                if (allowedFileTypes == "*.*")
+                {
+                    allowedFileTypesRegex = null;
+                    return;
+                }
+
+                // Patterns are separated by semicolons; "*.jpg;*.png" becomes ^(.*\.jpg|.*\.png)$,
+                // matching the whole file name regardless of case.
+                var patterns = allowedFileTypes.Split(';');
+                
+                allowedFileTypesPattern = @"^(";
+
+                for (int i = 0; i < patterns.Length; i++)
+                {
+                    // Dots are escaped before stars are expanded, so the ".*" produced for a star
+                    // is not escaped again.
+                    allowedFileTypesPattern += patterns[i].Replace(@".", @"\.").Replace("*", ".*").Trim();
+
+                    if (i < patterns.Length - 1)
+                        allowedFileTypesPattern += @"|";
+                }
+
+                allowedFileTypesPattern += @")$";
+
+                allowedFileTypesRegex = new Regex(allowedFileTypesPattern,
+                                                  RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
+            }
+        }
+
+        /// <summary>
+        /// Returns the full OS path.
+        /// </summary>
+        public string PhysicalPath
+        {
+            get { return GetPhysicalPath(Path); }
+        }
+
+        /// <summary>
+        /// Returns the full OS path for the given <c>path</c>.
+        /// </summary>
+        public static string GetPhysicalPath(string path)
+        {
+            // Only paths starting with "~/" or "~\" are mapped through the current HTTP context;
+            // any other path is returned unchanged and taken to be physical already.
+            if (path.StartsWith("~/") || path.StartsWith(@"~\"))
+            {
+                var context = HttpContext.Current;
+
+                return context.Server.MapPath(path);
+            }
+
+            return path;
+        }
+
+        /// <summary>
+        /// This is set to true when the folder has no quotas.
+        /// </summary>
+        public bool QuotaUnlimited { get; protected set; }
+
+        /// <summary>
+        /// Returns the size of the quota assigned to this folder.
+        /// </summary>
+        public int QuotaSize { get; protected set; }
+
+        /// <summary>
+        /// Returns the unit type of the quota assigned to this folder.
+        /// </summary>
+        public string QuotaUnit
+        {
+            get { return quotaUnit.ToString(); }
+        }
+
+        /// <summary>
+        /// Returns the size of the quota assigned to this folder in bytes.
+        /// </summary>
+        public long QuotaSizeInBytes { get; protected set; }
+
+        /// <summary>
+        /// Returns True if the this folder has the given <c>permissions</c>.
+        /// </summary>
+        public bool CheckPermissions(FileManagerPermissions permissions)
+        {
+            // True only when every requested flag is set; asking for no flags always returns true.
+            return (Permissions & permissions) == permissions;
+        }
+
+        /// <summary>
+        /// Removes <c>permissions</c> from this folder's permissions.
+        /// </summary>
+        public void RemovePermissions(FileManagerPermissions permissions)
+        {
+            Permissions = Permissions & ~permissions;
+        }
+
+        /// <summary>
+        /// Combines the switches to this folder with the ones supplied.
+        /// </summary>
+        public void Combine(FileManagerPermissions permissions, bool quotaUnlimited, int quotaSize, QuotaUnit quotaUnit, string allowedFileTypes)
+        {
+            // Combining can only narrow permissions, because it keeps the flags common to both
+            // sets.
+            Permissions &= permissions;
+
+            var newQuotaSizeInBytes = (long)(quotaSize * Math.Pow(1024, (int)quotaUnit + 1));
+
+            // An unlimited quota becomes limited only when the supplied one is limited; a limited
+            // quota is replaced only by a smaller byte size.
+            if (QuotaUnlimited)
+            {
+                QuotaUnlimited &= quotaUnlimited;
+
+                if (!QuotaUnlimited)
+                {
+                    QuotaSize = quotaSize;
+                    this.quotaUnit = quotaUnit;
+                    QuotaSizeInBytes = newQuotaSizeInBytes;
+                }
+            }
+            else if (QuotaSizeInBytes > newQuotaSizeInBytes)
+            {
+                QuotaSize = quotaSize;
+                this.quotaUnit = quotaUnit;
+                QuotaSizeInBytes = newQuotaSizeInBytes;
+            }
+
+            // This assigns the backing field directly and skips the AllowedFileTypes setter, so
+            // the matching regex is not rebuilt here.
+            if (!String.IsNullOrEmpty(allowedFileTypes))
+                this.allowedFileTypes = allowedFileTypes;
+        }
+
+        public string MapPath(string relativePath)
+        {
+            return FolderInformation.CombinePath(PhysicalPath, relativePath);
+        }
+
+        public bool IsFileAllowed(string fileName)
+        {
+            // A null regex means all file types are allowed.
+            if (allowedFileTypesRegex == null)
+                return true;
+
+            return allowedFileTypesRegex.IsMatch(fileName);
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace GleamTech.AspNet.UI
+{
+    public enum DisplayMode
+    {
+        /// <summary>
+        /// InPlace is zero and is therefore the default mode.
+        /// </summary>
+        InPlace,
+        Panel,
+        Window,
+        Viewport
+    }
+}

@@ -1,0 +1,14 @@
+namespace GleamTech.FileSystems
+{
+    public enum TraversalAlgorithm
+    {
+        BreadthFirst,
+
+        DepthFirstPreOrder,
+
+        /// <summary>
+        /// Post-order yields a folder only after its contents.
+        /// </summary>
+        DepthFirstPostOrder
+    }
+}

@@ -1,0 +1,32 @@
+using System;
+using System.IO;
+using System.Runtime.Remoting.Messaging;
+using GleamTech.AspNet;
+using GleamTech.Compatibility;
+using GleamTech.IO;
+using Microsoft.AspNetCore.Mvc.ViewFeatures;
+using BOMUtf8 = GleamTech.IO.BOMUtf8;
+using MemoryStream = GleamTech.IO.MemoryStream;
+
+namespace GleamTech.Globalization
+{
+    /// <summary>
+    /// Flags for loading specific parts of a language file
+    /// </summary>
+    [Flags]
+    public enum LanguageFileLoadOptions
+    {
+        /// <summary>
+        /// Each flag is a separate bit, so parts combine with | and are tested with &amp;.
+        /// </summary>
+        Head      = 1 << 0,
+        Values    = 1 << 1,
+        Tags      = 1 << 2,
+        Comments  = 1 << 3,
+
+        /// <summary>
+        /// All is 15: 1 + 2 + 4 + 8, the four flags set together.
+        /// </summary>
+        All = Head | Values | Tags | Comments
+    }
+}

@@ -1,0 +1,117 @@
+using System.Collections.Generic;
+using GleamTech.AspNet.UI;
+
+internal class TagCollector
+{
+    /// <summary>
+    /// Duplicates are detected by rendered text, not by object identity, so two different Tag
+    /// objects that render identically count as one.
+    /// </summary>
+    private readonly HashSet<string> addedTags = new HashSet<string>();
+
+    private readonly List<string> metaTags = new List<string>();
+    private readonly List<string> cssFileTags = new List<string>();
+    private readonly List<string> jsFileTags = new List<string>();
+    private readonly List<string> otherTags = new List<string>();
+    private readonly List<string> lastMetaTags = new List<string>();
+    private readonly List<string> lastCssFileTags = new List<string>();
+    private readonly List<string> lastJsFileTags = new List<string>();
+    private readonly List<string> lastOtherTags = new List<string>();
+
+    public void AddTag(Tag tag)
+    {
+        string text = tag.ToString();
+        bool isLast = tag.IsLast;
+        if (addedTags.Contains(text))
+        {
+            return;
+        }
+        // The first occurrence wins: a later duplicate marked last is dropped, not moved.
+        addedTags.Add(text);
+        // Type checks run in this order, so a tag deriving from more than one of these kinds lands
+        // in the first matching list.
+        if (tag is MetaTag)
+        {
+            if (isLast)
+            {
+                lastMetaTags.Add(text);
+            }
+            else
+            {
+                metaTags.Add(text);
+            }
+        }
+        else if (tag is CssFileTag)
+        {
+            if (isLast)
+            {
+                lastCssFileTags.Add(text);
+            }
+            else
+            {
+                cssFileTags.Add(text);
+            }
+        }
+        else if (tag is JsFileTag)
+        {
+            if (isLast)
+            {
+                lastJsFileTags.Add(text);
+            }
+            else
+            {
+                jsFileTags.Add(text);
+            }
+        }
+        else if (isLast)
+        {
+            lastOtherTags.Add(text);
+        }
+        else
+        {
+            otherTags.Add(text);
+        }
+    }
+
+    /// <summary>
+    /// Yields lazily; adding tags while the result is being enumerated throws, since the lists
+    /// change underneath.
+    /// </summary>
+    public IEnumerable<string> GetTags()
+    {
+        foreach (string item in metaTags)
+        {
+            yield return item;
+        }
+        // Last tags follow only their own kind, so a last meta tag still precedes every
+        // stylesheet.
+        foreach (string item2 in lastMetaTags)
+        {
+            yield return item2;
+        }
+        foreach (string item3 in cssFileTags)
+        {
+            yield return item3;
+        }
+        foreach (string item4 in lastCssFileTags)
+        {
+            yield return item4;
+        }
+        foreach (string item5 in jsFileTags)
+        {
+            yield return item5;
+        }
+        foreach (string item6 in lastJsFileTags)
+        {
+            yield return item6;
+        }
+        foreach (string item7 in otherTags)
+        {
+            yield return item7;
+        }
+        foreach (string item8 in lastOtherTags)
+        {
+            yield return item8;
+        }
+    }
+}

@@ -1,0 +1,85 @@
+namespace GleamTech.Security
+{
+    using System;
+    using System.ComponentModel;
+    using System.Diagnostics.CodeAnalysis;
+    using System.Security;
+    using System.Security.Principal;
+    using GleamTech.Interop;
+
+    /// <summary>
+    /// Provides helper methods for using windows identities.
+    /// </summary>
+    public static class WindowsIdentityHelper
+    {
+        /// <summary>
+        /// Runs the given action using the given windows identity impersonated.
+        /// </summary>
+        /// <param name="accessToken">Access token to use for impersonation.</param>
+        /// <param name="action">Action to run.</param>
+        public static void RunImpersonated(SafeAccessTokenHandle accessToken, Action action)
+        {
+            using (WindowsIdentity.Impersonate(accessToken.DangerousGetHandle()))
+            {
+                action();
+            }
+        }
+
+        /// <summary>
+        /// Runs the given function using the given windows identity impersonated.
+        /// </summary>
+        /// <param name="accessToken">Access token to use for impersonation.</param>
+        /// <param name="function">Function to run.</param>
+        /// <returns>Return value of the function.</returns>
+        public static T RunImpersonated<T>(SafeAccessTokenHandle accessToken, Func<T> function)
+        {
+            using (WindowsIdentity.Impersonate(accessToken.DangerousGetHandle()))
+            {
+                return function();
+            }
+        }
+
+        /// <summary>
+        /// Returns access token of the windows identity.
+        /// </summary>
+        /// <param name="windowsIdentity">The current windows identity.</param>
+        /// <returns>Access token of the windows identity.</returns>
+        public static SafeAccessTokenHandle GetAccessToken(this WindowsIdentity windowsIdentity)
+        {
+            #pragma warning disable 618
+            //pragma warning disable necessary when targetting .NET 4.0 and building with .NET 4.5
+            return new SafeAccessTokenHandle(windowsIdentity.Token);
+            #pragma warning restore 618
+        }
+
+        /// <summary>
+        /// Returns a memory safe duplicated copy of the access token of the windows identity.
+        /// </summary>
+        /// <param name="windowsIdentity">The current windows identity.</param>
+        /// <returns>Duplicated access token of the windows identity.</returns>
+        public static SafeAccessTokenHandle GetDuplicatedAccessToken(this WindowsIdentity windowsIdentity)
+        {
+            #pragma warning disable 618
+            //pragma warning disable necessary when targetting .NET 4.0 and building with .NET 4.5
+            IntPtr accessToken = windowsIdentity.Token;
+            #pragma warning restore 618
+            IntPtr currentProcess = NativeMethods.GetCurrentProcess();
+            IntPtr duplicatedHandle;
+            if (!NativeMethods.DuplicateHandle(currentProcess, accessToken, currentProcess, out duplicatedHandle, 0, true, 2))
+                throw new SecurityException(new Win32Exception().Message);
+
+            return new SafeAccessTokenHandle(duplicatedHandle);
+        }
+
+        /// <summary>
+        /// Returns name of the windows identity with impersonation level if it's not anonymous.
+        /// </summary>
+        /// <param name="windowsIdentity">The current windows identity.</param>
+        /// <returns>Name of the windows identity with impersonation level if it's not anonymous.</returns>
+        [SuppressMessage("Microsoft.Usage", "CA1806:DoNotIgnoreMethodResults", MessageId = "System.String.Format(System.String,System.Object,System.Object)")]
+        public static string GetNameWithImpersonationLevel(this WindowsIdentity windowsIdentity)
+        {
+            return (windowsIdentity.ImpersonationLevel == TokenImpersonationLevel.None ? windowsIdentity.Name : string.Format("{0} ({1})", windowsIdentity.Name, windowsIdentity.ImpersonationLevel));
+        }
+    }
+}
