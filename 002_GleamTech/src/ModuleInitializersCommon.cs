@@ -10,10 +10,10 @@ internal static class ModuleInitializersCommon
   [ModuleInitializer]
   public static void EnsureNetStandardRuntime()
   {
-    // The prefix comparison ignores case, and any runtime that does not report ".NET Framework"
-    // fails here.
+    // The prefix comparison ignores case. Mono implements .NET Framework and reports "Mono";
+    // any other runtime (.NET Core, .NET 5+) fails here.
     var canRun = RuntimeInformation.FrameworkDescription.StartsWith(".NET Framework", 
-      StringComparison.OrdinalIgnoreCase);
+      StringComparison.OrdinalIgnoreCase) || RuntimeInformation.FrameworkDescription.StartsWith("Mono", StringComparison.OrdinalIgnoreCase);
     if (!canRun)
     {
       // This is thrown at module load, so the assembly cannot be used on an unsupported runtime.

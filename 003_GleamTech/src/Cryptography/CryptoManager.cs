@@ -162,7 +162,7 @@ namespace GleamTech.Cryptography
         /// <summary>
         /// Hashes the given string.
         /// </summary>
-        public static string Hash(string stringToBeHashed, bool upperCase = false) { using (var hashAlgorithm = new MD5Managed()) return ToHex(hashAlgorithm.ComputeHash(Encoding.UTF8.GetBytes(stringToBeHashed)), upperCase); }
+        public static string Hash(string stringToBeHashed, bool upperCase = false) { using (var hashAlgorithm = MD5.Create()) return ToHex(hashAlgorithm.ComputeHash(Encoding.UTF8.GetBytes(stringToBeHashed)), upperCase); }
 
         /// <summary>
         /// Generates a random key with specified string length using cryptographically random bytes.

@@ -6,6 +6,7 @@ namespace GleamTech.Security
     using System.Security;
     using System.Security.Principal;
     using GleamTech.Interop;
+    using Microsoft.Win32.SafeHandles;
 
     /// <summary>
     /// Provides helper methods for using windows identities.
@@ -69,6 +70,40 @@ namespace GleamTech.Security
                 throw new SecurityException(new Win32Exception().Message);
 
             return new SafeAccessTokenHandle(duplicatedHandle);
+        }
+
+        /// <summary>
+        /// Returns a memory safe duplicated copy of the access token.
+        /// </summary>
+        /// <param name="accessToken">The access token to duplicate.</param>
+        /// <returns>Duplicated access token.</returns>
+        public static SafeAccessTokenHandle DuplicateAccessToken(SafeAccessTokenHandle accessToken)
+        {
+            IntPtr currentProcess = NativeMethods.GetCurrentProcess();
+            IntPtr duplicatedHandle;
+            if (!NativeMethods.DuplicateHandle(currentProcess, accessToken.DangerousGetHandle(), currentProcess, out duplicatedHandle, 0, true, 2))
+                throw new SecurityException(new Win32Exception().Message);
+
+            return new SafeAccessTokenHandle(duplicatedHandle);
+        }
+
+        /// <summary>
+        /// Ends the impersonation of the current thread.
+        /// </summary>
+        public static void RevertToSelf()
+        {
+            if (!NativeMethods.RevertToSelf())
+                throw new SecurityException(new Win32Exception().Message);
+        }
+
+        /// <summary>
+        /// Makes the current thread impersonate the user of the access token.
+        /// </summary>
+        /// <param name="accessToken">Access token to use for impersonation.</param>
+        public static void ImpersonateLoggedOnUser(SafeAccessTokenHandle accessToken)
+        {
+            if (!NativeMethods.ImpersonateLoggedOnUser(accessToken))
+                throw new SecurityException(new Win32Exception().Message);
         }
 
         /// <summary>

@@ -1,5 +1,4 @@
 using System.Security;
-using GleamTech.Compatibility;
 
 namespace GleamTech.FileSystems
 {

@@ -1,5 +1,4 @@
 using System.Security;
-using GleamTech.Compatibility;
 using GleamTech.IO;
 
 namespace GleamTech.Reflection

@@ -3,7 +3,7 @@ using System.ComponentModel;
 
 namespace GleamTech.Security
 {
-    [TypeConverter(typeof(EnumValueConverter))]
+    [TypeConverter(typeof(AuthenticatedUserConverter))]
     public enum AuthenticatedUser
     {
         WebServer,

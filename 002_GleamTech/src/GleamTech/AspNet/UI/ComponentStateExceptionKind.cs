@@ -1,4 +1,3 @@
-using GleamTech.Compatibility;
 
 namespace GleamTech.AspNet.UI
 {
