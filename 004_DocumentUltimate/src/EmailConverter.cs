@@ -74,7 +74,7 @@ internal class EmailConverter : EngineProviderBase
 				using (WordProcessingConverter wordProcessingConverter = new WordProcessingConverter())
 				{
 					wordProcessingConverter.Load(new GleamTech.DocumentUltimate.InputContext(temporaryFileProvider, new GleamTech.DocumentUltimate.InputOptions(GleamTech.DocumentUltimate.DocumentFormat.Mht)));
-					return wordProcessingConverter.Save(conversionContext.OutputContext);
+					return wordProcessingConverter.Save(outputContext);
 				}
 			}
 		}

@@ -1,3 +1,4 @@
+using GleamTech.Collections;
 using GleamTech.DocumentUltimate;
 using GleamTech.FileProviders;
 using GleamTech.IO;

@@ -10,10 +10,10 @@ using ImagingEngine.FileFormats.Djvu;
 using ImagingEngine.FileFormats.Tiff;
 using ImagingEngine.ImageOptions;
 
-[EngineName("GleamTech.DocumentUltimate.DocumentEngine.Imaging")]
-internal class ImageConverter : ConversionEngine
+[Engine(DocumentEngine.Imaging)]
+internal class ImageConverter : EngineProviderBase
 {
-    public override bool CanLoad(DocumentFormat format)
+    public override bool SupportsLoad(DocumentFormat format)
     {
         switch (format)
         {
@@ -36,7 +36,7 @@ internal class ImageConverter : ConversionEngine
         }
     }
 
-    public override bool CanSave(DocumentFormat format)
+    public override bool SupportsSave(DocumentFormat format)
     {
         switch (format)
         {
@@ -109,7 +109,7 @@ internal class ImageConverter : ConversionEngine
 
     public override void Load(InputContext inputContext)
     {
-        // A new context is made on every Load, so Save2 always refers to the most recent input.
+        // A new context is made on every Load, so Save always refers to the most recent input.
         _conversionContext = new ConversionContext
         {
             InputContext = inputContext
@@ -121,7 +121,7 @@ internal class ImageConverter : ConversionEngine
             case DocumentFormat.DjVu:
                 // TIFF and DjVu streams are copied into memory first, since later saves move
                 // between frames or pages of the loaded image.
-                LoadInput(_conversionContext, fileName => 
+                LoadFromContext(_conversionContext, fileName => 
                     _image = EngineImage.Load(fileName),
                     stream =>
                     _image = EngineImage.Load(stream.ToMemoryStream()));
@@ -130,14 +130,14 @@ internal class ImageConverter : ConversionEngine
             case DocumentFormat.Dcm:
                 // The file is opened and copied into memory, and the copy is what the DICOM image
                 // reads from.
-                LoadInput(_conversionContext, fileName => 
+                LoadFromContext(_conversionContext, fileName => 
                     _image = new DicomImage(File.OpenRead(fileName).ToMemoryStream()),
                     stream => 
                     _image = new DicomImage(stream.ToMemoryStream()));
                 break;
 
             default:
-                LoadInput(_conversionContext, fileName =>
+                LoadFromContext(_conversionContext, fileName =>
                     _image = EngineImage.Load(fileName),
                     stream =>
                     _image = EngineImage.Load(stream));
@@ -145,9 +145,9 @@ internal class ImageConverter : ConversionEngine
         }
     }
 
-    public override String[] Save2(OutputContext outputContext)
+    public override String[] Save(OutputContext outputContext)
     {
-        // Save2 depends on Load having run first, because it uses the image and the input context
+        // Save depends on Load having run first, because it uses the image and the input context
         // that Load stored.
         _conversionContext.OutputContext = outputContext;
 
@@ -157,7 +157,7 @@ internal class ImageConverter : ConversionEngine
             {
                 case DocumentFormat.Dcm:
                     var dicomImage = (DicomImage)_image;
-                    // Select is lazy, so each page is rendered only when ConvertBitmaps enumerates
+                    // Select is lazy, so each page is rendered only when SaveBitmaps enumerates
                     // it, and again on each further enumeration.
                     var dicomImages = dicomImage.DicomPages.Select(dicomPage =>
                     {
@@ -173,9 +173,9 @@ internal class ImageConverter : ConversionEngine
                             return (Bitmap)GdiBridge.ToGdiImage(bmpImage);
                         }
                     });
-                    return SaveOutput(_conversionContext,
-                        fileName => PortableEngine.ConvertBitmaps(dicomImages, fileName, _conversionContext.InputContext.Format),
-                        stream => PortableEngine.ConvertBitmaps(dicomImages, stream, _conversionContext.InputContext.Format));
+                    return SaveToContext(_conversionContext,
+                        fileName => PortableDocumentEngine.SaveBitmaps(dicomImages, fileName, _conversionContext.InputContext.Format),
+                        stream => PortableDocumentEngine.SaveBitmaps(dicomImages, stream, _conversionContext.InputContext.Format));
                 case DocumentFormat.Tif:
                     var tiffImage = (TiffImage)_image;
                     var tiffImages = tiffImage.Frames.Select(tiffFrame =>
@@ -189,16 +189,16 @@ internal class ImageConverter : ConversionEngine
                             return (Bitmap)GdiBridge.ToGdiImage(bmpImage);
                         }
                     });
-                    return SaveOutput(_conversionContext,
-                        fileName => PortableEngine.ConvertBitmaps(tiffImages, fileName, _conversionContext.InputContext.Format),
-                        stream => PortableEngine.ConvertBitmaps(tiffImages, stream, _conversionContext.InputContext.Format));
+                    return SaveToContext(_conversionContext,
+                        fileName => PortableDocumentEngine.SaveBitmaps(tiffImages, fileName, _conversionContext.InputContext.Format),
+                        stream => PortableDocumentEngine.SaveBitmaps(tiffImages, stream, _conversionContext.InputContext.Format));
                 case DocumentFormat.Psd:
                 case DocumentFormat.WebP:
                     // PSD and WebP become a single GDI bitmap, so the PDF gets one page.
                     var image = (Bitmap)GdiBridge.ToGdiImage(_image);
-                    return SaveOutput(_conversionContext,
-                        fileName => PortableEngine.ConvertBitmaps(new[] { image }, fileName, _conversionContext.InputContext.Format),
-                        stream => PortableEngine.ConvertBitmaps(new[] { image }, stream, _conversionContext.InputContext.Format));
+                    return SaveToContext(_conversionContext,
+                        fileName => PortableDocumentEngine.SaveBitmaps(new[] { image }, fileName, _conversionContext.InputContext.Format),
+                        stream => PortableDocumentEngine.SaveBitmaps(new[] { image }, stream, _conversionContext.InputContext.Format));
             }
         }
 
@@ -262,7 +262,7 @@ internal class ImageConverter : ConversionEngine
 
         // Single-page sources, and multi-page sources saved to a multi-page format, are written in
         // one call, so a multi-page target keeps every page in a single output.
-        return SaveOutput(_conversionContext, fileName => _image.Save(fileName, imageOptions), stream => _image.Save(stream, imageOptions));
+        return SaveToContext(_conversionContext, fileName => _image.Save(fileName, imageOptions), stream => _image.Save(stream, imageOptions));
     }
 
     public override void Dispose()
@@ -291,7 +291,7 @@ internal class ImageConverter : ConversionEngine
             case DocumentFormat.Tif:
                 // TIFF output is built with the multi-page setting, so a multi-page source can be
                 // written to a single TIFF.
-                options = new TiffSaveOptions(TiffCompression.MultiPage);
+                options = new ImagingEngine.ImageOptions.TiffSaveOptions(TiffCompression.MultiPage);
                 break;
 
             case DocumentFormat.Svg:

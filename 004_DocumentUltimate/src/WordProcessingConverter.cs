@@ -122,7 +122,7 @@ internal class WordProcessingConverter : EngineProviderBase
                 {
                     // Only shapes wider than the printable width are narrowed; narrower ones keep
                     // their size.
-                    var shape = (TableCell)shapeNode;
+                    var shape = (Shape)shapeNode;
                     if (shape.Width > maxWidth)
                         shape.Width = maxWidth;
                 }

@@ -10,5 +10,7 @@ namespace GleamTech.Resources
         internal static string Arguments_ParameterEmptyString => "Value cannot be an empty string.";
 
         internal static string Arguments_ParameterEmptyArray => "Value cannot be an empty array.";
+
+        internal static string FileSystemException_Security => "The operation is not allowed by the security policy.";
     }
 }

@@ -10,6 +10,11 @@ namespace GleamTech.DocumentUltimate
     public enum DocumentFormat
     {
         // ReSharper disable UnusedMember.Global
+        /// <summary>
+        /// No format: the format is detected from the file name.
+        /// </summary>
+        Unknown = 0,
+
         [Description("Adobe Portable Document Format (PDF)")]
         [FormatGroup(DocumentFormatGroup.Portable)]
         Pdf = 1,

@@ -244,6 +244,9 @@ namespace GleamTech.DocumentUltimate
 			
 			foreach (var format in Enum<DocumentFormat>.GetValues())
 			{
+				if (format == DocumentFormat.Unknown)
+					continue;
+
 				var info = new DocumentFormatInfo(format);
 				
 				_byValue.Add(format, info);

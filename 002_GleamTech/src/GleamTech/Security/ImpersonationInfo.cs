@@ -1,0 +1,48 @@
+using System;
+using System.Security.Claims;
+using System.Security.Principal;
+using System.Web;
+
+namespace GleamTech.Security
+{
+    /// <summary>
+    /// Whom to impersonate: the user authenticated by the web server (or the UPN in their claims),
+    /// or an account logged on with a credential.
+    /// </summary>
+    public class ImpersonationInfo
+    {
+        public ImpersonationInfo(AuthenticatedUser authenticatedUser)
+        {
+            AuthenticatedUser = authenticatedUser;
+        }
+
+        public ImpersonationInfo(LogonCredential logonCredential, LogonType logonType)
+        {
+            LogonCredential = logonCredential;
+            LogonType = logonType;
+        }
+
+        public AuthenticatedUser? AuthenticatedUser { get; }
+
+        public LogonCredential LogonCredential { get; }
+
+        public LogonType LogonType { get; }
+
+        public ImpersonationContext Impersonate()
+        {
+            if (AuthenticatedUser == null)
+                return new ImpersonationContext(LogonCredential.Logon(LogonType));
+
+            var user = HttpContext.Current?.User ?? throw new InvalidOperationException("There is no authenticated user to impersonate.");
+
+            if (AuthenticatedUser == Security.AuthenticatedUser.WebServer)
+            {
+                var windowsIdentity = user.Identity as WindowsIdentity ?? throw new InvalidOperationException("The authenticated user is not a Windows user.");
+                return new ImpersonationContext(windowsIdentity.AccessToken);
+            }
+
+            var upn = (user as ClaimsPrincipal)?.FindFirst(ClaimTypes.Upn)?.Value ?? throw new InvalidOperationException("The authenticated user has no UPN claim.");
+            return new ImpersonationContext(new WindowsIdentity(upn).AccessToken);
+        }
+    }
+}
