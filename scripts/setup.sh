@@ -4,5 +4,6 @@ set -euo pipefail
 export DEBIAN_FRONTEND=noninteractive
 SUDO=""; [ "$(id -u)" -ne 0 ] && SUDO="sudo"
 $SUDO apt-get update -qq
-$SUDO apt-get install -y -qq mono-complete mono-fastcgi-server4 nginx >/dev/null
+# libgdiplus (System.Drawing under Mono) and fonts-dejavu-core draw the pages of the document engine stand-ins
+$SUDO apt-get install -y -qq mono-complete mono-fastcgi-server4 nginx libgdiplus fonts-dejavu-core >/dev/null
 command -v dotnet >/dev/null || { echo "setup.sh: the dotnet SDK is needed on PATH" >&2; exit 1; }

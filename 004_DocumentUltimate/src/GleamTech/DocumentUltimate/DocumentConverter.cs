@@ -148,7 +148,8 @@ namespace GleamTech.DocumentUltimate
             // appended, in the input's folder.
             var outputFile = inputContext.File.Clone();
             var inputPath = new PhysicalPath(inputContext.File.File);
-            outputFile.File = (string)inputPath.Parent().Append(inputPath.FileName + "." + outputFormatInfo.DefaultExtension);
+            var outputFileName = inputPath.FileName + "." + outputFormatInfo.DefaultExtension;
+            outputFile.File = inputPath.Parent().ToString().Length == 0 ? outputFileName : (string)inputPath.Parent().Append(outputFileName);
 
             var outputContext = new OutputContext(outputFile, outputOptions);
 
