@@ -88,12 +88,20 @@ namespace Tests.DocumentUltimate
         [Fact]
         public void Eml_ToPdf_ByEmail_WithHeaderAndBody()
         {
-            var eml = Write("mail.eml", "From: Ann <ann@example.org>\r\nTo: Bob <bob@example.org>\r\nSubject: Quarterly figures\r\nDate: Mon, 1 Jun 2026 10:00:00 +0000\r\n\r\nThe figures are attached.\r\n");
+            var eml = Write("mail.eml", "From: Ann <ann@example.org>\r\nTo: Bob <bob@example.org>\r\nSubject: Quarterly figures\r\nDate: Mon, 1 Jun 2026 10:00:00 +0000\r\n"
+                + "MIME-Version: 1.0\r\nContent-Type: multipart/mixed; boundary=b\r\n\r\n--b\r\nContent-Type: text/plain\r\n\r\nThe figures are attached.\r\n"
+                + "--b\r\nContent-Type: text/csv\r\nContent-Disposition: attachment; filename=figures.csv\r\n\r\nq1,100\r\n--b--\r\n");
 
-            var text = PdfText(Convert(eml, DocumentFormat.Pdf, DocumentEngine.Email));
+            var pdf = Convert(eml, DocumentFormat.Pdf, DocumentEngine.Email);
 
-            Assert.Contains("Quarterly figures", text);
-            Assert.Contains("The figures are attached.", text);
+            Assert.Contains("Quarterly figures", PdfText(pdf));
+            Assert.Contains("The figures are attached.", PdfText(pdf));
+            // The attachment makes the Portable engine's second pass embed it (a PDF portfolio).
+            using (var document = PdfPigDocument.Open(pdf))
+            {
+                Assert.True(document.Advanced.TryGetEmbeddedFiles(out var files));
+                Assert.Equal("figures.csv", files.Single().Name);
+            }
         }
 
         [Fact]

@@ -133,6 +133,7 @@ public static class PdfConverter
 
     private static void Append(PdfDocument document, byte[] data, string format)
     {
+        document.Changed();
         Fonts.EnsureRegistered();
         foreach (var page in Reader.Read(new MemoryStream(data), format))
             Writer.DrawOnPdfPage(document.Document.AddPage(), page, true);

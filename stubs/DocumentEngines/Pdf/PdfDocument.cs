@@ -16,6 +16,7 @@ public class PdfDocument : IDisposable
     private Exception _openError;
     private PS.PdfDocument _document;
     private string _password;
+    private List<StandIns.Page> _pages;
 
     public PdfDocument()
     {
@@ -57,6 +58,7 @@ public class PdfDocument : IDisposable
         {
             _document = PdfReader.Open(new MemoryStream(_sourceData), password, PS.IO.PdfDocumentOpenMode.Modify);
             _password = password;
+            Changed();
             SecurityHandler = new PdfSecurityHandler { UserPassword = password };
             return true;
         }
@@ -68,6 +70,7 @@ public class PdfDocument : IDisposable
 
     public void RemoveSecurity()
     {
+        Changed();
         SecurityHandler = null;
         if (Document.SecuritySettings.IsEncrypted || _password != null)
             Document.SecurityHandler.SetEncryptionToNoneAndResetPasswords();
@@ -79,7 +82,11 @@ public class PdfDocument : IDisposable
 
     public string GetFileName() => _fileName;
 
-    public PdfObject GetRoot() => new PdfObject(this, Document.Internals.Catalog);
+    public PdfObject GetRoot()
+    {
+        Changed();
+        return new PdfObject(this, Document.Internals.Catalog);
+    }
 
     public PdfObject CreateIndirectDict()
     {
@@ -103,7 +110,7 @@ public class PdfDocument : IDisposable
     /// </summary>
     public PdfPage GetPage(int pageNumber)
     {
-        return pageNumber >= 1 && pageNumber <= Document.PageCount ? new PdfPage(this, Document.Pages[pageNumber - 1]) : null;
+        return pageNumber >= 1 && pageNumber <= Document.PageCount ? new PdfPage(this, pageNumber) : null;
     }
 
     public PdfPageIterator GetPageIterator() => new PdfPageIterator(this, 1);
@@ -112,6 +119,7 @@ public class PdfDocument : IDisposable
 
     public void PageRemove(PdfPageIterator iterator)
     {
+        Changed();
         Document.Pages.RemoveAt(iterator.Index - 1);
     }
 
@@ -128,7 +136,9 @@ public class PdfDocument : IDisposable
 
     public PdfPage PageCreate()
     {
-        return new PdfPage(this, Document.AddPage());
+        Changed();
+        Document.AddPage();
+        return new PdfPage(this, Document.PageCount);
     }
 
     /// <summary>
@@ -136,16 +146,19 @@ public class PdfDocument : IDisposable
     /// </summary>
     public void PagePushBack(PdfPage page)
     {
-        if (page.Page.Owner == Document)
+        Changed();
+        if (page.Owner == this && !page.IsImported)
         {
-            var index = Array.IndexOf(Document.Pages.Cast<PS.PdfPage>().ToArray(), page.Page);
-            if (index == Document.PageCount - 1)
+            if (page.Number == Document.PageCount)
                 return;
-            if (index >= 0)
-                Document.Pages.RemoveAt(index);
+            var pdfPage = page.Page;
+            Document.Pages.RemoveAt(page.Number - 1);
+            Document.AddPage(pdfPage);
         }
+        else
+            Document.AddPage(page.Page);
 
-        page.Attach(this, Document.AddPage(page.Page));
+        page.Attach(this, Document.PageCount);
     }
 
     public void Save(Stream stream, PdfObjectBase.PdfSaveFlags flags)
@@ -164,19 +177,33 @@ public class PdfDocument : IDisposable
     /// </summary>
     internal List<StandIns.Page> ReadPages()
     {
+        if (_pages != null)
+            return _pages;
+
         var data = new MemoryStream();
         var copy = PdfReader.Open(Bytes(), _password, PS.IO.PdfDocumentOpenMode.Modify);
         if (_password != null)
             copy.SecurityHandler.SetEncryptionToNoneAndResetPasswords();
         copy.Save(data, false);
         data.Position = 0;
-        return StandIns.Reader.Read(data, "pdf");
+        return _pages = StandIns.Reader.Read(data, "pdf");
     }
 
+    /// <summary>
+    /// Drops what was read from the document before a change.
+    /// </summary>
+    internal void Changed() => _pages = null;
+
+    /// <summary>
+    /// The document as it is now. PDFsharp saves a document only once, so it is opened again from
+    /// what was saved.
+    /// </summary>
     internal MemoryStream Bytes()
     {
         var data = new MemoryStream();
         Document.Save(data, false);
+        _sourceData = data.ToArray();
+        _document = PdfReader.Open(new MemoryStream(_sourceData), _password, PS.IO.PdfDocumentOpenMode.Modify);
         data.Position = 0;
         return data;
     }
@@ -207,21 +234,38 @@ public class PdfPageIterator
     public void Next() => Index++;
 }
 
+/// <summary>
+/// A page of a document by its number, or a page taken from another document for PagePushBack.
+/// </summary>
 public class PdfPage
 {
-    internal PdfPage(PdfDocument owner, PS.PdfPage page)
+    private PS.PdfPage _imported;
+
+    internal PdfPage(PdfDocument owner, int number)
     {
         Owner = owner;
-        Page = page;
+        Number = number;
+    }
+
+    private PdfPage(PdfDocument owner, PS.PdfPage imported)
+    {
+        Owner = owner;
+        _imported = imported;
     }
 
     internal PdfDocument Owner { get; private set; }
 
-    internal PS.PdfPage Page { get; private set; }
+    internal int Number { get; private set; }
 
-    internal int Number => Array.IndexOf(Owner.Document.Pages.Cast<PS.PdfPage>().ToArray(), Page) + 1;
+    internal bool IsImported => _imported != null;
 
-    public PdfObject GetSDFObj() => new PdfObject(Owner, Page);
+    internal PS.PdfPage Page => _imported ?? Owner.Document.Pages[Number - 1];
+
+    public PdfObject GetSDFObj()
+    {
+        Owner.Changed();
+        return new PdfObject(Owner, Page);
+    }
 
     public int GetNumAnnots() => (Page.Elements.GetArray("/Annots")?.Elements.Count).GetValueOrDefault();
 
@@ -231,9 +275,17 @@ public class PdfPage
         return new PdfAnnotation(new PdfObject(Owner, annotation));
     }
 
-    public void SetCropBox(PdfRect rect) => Page.CropBox = rect.ToRectangle();
+    public void SetCropBox(PdfRect rect)
+    {
+        Owner.Changed();
+        Page.CropBox = rect.ToRectangle();
+    }
 
-    public void SetMediaBox(PdfRect rect) => Page.MediaBox = rect.ToRectangle();
+    public void SetMediaBox(PdfRect rect)
+    {
+        Owner.Changed();
+        Page.MediaBox = rect.ToRectangle();
+    }
 
     /// <summary>
     /// PDFsharp copies pages only from documents opened for import, so the page is taken from an
@@ -245,10 +297,11 @@ public class PdfPage
         return new PdfPage(Owner, importSource.Pages[Number - 1]);
     }
 
-    internal void Attach(PdfDocument owner, PS.PdfPage page)
+    internal void Attach(PdfDocument owner, int number)
     {
         Owner = owner;
-        Page = page;
+        Number = number;
+        _imported = null;
     }
 }
 

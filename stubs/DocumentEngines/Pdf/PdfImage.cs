@@ -112,6 +112,7 @@ public class PdfContentWriter : IDisposable
 
     public void WritePlacedElement(PdfElement element)
     {
+        _page.Owner.Changed();
         if (_graphics == null)
             _graphics = XGraphics.FromPdfPage(_page.Page, XGraphicsPdfPageOptions.Append);
 

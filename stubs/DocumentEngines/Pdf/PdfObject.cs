@@ -147,6 +147,7 @@ public class PdfNameTree
 
     public static PdfNameTree Create(PdfDocument document, string name)
     {
+        document.Changed();
         var catalog = document.Document.Internals.Catalog;
         var names = Resolve(catalog.Elements["/Names"]) as PS.PdfDictionary;
         if (names == null)

@@ -112,6 +112,7 @@ public class PdfWatermark : IDisposable
 
     private void Stamp(PdfDocument document, PdfPageSet pages, Action<XGraphics, XRect> draw)
     {
+        document.Changed();
         foreach (var pageNumber in pages.Pages.Where(n => n >= 1 && n <= document.GetPageCount()))
         {
             var page = document.Document.Pages[pageNumber - 1];

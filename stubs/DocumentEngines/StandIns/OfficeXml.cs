@@ -7,6 +7,9 @@ using System.IO.Compression;
 using System.Linq;
 using System.Security;
 using System.Text;
+using SharpCompress.Common;
+using SharpCompress.Writers;
+using SharpCompress.Writers.Zip;
 
 namespace StandIns
 {
@@ -87,11 +90,8 @@ namespace StandIns
                 body = string.Concat(pages.Select((p, i) => "<draw:page draw:name=\"page" + (i + 1) + "\"><draw:frame svg:x=\"1cm\" svg:y=\"1cm\" svg:width=\"25cm\" svg:height=\"17cm\"><draw:text-box>" + Paragraphs(p.Lines) + "</draw:text-box></draw:frame></draw:page>"));
 
             var mimeType = "application/vnd.oasis.opendocument." + kind + template;
-            using (var zip = new ZipArchive(output, ZipArchiveMode.Create, true))
+            using (var zip = CreateWithMimeType(output, mimeType))
             {
-                // The mimetype entry comes first and uncompressed.
-                using (var writer = new StreamWriter(zip.CreateEntry("mimetype", CompressionLevel.NoCompression).Open(), new UTF8Encoding(false)))
-                    writer.Write(mimeType);
                 Add(zip, "META-INF/manifest.xml", Xml + "<manifest:manifest xmlns:manifest=\"urn:oasis:names:tc:opendocument:xmlns:manifest:1.0\" manifest:version=\"1.2\"><manifest:file-entry manifest:full-path=\"/\" manifest:media-type=\"" + mimeType + "\"/><manifest:file-entry manifest:full-path=\"content.xml\" manifest:media-type=\"text/xml\"/></manifest:manifest>");
                 Add(zip, "content.xml", Xml + "<office:document-content xmlns:office=\"urn:oasis:names:tc:opendocument:xmlns:office:1.0\" xmlns:text=\"urn:oasis:names:tc:opendocument:xmlns:text:1.0\" xmlns:table=\"urn:oasis:names:tc:opendocument:xmlns:table:1.0\" xmlns:draw=\"urn:oasis:names:tc:opendocument:xmlns:drawing:1.0\" xmlns:svg=\"urn:oasis:names:tc:opendocument:xmlns:svg-compatible:1.0\" office:version=\"1.2\"><office:body><office:" + kind + ">" + body + "</office:" + kind + "></office:body></office:document-content>");
             }
@@ -126,10 +126,8 @@ namespace StandIns
         /// </summary>
         public static void WriteEpub(IList<Page> pages, Stream output)
         {
-            using (var zip = new ZipArchive(output, ZipArchiveMode.Create, true))
+            using (var zip = CreateWithMimeType(output, "application/epub+zip"))
             {
-                using (var writer = new StreamWriter(zip.CreateEntry("mimetype", CompressionLevel.NoCompression).Open(), new UTF8Encoding(false)))
-                    writer.Write("application/epub+zip");
                 Add(zip, "META-INF/container.xml", Xml + "<container version=\"1.0\" xmlns=\"urn:oasis:names:tc:opendocument:xmlns:container\"><rootfiles><rootfile full-path=\"content.opf\" media-type=\"application/oebps-package+xml\"/></rootfiles></container>");
                 var items = string.Concat(pages.Select((p, i) => "<item id=\"p" + (i + 1) + "\" href=\"page" + (i + 1) + ".xhtml\" media-type=\"application/xhtml+xml\"/>"));
                 var spine = string.Concat(pages.Select((p, i) => "<itemref idref=\"p" + (i + 1) + "\"/>"));
@@ -148,6 +146,22 @@ namespace StandIns
             for (index++; index > 0; index = (index - 1) / 26)
                 name = (char)('A' + (index - 1) % 26) + name;
             return name;
+        }
+
+        /// <summary>
+        /// A package whose first entry is its media type, stored uncompressed as OpenDocument and
+        /// EPUB require (SharpCompress writes stored entries; ZipArchive cannot).
+        /// </summary>
+        private static ZipWriter CreateWithMimeType(Stream output, string mimeType)
+        {
+            var zip = new ZipWriter(output, new ZipWriterOptions(CompressionType.Deflate) { LeaveStreamOpen = true });
+            zip.Write("mimetype", new MemoryStream(Encoding.ASCII.GetBytes(mimeType)), new ZipWriterEntryOptions { CompressionType = CompressionType.None });
+            return zip;
+        }
+
+        private static void Add(ZipWriter zip, string name, string content)
+        {
+            zip.Write(name, new MemoryStream(new UTF8Encoding(false).GetBytes(content)));
         }
 
         private static void Add(ZipArchive zip, string name, string content)
