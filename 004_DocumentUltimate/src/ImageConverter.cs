@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using GleamTech.DocumentUltimate;
 using GleamTech.IO;
+using GleamTech.Util;
 using ImagingEngine.FileFormats.Bmp;
 using ImagingEngine.FileFormats.Dicom;
 using ImagingEngine.FileFormats.Djvu;

@@ -1,6 +1,6 @@
 using System.IO;
 
-namespace GleamTech.IO
+namespace GleamTech.Util
 {
     /// <summary>
     /// Reads a stream from its current position to its end.
