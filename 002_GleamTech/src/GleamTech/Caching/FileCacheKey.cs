@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using Newtonsoft.Json;
 
 namespace GleamTech.Caching
 {
@@ -9,11 +10,13 @@ namespace GleamTech.Caching
     /// Names a cache file derived from a parent key: <c>base.extension</c>, where the base extends
     /// the parent's with a hash of the required variation keys (so each variation gets its own
     /// file). Expected variation keys are not part of the name: a cached file made for other
-    /// expected keys counts as missing and is replaced.
+    /// expected keys counts as missing and is replaced. The string form is the name, followed by
+    /// "|" and the hash of the expected keys when there are any.
     /// </summary>
+    [JsonConverter(typeof(FileCacheKeyConverter))]
     public class FileCacheKey
     {
-        protected FileCacheKey()
+        internal FileCacheKey()
         {
         }
 
@@ -39,20 +42,26 @@ namespace GleamTech.Caching
 
         public static FileCacheKey Parse(string value)
         {
-            if (string.IsNullOrWhiteSpace(value) || value.IndexOfAny(new[] { '/', '\\' }) > -1 || value.Contains(".."))
+            return Parse(value, new FileCacheKey());
+        }
+
+        internal static FileCacheKey Parse(string value, FileCacheKey key)
+        {
+            var parts = (value ?? string.Empty).Split('|');
+            var name = parts[0];
+            if (string.IsNullOrWhiteSpace(name) || parts.Length > 2 || name.IndexOfAny(new[] { '/', '\\' }) > -1 || name.Contains(".."))
                 throw new FormatException("The cache key is not valid.");
 
-            var dotIndex = value.LastIndexOf('.');
-            return new FileCacheKey
-            {
-                BaseName = dotIndex < 0 ? value : value.Substring(0, dotIndex),
-                Extension = dotIndex < 0 ? null : value.Substring(dotIndex + 1)
-            };
+            var dotIndex = name.LastIndexOf('.');
+            key.BaseName = dotIndex < 0 ? name : name.Substring(0, dotIndex);
+            key.Extension = dotIndex < 0 ? null : name.Substring(dotIndex + 1);
+            key.ExpectedHash = parts.Length == 2 ? parts[1] : null;
+            return key;
         }
 
         public override string ToString()
         {
-            return Value;
+            return ExpectedHash == null ? Value : Value + "|" + ExpectedHash;
         }
 
         protected static string Hash(params string[] values)

@@ -7,8 +7,13 @@ namespace GleamTech.Caching
     /// The root key of a source document, a hash of what identifies its content: the provider's file
     /// and name, or the name with its size and modification date.
     /// </summary>
+    [Newtonsoft.Json.JsonConverter(typeof(FileCacheKeyConverter))]
     public class FileCacheSourceKey : FileCacheKey
     {
+        internal FileCacheSourceKey()
+        {
+        }
+
         /// <summary>
         /// The state object is kept for the key's owner; it is not part of the key.
         /// </summary>
