@@ -1,5 +1,4 @@
 using System;
-using System.Web.Hosting;
 using GleamTech.IO;
 
 namespace GleamTech.AspNet
@@ -12,7 +11,9 @@ namespace GleamTech.AspNet
     {
         public static PhysicalPath ResolvePhysicalPath(ForwardSlashPath appRelativePath, PhysicalPath overrideBaseForNonRooted = null)
         {
-            var basePath = new PhysicalPath(HostingEnvironment.ApplicationPhysicalPath ?? AppDomain.CurrentDomain.BaseDirectory);
+            // ASP.NET keeps the application's folder in the domain data ".appPath"; reading it does not
+            // start System.Web's configuration system outside a web host.
+            var basePath = new PhysicalPath(AppDomain.CurrentDomain.GetData(".appPath") as string ?? AppDomain.CurrentDomain.BaseDirectory);
             return PathResolver.ResolvePath(basePath, appRelativePath, overrideBaseForNonRooted);
         }
     }
