@@ -130,7 +130,6 @@ namespace GleamTech.Web
 						return false;
 
 					targetStream.Write(buffer, 0, read);
-					System.Threading.Thread.Sleep(100);
 					byteCounter -= read;
 				}
 
@@ -278,8 +277,8 @@ namespace GleamTech.Web
 				var buffer = new byte[WriteBufferSize];
 				var clientConnected = false;
 
-				// Throttled streaming of large files can far exceed the default script timeout, so
-				// it is raised to one day.
+				// Streaming large files can far exceed the default script timeout, so it is raised
+				// to one day.
 				_context.Server.ScriptTimeout = 86400; //1 day in seconds (24 * 60 * 60)
 
 				for (var index = 0; index < _rangeFromArray.Length; index++)
@@ -314,9 +313,6 @@ namespace GleamTech.Web
 						}
 
 						_response.OutputStream.Write(buffer, 0, read);
-						// Each 80K chunk is followed by a 100 ms pause, which limits throughput to
-						// about 800 KB/s per response.
-						System.Threading.Thread.Sleep(100);
 						byteCounter -= read;
 					}
 

@@ -13,6 +13,8 @@ namespace GleamTech.Web
 {
     public sealed class UploadModule : IDisposable, IHttpModule
     {
+        private const string ValidFormContentType = "multipart/form-data";
+
         public static class ContextParameter
         {
             public const string IsActive = "GleamTech.Web.UploadModule.IsActive";

@@ -140,10 +140,10 @@ namespace GleamTech.Web.AjaxUpload
 
             // The file is added to the queue before the queue is completed, so the last file is
             // included when OnQueueCompleted runs.
-            UploadQueue.AddUploadedFile(UploadInfo);
+            UploadQueue.Add(UploadInfo);
 
             if (isLastInUploadQueue)
-                UploadQueue.OnQueueCompleted();
+                UploadQueue.Complete();
             
             uploadFileCompleted(UploadInfo, UploadQueue);
         }

@@ -90,12 +90,12 @@ namespace GleamTech.Web.UI
 			
 			// The upload hooks are attached once here, not per instance. Attaching them in the
 			// constructor would add the same handlers again for every control created.
-			UploadModule.UploadInitializing += FileManagerActionHandler.FileUltimateUploader_UploadInitializing;
-			UploadModule.UploadSaving += FileManagerActionHandler.FileUltimateUploader_UploadSaving;
-			UploadModule.UploadSaved += FileManagerActionHandler.FileUltimateUploader_UploadSaved;
-			UploadModule.UploadFailed += FileManagerActionHandler.FileUltimateUploader_UploadFailed;
+			UploadModule.UploadInitializing += FileManagerActionHandler.UploadHandler_Initializing;
+			UploadModule.UploadSaving += FileManagerActionHandler.OnUploadSaving;
+			UploadModule.UploadSaved += FileManagerActionHandler.OnUploadSaved;
+			UploadModule.UploadFailed += FileManagerActionHandler.OnUploadFailed;
 
-			ResourceStore = new ResourceStore(ResourceStoreKey, CallingType.Assembly, CallingType.Namespace, "Resources/");
+			ResourceStore = new ResourceStore(ResourceStoreKey, CallingType.Assembly, CallingType.Namespace);
 
 			//Initialize LanguageManager
 			InitializeLanguageManager();
@@ -718,9 +718,8 @@ namespace GleamTech.Web.UI
 
 			output.Write("<div class=\"g-fileUltimate-rootFolders\">");
 			
-			// Each root folder opens a div. Every div except the last is closed inside the loop,
-			// and the last is closed by the first "</div>" written after the loop. With no root
-			// folders, that tag closes the container instead.
+			// Each root folder's div is closed inside the loop; the two tags after the loop close
+			// the root folder list and the container.
 			for (var i = 0; i < RootFolders.Count; i++)
 			{
 				var rootFolderHasFolders = FolderInformation.ContainsSubfolders(RootFolders[i].PhysicalPath);
@@ -731,8 +730,7 @@ namespace GleamTech.Web.UI
 				// Permissions are written in decimal ("D"), so the client receives the numeric
 				// flag value.
 				output.Write(@"<div data-name=""{0}"" data-permissions=""{1}"" data-allowedFileTypes=""{2}""{3}>", HttpUtility.JavaScriptStringEncode(RootFolders[i].Name), RootFolders[i].Permissions.ToString("D"), HttpUtility.JavaScriptStringEncode(RootFolders[i].AllowedFileTypes), foldersNavigation ? "" : " data-foldersNavigation=\"false\"");
-				if (i < RootFolders.Count - 1)
-					output.Write("</div>");
+				output.Write("</div>");
 			}
 
 			output.Write("</div></div>");

@@ -24,11 +24,12 @@ namespace GleamTech.Web.UI
             }
             catch (ApplicationException ex)
             {
-                // Only this message code becomes a Forbidden response. Any other state error is
-                // rethrown before the context exists, so no Failed event is raised for it.
-                if (ex.Message == "3")
+                // Only an expired session (or unknown instance) becomes a Forbidden response. Any
+                // other state error is rethrown before the context exists, so no Failed event is
+                // raised for it.
+                if (ex.Message == FileManager.SessionExpiredOrInstanceNotFound)
                 {
-                    Forbidden();
+                    TransmitInvalidSecurityTokenResponse();
                     return;
                 }
 
@@ -38,18 +39,18 @@ namespace GleamTech.Web.UI
             // The context is built before the main try so the Failed event always carries the
             // request arguments, even if the root index is out of range.
             dynamic context = new ExpandoObject();
-            context.state = state;
-            context.instanceID = instanceID;
-            context.rootFolderIndex = rootFolderIndex;
-            context.path = path;
-            context.itemNames = itemNames;
-            context.zipFileName = zipFileName;
+            context.State = state;
+            context.InstanceID = instanceID;
+            context.RootFolderIndex = rootFolderIndex;
+            context.Path = path;
+            context.ItemNames = itemNames;
+            context.ZipFileName = zipFileName;
 
             try
             {
                 var root = state.RootFolders[rootFolderIndex];
 
-                context.rootFolder = root;
+                context.RootFolder = root;
 
                 // An unmatched path falls back to the root, so the permission checks below then
                 // apply to the root folder.
@@ -77,8 +78,8 @@ namespace GleamTech.Web.UI
                 // Only items that pass the Download check are written. The returned length is an
                 // estimate, not the exact archive size.
                 long estimatedZipFileLength = sourceOperation.CreateZipWriter(itemNames,
-                    item => item.CheckPermissions(FileManagerPermissions.Download),
-                    item => !item.CheckPermissions(FileManagerPermissions.Traverse),
+                    item => source.CheckPermissions(FileManagerPermissions.Download),
+                    item => !source.CheckPermissions(FileManagerPermissions.Traverse),
                     out writerAction);
 
 
@@ -98,7 +99,7 @@ namespace GleamTech.Web.UI
                     FileManagerEvent.Failed,
                     new FileManagerFailedEventArgs(ex, FileManagerFailedAction.Download,
                                 context));
-                SetException(ex);
+                TransmitExceptionResponse(ex);
             }
         }
     }

@@ -8,7 +8,7 @@ using System;
 
 namespace GleamTech.Web.UI
 {
-	public class FileManagerActionHandler : JsonMethodHandler, IReadOnlySessionState, IRequiresSessionState
+	public partial class FileManagerActionHandler : JsonMethodHandler, IReadOnlySessionState, IRequiresSessionState
 	{
 		public bool ValidateUpload(string instanceID, int rootFolderIndex, string path, string fileName, long? fileSize)
 		{
@@ -30,7 +30,7 @@ namespace GleamTech.Web.UI
 				context.RootFolder = rootFolder;
 
 				var folder = (rootFolder.FindSubfolder(path) ?? rootFolder);
-				var language = FileManager.GetLanguage(state.LanguageName);
+				var language = FileManager.LanguageManager.GetLanguage(state.LanguageName);
 
 				if (!folder.CheckPermissions(FileManagerPermissions.Upload))
 					throw new ApplicationException(language.GetString("FileManager_ValidateUpload_PermissionError"));
@@ -92,6 +92,7 @@ namespace GleamTech.Web.UI
 			// A null return tells the client that there is no progress to show, either because no
 			// upload has started or because it has finished.
 			if (uploadProgress == null || 
+				uploadProgress.UploadStatus == UploadStatus.Pending || 
 				uploadProgress.UploadStatus == UploadStatus.Ready || 
 				uploadProgress.UploadStatus == UploadStatus.Completed)
 			{

@@ -36,7 +36,7 @@ namespace GleamTech.Web.UI
         private void WriteOutOfMemoryExceptionHtml()
         {
             string html;
-            using (var stream = ResourceHandler.GetAssemblyResourceStream(FileManager.Location, "Html.OutOfMemoryException.html"))
+            using (var stream = ResourceHandler.GetAssemblyResourceStream(FileManager.ResourceStore, "Html.OutOfMemoryException.html"))
             using (var reader = new StreamReader(stream))
             {
                 html = reader.ReadToEnd();
@@ -62,7 +62,7 @@ namespace GleamTech.Web.UI
             }
 
             string html;
-            using (var stream = ResourceHandler.GetAssemblyResourceStream(FileManager.Location, "Html.CriticalException.html"))
+            using (var stream = ResourceHandler.GetAssemblyResourceStream(FileManager.ResourceStore, "Html.CriticalException.html"))
             using (var reader = new StreamReader(stream))
             {
                 html = reader.ReadToEnd();

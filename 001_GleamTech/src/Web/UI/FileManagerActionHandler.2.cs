@@ -23,17 +23,17 @@ namespace GleamTech.Web.UI
             // Collects the request arguments so the Failed event can report them; rootFolder is
             // added once it resolves, so a bad index reports without it.
             dynamic debugYummy = new System.Dynamic.ExpandoObject();
-            debugYummy.state = state;
-            debugYummy.instanceID = instanceID;
-            debugYummy.rootFolderIndex = rootFolderIndex;
-            debugYummy.path = path;
-            debugYummy.isRefresh = isRefresh;
+            debugYummy.State = state;
+            debugYummy.InstanceID = instanceID;
+            debugYummy.RootFolderIndex = rootFolderIndex;
+            debugYummy.Path = path;
+            debugYummy.IsRefresh = isRefresh;
 
 
             try
             {
                 var rootFolder = state.RootFolders[rootFolderIndex];
-                debugYummy.rootFolder = rootFolder;
+                debugYummy.RootFolder = rootFolder;
 
                 // A path with no configured subfolder entry falls back to the root folder's
                 // permissions and file filter.
@@ -78,8 +78,8 @@ namespace GleamTech.Web.UI
 
                         string permissions = null, allowedFileTypes = null;
                         // Builds the path the subfolder is configured under, e.g. path "a" and
-                        // name "b" give "a" + Separator + "b".
-                        var relativeFolderPath = path == string.Empty ? folderInfo.Name : path + FileManager.Separator + folderInfo.Name;
+                        // name "b" give "a/b".
+                        var relativeFolderPath = path == string.Empty ? folderInfo.Name : path + "/" + folderInfo.Name;
                         
                         // Configured subfolders send their own permissions and file types; others
                         // send null so the client uses the current folder's.
@@ -123,7 +123,7 @@ namespace GleamTech.Web.UI
 
                         result.Files.Add(new List<string>
                         {
-                            FileManager.GetFileTypeCssClass(fileInfo.Extension),
+                            FileManager.GetFileExtensionIcon(fileInfo.Extension),
                             fileInfo.Name,
                             fileInfo.Size.ToString(),
                             fileInfo.FormatType(language.GetString("File"), language.GetString("Files"), state.ShowSystemTypeDescriptions),

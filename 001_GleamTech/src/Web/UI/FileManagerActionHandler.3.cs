@@ -22,7 +22,7 @@ namespace GleamTech.Web.UI
                 // An unknown or empty path falls back to the root folder, so the permission check
                 // then applies to the root itself.
                 var targetFolder = rootFolder.FindSubfolder(path) ?? rootFolder;
-                var resx = FileManager.BuiltInLanguages.GetLanguage(state.LanguageName);
+                var resx = FileManager.LanguageManager.GetLanguage(state.LanguageName);
                 if (!targetFolder.CheckPermissions(FileManagerPermissions.Create))
                     throw new System.ApplicationException(resx.GetString("PermissionNotGrantedForOperation"));
 
@@ -63,19 +63,6 @@ namespace GleamTech.Web.UI
                 return false;
             return name.IndexOfAny(System.IO.Path.GetInvalidFileNameChars()) < 0
                 && name.IndexOf('/') < 0 && name.IndexOf('\\') < 0 && name.IndexOf(':') < 0;
-        }
-
-        private static bool HasParentSegment(string path)
-        {
-            if (string.IsNullOrEmpty(path))
-                return false;
-            // Both separators are split on, so "a\..\b" is caught as well as "a/../b".
-            foreach (var segment in path.Split('/', '\\'))
-            {
-                if (segment.Trim() == "..")
-                    return true;
-            }
-            return false;
         }
     }
 }

@@ -37,7 +37,7 @@ namespace GleamTech.Web.UI
                 // permissions and item checks apply.
                 var folder = rootFolder.FindSubfolder(path) ?? rootFolder;
 
-                Language language = FileManager.Language.GetLanguage(state.LanguageName);
+                Language language = FileManager.LanguageManager.GetLanguage(state.LanguageName);
                 if (!folder.CheckPermissions(FileManagerPermissions.Delete))
                     throw new ApplicationException(language.GetString("FileManager.Action.Delete.PermissionDenied"));
 

@@ -19,21 +19,21 @@ namespace GleamTech.Web.UI
             // when the root index is out of range.
             dynamic output = new ExpandoObject();
 
-            output.state = state;
-            output.instanceID = instanceID;
-            output.rootFolderIndex = rootFolderIndex;
-            output.path = path;
-            output.itemName = itemName;
-            output.itemNewName = itemNewName;
+            output.State = state;
+            output.InstanceID = instanceID;
+            output.RootFolderIndex = rootFolderIndex;
+            output.Path = path;
+            output.ItemName = itemName;
+            output.ItemNewName = itemNewName;
 
             try
             {
                 var rootFolder = state.RootFolders[rootFolderIndex];
-                output.rootFolder = rootFolder;
+                output.RootFolder = rootFolder;
                 // An unmatched path falls back to the root folder, so permissions and allowed
                 // types are then checked on the root.
                 var pathFolder = (rootFolder.FindSubfolder(path) ?? rootFolder);
-                var language = FileManager.s_globalizer.GetLanguage(state.LanguageName);
+                var language = FileManager.LanguageManager.GetLanguage(state.LanguageName);
 
                 if (!pathFolder.CheckPermissions(FileManagerPermissions.Rename))
                     throw new ApplicationException(language.GetString("AccessIsNotAllowed"));

@@ -40,7 +40,7 @@ namespace GleamTech.Web.UI
                 var targetRootFolder = state.RootFolders[targetRootFolderIndex];
                 info.TargetRootFolder = targetRootFolder;
                 var targetFolder = targetRootFolder.FindSubfolder(targetPath) ?? (FileManagerFolder)targetRootFolder;
-                var lang = FileManager.LanguageRepository.GetLanguage(state.LanguageName);
+                var lang = FileManager.LanguageManager.GetLanguage(state.LanguageName);
 
                 if (!sourceFolder.CheckPermissions(FileManagerPermissions.Cut))
                     throw new ApplicationException(lang.GetString("AccessDenied"));
@@ -61,8 +61,8 @@ namespace GleamTech.Web.UI
                 //Quota check
                 if (!targetFolder.QuotaUnlimited && !checkRecursiveMove)
                 {
-                    // Only the item lengths are summed, with each name taken as a file.
-                    long totalSize = itemNames.Sum(x => new FileInformation(fileOperation.MapPath(x)).Length);
+                    // The sizes of the items (files, or folders with all their content) are summed.
+                    long totalSize = itemNames.Sum(x => fileOperation.GetSize(x));
 
                     long usedSize = new FolderInformation(targetFolder.PhysicalPath).TotalSize;
 

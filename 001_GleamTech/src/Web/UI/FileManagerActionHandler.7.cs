@@ -32,7 +32,7 @@ namespace GleamTech.Web.UI
 				responseData.RootFolder = rootFolder;
 				FileManagerFolder folder = rootFolder.FindSubfolder(path) ?? rootFolder;
 				
-				Language language = FileManager.LanguageProvider.GetLanguage(state.LanguageName);
+				Language language = FileManager.LanguageManager.GetLanguage(state.LanguageName);
 
 				string folderPhysicalPath = rootFolder.MapPath(path);
 				// The zip name and every item name are confined to the target folder before any

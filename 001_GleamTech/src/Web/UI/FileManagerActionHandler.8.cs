@@ -32,7 +32,7 @@ namespace GleamTech.Web.UI
                 // An unknown subfolder path falls back to the root folder, so permission and quota
                 // checks then apply to the root.
                 var folder = rootFolder.FindSubfolder(path) ?? rootFolder;
-                var language = FileManager.Localization.GetLanguage(state.LanguageName);
+                var language = FileManager.LanguageManager.GetLanguage(state.LanguageName);
 
                 if (!folder.CheckPermissions(FileManagerPermissions.Extract))
                     throw new ApplicationException(language.GetString("UnauthorizedAction"));
@@ -66,10 +66,10 @@ namespace GleamTech.Web.UI
                 {
                     if (!folder.QuotaUnlimited)
                     {
-                        string itemPath = PathUtils.Combine(fileOperation.BasePath, move.Item1.Name);
+                        string itemPath = FolderInformation.CombinePath(fileOperation.BasePath, move.Item1.Name);
 
                         long size = item as FileInformation != null ? ((FileInformation)item).Size : new FolderInformation(itemPath).TotalSize;
-                        string newFolderPath = PathUtils.Combine(folder.PhysicalPath, move.Item1.Name);
+                        string newFolderPath = FolderInformation.CombinePath(folder.PhysicalPath, move.Item1.Name);
 
                         string validateResult = folder.ValidateFilteringRules(itemPath, newFolderPath, item as FolderInformation != null, size);
 

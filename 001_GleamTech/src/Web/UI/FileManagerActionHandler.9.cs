@@ -4,8 +4,6 @@ using System.Web;
 using System.Web.SessionState;
 
 using GleamTech.AspNet;
-using GleamTech.ExceptionUtil;
-using GleamTech.FileSystem;
 using GleamTech.IO;
 using GleamTech.Util;
 
@@ -22,9 +20,9 @@ namespace GleamTech.Web.UI
 			}
 			catch (ApplicationException ex)
 			{
-				// Only an invalid security token gets its own response; any other state error is
-				// rethrown.
-				if (ex.Message == "InvalidSecurityToken")
+				// Only an expired session (or unknown instance) gets its own response; any other state
+				// error is rethrown.
+				if (ex.Message == FileManager.SessionExpiredOrInstanceNotFound)
 				{
 					TransmitInvalidSecurityTokenResponse();
 					return;
@@ -36,12 +34,12 @@ namespace GleamTech.Web.UI
 			// The request values are gathered up front so the Failed event can report them even
 			// when validation throws.
 			dynamic request = new System.Dynamic.ExpandoObject();
-			request.state = state;
-			request.instanceID = instanceID;
-			request.rootFolderIndex = rootFolderIndex;
-			request.path = path;
-			request.fileName = fileName;
-			request.openInBrowser = openInBrowser;
+			request.State = state;
+			request.InstanceID = instanceID;
+			request.RootFolderIndex = rootFolderIndex;
+			request.Path = path;
+			request.FileName = fileName;
+			request.OpenInBrowser = openInBrowser;
 			
 			try
 			{
@@ -54,7 +52,7 @@ namespace GleamTech.Web.UI
 					throw new ArgumentException("Invalid file name.", "fileName");
 				
 				FileManagerRootFolder rootFolder = state.RootFolders[rootFolderIndex];
-				request.rootFolder = rootFolder;
+				request.RootFolder = rootFolder;
 				
 				// An unknown subfolder falls back to the root folder, so its permissions and
 				// allowed file types apply.
@@ -62,7 +60,7 @@ namespace GleamTech.Web.UI
 				if (folder == null)
 					folder = rootFolder;
 				
-				var language = FileManager.Languages.GetLanguage(state.LanguageName);
+				var language = FileManager.LanguageManager.GetLanguage(state.LanguageName);
 				if (!folder.CheckPermissions(FileManagerPermissions.Download))
 					throw new ApplicationException(language.GetString("YouDoNotHavePermissionToDownload"));
 				

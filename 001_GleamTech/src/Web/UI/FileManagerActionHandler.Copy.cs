@@ -17,27 +17,27 @@ namespace GleamTech.Web.UI
 
             // Request details passed along with a failure event
             dynamic debugObj = new ExpandoObject();
-            debugObj.state = state;
-            debugObj.instanceID = instanceID;
-            debugObj.rootFolderIndex = rootFolderIndex;
-            debugObj.path = path;
-            debugObj.targetRootFolderIndex = targetRootFolderIndex;
-            debugObj.targetPath = targetPath;
-            debugObj.itemNames = itemNames;
+            debugObj.State = state;
+            debugObj.InstanceID = instanceID;
+            debugObj.RootFolderIndex = rootFolderIndex;
+            debugObj.Path = path;
+            debugObj.TargetRootFolderIndex = targetRootFolderIndex;
+            debugObj.TargetPath = targetPath;
+            debugObj.ItemNames = itemNames;
 
             try
             {
                 var rootFolder = state.RootFolders[rootFolderIndex];
-                debugObj.rootFolder = rootFolder;
+                debugObj.RootFolder = rootFolder;
                 // An unknown subpath falls back to the root folder, so permission and quota checks
                 // then apply to the root rather than failing.
                 var folder = rootFolder.FindSubfolder(path) ?? rootFolder;
                 var targetRootFolder = state.RootFolders[targetRootFolderIndex];
-                debugObj.targetRootFolder = targetRootFolder;
+                debugObj.TargetRootFolder = targetRootFolder;
                 var targetFolder = targetRootFolder.FindSubfolder(targetPath) ?? targetRootFolder;
 
                 // Retrieve the language used for error messages
-                var language = FileManager.Configuration.GetLanguage(state.LanguageName);
+                var language = FileManager.LanguageManager.GetLanguage(state.LanguageName);
 
                 if (!folder.CheckPermissions(FileManagerPermissions.Copy))
                     throw new ApplicationException(language.GetString("Error.AccessDenied"));
@@ -56,7 +56,7 @@ namespace GleamTech.Web.UI
                 if (!targetFolder.QuotaUnlimited)
                 {
                     // Sums the sizes of the requested items as read from the source folder.
-                    var sizeToCopy = itemNames.Sum(itemName => fileOperation.GetInformation(itemName).Size);
+                    var sizeToCopy = itemNames.Sum(itemName => fileOperation.GetSize(itemName));
                     var folderInformation = new FolderInformation(targetFolder.PhysicalPath);
                     var currentSize = folderInformation.TotalSize;
 

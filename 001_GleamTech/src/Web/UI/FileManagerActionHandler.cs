@@ -1,6 +1,6 @@
 namespace GleamTech.Web.UI
 {
-    public class FileManagerActionHandler : JsonMethodHandler, System.Web.SessionState.IReadOnlySessionState, System.Web.SessionState.IRequiresSessionState
+    public partial class FileManagerActionHandler : JsonMethodHandler, System.Web.SessionState.IReadOnlySessionState, System.Web.SessionState.IRequiresSessionState
     {
         public FileManagerActionResult TraverseFolder(string instanceID, int rootFolderIndex, string path, bool isRefresh)
         {
@@ -10,7 +10,7 @@ namespace GleamTech.Web.UI
             // report them even when the root-folder lookup itself throws.
             dynamic additional = new System.Dynamic.ExpandoObject();
             additional.State = state;
-            additional.InstanceId = instanceID;
+            additional.InstanceID = instanceID;
             additional.RootFolderIndex = rootFolderIndex;
             additional.Path = path;
             additional.IsRefresh = isRefresh;

@@ -5,9 +5,6 @@ using System.Text;
 using System.Web;
 using System.Web.Security;
 using System.Web.SessionState;
-using GleamTech.ExceptionServices;
-using GleamTech.FileSystem;
-using GleamTech.Serialization;
 using GleamTech.Util;
 using GleamTech.Web;
 
@@ -25,8 +22,8 @@ namespace GleamTech.Web.UI
 
             dynamic uploadState = e.Context.Items[ItemKey];
 
-            FileManager.RaiseEvent(uploadState.FileManager, FileManagerEvent.Uploaded,
-                new FileManagerUploadedEventArgs(uploadState.RootFolder, uploadState.Path, uploadState.FileNames, uploadState.UploadMethod));
+            FileManager.RaiseEvent(uploadState.InstanceID, FileManagerEvent.Uploaded,
+                new FileManagerUploadedEventArgs(uploadState.RootFolder, uploadState.Path, e.UploadInfo, e.UploadQueue));
         }
 
         internal static void OnUploadFailed(object sender, UploadFailedEventArgs e)
@@ -42,7 +39,7 @@ namespace GleamTech.Web.UI
 
             var jsonErrorText = Encoding.UTF8.GetString(streamOut.ToArray());
 
-            WriteFileResult(e.Context, UploadFailedResponsePrefix + jsonErrorText, false);
+            WriteFramedJson(e.Context, UploadFailedResponsePrefix + jsonErrorText, false);
 
             dynamic uploadState = e.Context.Items[ItemKey];
 
@@ -63,7 +60,7 @@ namespace GleamTech.Web.UI
                     File.Delete(filePath);
             }
 
-            FileManager.RaiseEvent(uploadState.FileManager, FileManagerEvent.Failed,
+            FileManager.RaiseEvent(uploadState.InstanceID, FileManagerEvent.Failed,
                 new FileManagerFailedEventArgs(e.Exception, FileManagerFailedAction.Upload, uploadState));
         }
 

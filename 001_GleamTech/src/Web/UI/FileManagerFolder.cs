@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using System.Web;
 using GleamTech.IO;
@@ -213,7 +215,38 @@ namespace GleamTech.Web.UI
 
         public string MapPath(string relativePath)
         {
+            // A segment made only of dots (such as "..") would climb out of this folder.
+            if (relativePath.Split('/', '\\').Any(segment => segment.Trim().Length > 1 && segment.Trim().Trim('.').Length == 0))
+                throw new ArgumentException("Invalid path.", "relativePath");
+
             return FolderInformation.CombinePath(PhysicalPath, relativePath);
+        }
+
+        /// <summary>
+        /// Whether this folder's rules let an item of it (given by its physical path) be acted on: a
+        /// file must be of an allowed type.
+        /// </summary>
+        public bool CheckItem(string itemPath)
+        {
+            return Directory.Exists(itemPath) || IsFileAllowed(System.IO.Path.GetFileName(itemPath));
+        }
+
+        /// <summary>
+        /// Checks an item that has been put at itemPath, to be kept as newPath, against this folder's
+        /// rules: a file must be of an allowed type, and the folder must stay within its quota.
+        /// Returns the reason for refusing the item, or null.
+        /// </summary>
+        public string ValidateFilteringRules(string itemPath, string newPath, bool isFolder, long size)
+        {
+            var itemName = System.IO.Path.GetFileName(newPath);
+
+            if (!isFolder && !IsFileAllowed(itemName))
+                return string.Format(Res.GetFileManager("Error_FileTypeNotAllowed"), itemName, AllowedFileTypes);
+
+            if (!QuotaUnlimited && new FolderInformation(PhysicalPath).TotalSize > QuotaSizeInBytes)
+                return string.Format(Res.GetFileManager("Error_QuotaExceeded"), itemName, FileInformation.FormatSize(size), FileInformation.FormatSize(QuotaSizeInBytes));
+
+            return null;
         }
 
         public bool IsFileAllowed(string fileName)

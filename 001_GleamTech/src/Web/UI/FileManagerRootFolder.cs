@@ -94,5 +94,18 @@ namespace GleamTech.Web.UI
         {
             return subfolders.ContainsKey(relativeName);
         }
+
+        /// <summary>
+        /// Whether the folder holding the file (the closest configured subfolder, or this root)
+        /// grants the permissions and allows the file's type.
+        /// </summary>
+        public bool IsAllowed(FileInformation file, FileManagerPermissions permissions)
+        {
+            var rootPath = System.IO.Path.GetFullPath(PhysicalPath).TrimEnd('/', '\\');
+            var relativeName = System.IO.Path.GetFullPath(file.ParentPath).Substring(rootPath.Length).Trim('/', '\\').Replace('\\', '/');
+            var folder = FindSubfolder(relativeName) ?? this;
+
+            return folder.CheckPermissions(permissions) && folder.IsFileAllowed(file.Name);
+        }
     }
 }
