@@ -20,7 +20,8 @@ namespace GleamTech.Web.AjaxUpload
         /// After the upload module has read the body from the worker request, Request.InputStream and
         /// Request.Form would find nothing; this gives them the remaining form instead. Mono's
         /// HttpRequest keeps its input in the fields set here (the module demands MemberAccess
-        /// reflection for this); where they are missing, the request is left as it is.
+        /// reflection for this; Mono reads the form from the stream's buffer, so it is visible); where
+        /// they are missing, the request is left as it is.
         /// </summary>
         public static void SubmitSaveUploadData(HttpApplication application, HttpWorkerRequest workerRequest, byte[] requestBuffer)
         {
@@ -30,7 +31,7 @@ namespace GleamTech.Web.AjaxUpload
             if (inputStreamField == null || contentLengthField == null)
                 return;
 
-            inputStreamField.SetValue(request, new MemoryStream(requestBuffer));
+            inputStreamField.SetValue(request, new MemoryStream(requestBuffer, 0, requestBuffer.Length, false, true));
             contentLengthField.SetValue(request, requestBuffer.Length);
         }
     }
