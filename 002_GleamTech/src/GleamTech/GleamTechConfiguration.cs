@@ -1,5 +1,6 @@
 using System;
 using GleamTech.IO;
+using GleamTech.Reflection;
 
 namespace GleamTech
 {
@@ -11,6 +12,8 @@ namespace GleamTech
         private TemporaryFolder _temporaryFolder = TemporaryFolder.GetSystemTemporaryFolder();
 
         public static GleamTechConfiguration Current { get; } = new GleamTechConfiguration();
+
+        public static AssemblyInfo AssemblyInfo { get; } = new AssemblyInfo(typeof(GleamTechConfiguration).Assembly);
 
         /// <summary>
         /// Components that keep the folder elsewhere follow a change through TemporaryFolderChanged.

@@ -15,5 +15,24 @@ namespace GleamTech.AspNet
             var basePath = new PhysicalPath(HostingEnvironment.ApplicationPhysicalPath ?? AppDomain.CurrentDomain.BaseDirectory);
             return PathResolver.ResolvePath(basePath, appRelativePath, overrideBaseForNonRooted);
         }
+
+        /// <summary>
+        /// Resolves "~" to the application's virtual path ("/" outside a web host), so "~/a.aspx"
+        /// becomes "/app/a.aspx".
+        /// </summary>
+        public static ForwardSlashPath ResolveVirtualPath(ForwardSlashPath appRelativePath, ForwardSlashPath overrideBaseForNonRooted = null)
+        {
+            var basePath = new ForwardSlashPath(HostingEnvironment.ApplicationVirtualPath ?? "/");
+            return PathResolver.ResolvePath(basePath, appRelativePath, overrideBaseForNonRooted);
+        }
+
+        /// <summary>
+        /// The physical path of a content file of the application; a relative path is taken from
+        /// the application's folder.
+        /// </summary>
+        public static PhysicalPath ResolveContentPath(string path)
+        {
+            return ResolvePhysicalPath(path);
+        }
     }
 }

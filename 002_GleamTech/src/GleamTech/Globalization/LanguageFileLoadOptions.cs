@@ -1,12 +1,4 @@
 using System;
-using System.IO;
-using System.Runtime.Remoting.Messaging;
-using GleamTech.AspNet;
-using GleamTech.Compatibility;
-using GleamTech.IO;
-using Microsoft.AspNetCore.Mvc.ViewFeatures;
-using BOMUtf8 = GleamTech.IO.BOMUtf8;
-using MemoryStream = GleamTech.IO.MemoryStream;
 
 namespace GleamTech.Globalization
 {
@@ -27,6 +19,13 @@ namespace GleamTech.Globalization
         /// <summary>
         /// All is 15: 1 + 2 + 4 + 8, the four flags set together.
         /// </summary>
-        All = Head | Values | Tags | Comments
+        All = Head | Values | Tags | Comments,
+
+        /// <summary>
+        /// Read by LanguageManager: a missing file, or a file that names another culture than its
+        /// file name, is an error rather than an empty file.
+        /// </summary>
+        ThrowIfFileNotFound = 1 << 4,
+        ThrowIfFileNameCultureMismatch = 1 << 5
     }
 }

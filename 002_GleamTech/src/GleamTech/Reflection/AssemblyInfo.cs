@@ -1,4 +1,7 @@
 using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
 using System.Reflection;
 
 namespace GleamTech.Reflection
@@ -23,5 +26,20 @@ namespace GleamTech.Reflection
         public string Product { get; }
 
         public Version Version { get; }
+
+        /// <summary>
+        /// The build date recorded in the assembly (AssemblyMetadata "BuildDateUtc", round-trip
+        /// format), or null when none is.
+        /// </summary>
+        public DateTime? BuildDateUtc
+        {
+            get
+            {
+                var value = Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().FirstOrDefault(a => a.Key == "BuildDateUtc")?.Value;
+                return value == null ? (DateTime?)null : DateTime.Parse(value, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind).ToUniversalTime();
+            }
+        }
+
+        public DateTime LastModifiedTimeUtc => File.GetLastWriteTimeUtc(Assembly.Location);
     }
 }

@@ -24,7 +24,7 @@ namespace GleamTech.Util
         /// Changes the object in place and returns the same instance. Only public instance
         /// properties of the runtime type count, and read-only strings are skipped.
         /// </summary>
-        public static TSelf TrimStringProperties<TSelf>(TSelf self, bool includeNested = false) where TSelf : class
+        public static TSelf TrimStringProperties<TSelf>(this TSelf self, bool includeNested = false) where TSelf : class
         {
             if (self == null)
                 return default(TSelf);

@@ -8,6 +8,10 @@ namespace GleamTech.AspNet.UI
         InPlace,
         Panel,
         Window,
-        Viewport
+        Viewport,
+        /// <summary>
+        /// Fills its container (the component's own width and height are not used).
+        /// </summary>
+        Full
     }
 }

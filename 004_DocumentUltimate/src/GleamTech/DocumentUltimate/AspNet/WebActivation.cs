@@ -2,6 +2,8 @@ using System.ComponentModel;
 using System.Security.Permissions;
 using GleamTech.AspNet;
 
+[assembly: System.Web.PreApplicationStartMethod(typeof(GleamTech.DocumentUltimate.AspNet.WebActivation), "PreApplicationStart")]
+
 namespace GleamTech.DocumentUltimate.AspNet
 {
     /// <summary>
