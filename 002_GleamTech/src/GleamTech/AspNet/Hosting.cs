@@ -1,4 +1,5 @@
 using System;
+using System.Web.Hosting;
 using GleamTech.IO;
 
 namespace GleamTech.AspNet
