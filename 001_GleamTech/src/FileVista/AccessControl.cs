@@ -1,5 +1,6 @@
 using System;
-using GleamTech.FileUltimate.AspNet.UI;
+using GleamTech.Web.UI;
+using PermissionTypes = GleamTech.Web.UI.FileManagerPermissions;
 using GleamTech.FileVista.Models;
 using GleamTech.FileVista.Web;
 using GleamTech.IO;

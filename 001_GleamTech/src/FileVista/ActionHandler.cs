@@ -7,7 +7,7 @@ using System.Web;
 using GleamTech.AspNet;
 using GleamTech.FileSystems;
 using GleamTech.FileSystems.Physical;
-using GleamTech.FileUltimate.AspNet.UI;
+using GleamTech.Web.UI;
 using GleamTech.Globalization;
 using GleamTech.FileVista.Models;
 using GleamTech.IO;

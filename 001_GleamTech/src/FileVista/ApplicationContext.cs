@@ -9,7 +9,7 @@ using GleamTech.Globalization;
 using GleamTech.IO;
 using GleamTech.Cryptography;
 using GleamTech.FileVista.Models;
-using GleamTech.FileUltimate.AspNet.UI;
+using GleamTech.Web.UI;
 using System.Net.Mail;
 using System.Net;
 using System.Web;
@@ -17,6 +17,7 @@ using System.Security;
 using System.IO;
 using GleamTech.FileUltimate;
 using GleamTech.Configuration;
+using HashidsNet;
 
 namespace GleamTech.FileVista
 {

@@ -1,8 +1,6 @@
 using GleamTech.FileVista.Models;
 using GleamTech.FileSystems;
 using GleamTech.Data;
-using GleamTech.LiquidFileSystems;
-using GleamTech.ThumbnailProviders;
 using GleamTech.Util;
 using System;
 using System.Collections.Generic;

@@ -5,7 +5,6 @@ using System.Data.Common;
 using System.IO;
 using System.Linq.Expressions;
 using GleamTech.Data;
-using GleamTech.Extensibility;
 using GleamTech.FileSystems;
 using GleamTech.FileVista.Models;
 using GleamTech.IO;

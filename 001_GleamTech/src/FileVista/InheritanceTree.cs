@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using GleamTech.FileUltimate.AspNet.UI;
+using GleamTech.Web.UI;
 
 namespace GleamTech.FileVista
 {

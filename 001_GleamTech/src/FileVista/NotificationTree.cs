@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using GleamTech.AspNet;
 using GleamTech.FileVista.Models;
 using GleamTech.Security;
-using GleamTech.Threading;
 
 namespace GleamTech.FileVista
 {

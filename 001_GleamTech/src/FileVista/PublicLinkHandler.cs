@@ -5,7 +5,7 @@ using System.Web;
 using GleamTech.AspNet;
 using GleamTech.Cryptography;
 using GleamTech.FileSystems;
-using GleamTech.FileUltimate.AspNet.UI;
+using GleamTech.Web.UI;
 using GleamTech.FileVista.Models;
 using GleamTech.IO;
 using GleamTech.Security;

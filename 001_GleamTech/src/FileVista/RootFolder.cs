@@ -5,10 +5,9 @@ using System.Text.RegularExpressions;
 using GleamTech.AspNet;
 using GleamTech.FileSystems;
 using GleamTech.FileSystems.Physical;
-using GleamTech.FileUltimate.AspNet.UI;
+using GleamTech.Web.UI;
 using GleamTech.FileVista.Models;
 using GleamTech.Security;
-using GleamTech.Threading;
 
 namespace GleamTech.FileVista
 {

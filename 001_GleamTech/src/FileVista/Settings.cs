@@ -1,5 +1,6 @@
 using GleamTech.Configuration;
-using GleamTech.FileUltimate.AspNet.UI;
+using GleamTech.Web;
+using GleamTech.Web.UI;
 using GleamTech.FileVista.Models;
 using GleamTech.IO;
 using System;

@@ -1,7 +1,7 @@
 namespace GleamTech.FileVista.Models
 {
     using Data;
-    using GleamTech.FileUltimate.AspNet.UI;
+    using GleamTech.Web.UI;
     using System.Collections.Generic;
     using System.Data;
 

@@ -1,7 +1,6 @@
 namespace GleamTech.FileVista.Updates
 {
     using Data;
-    using Framework;
     using GleamTech.AspNet;
     using GleamTech.IO;
     using Newtonsoft.Json;

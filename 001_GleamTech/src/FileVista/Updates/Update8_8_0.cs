@@ -1,7 +1,6 @@
 namespace GleamTech.FileVista.Updates
 {
     using Data;
-    using Framework;
     using System.Data.Common;
 
     /// <summary>

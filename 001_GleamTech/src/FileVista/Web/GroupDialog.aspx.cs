@@ -10,7 +10,7 @@ using GleamTech.AspNet;
 using GleamTech.FileVista;
 using GleamTech.FileVista.Models;
 using System.Text;
-using GleamTech.FileUltimate.AspNet.UI;
+using GleamTech.Web.UI;
 using System.Collections.Generic;
 using System.Globalization;
 using GleamTech.AspNet.UI;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using System.Web;
-using GleamTech.Util.Localization;
 using GleamTech.Globalization;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;

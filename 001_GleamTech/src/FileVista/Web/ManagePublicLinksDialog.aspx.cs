@@ -1,7 +1,7 @@
 using GleamTech.AspNet;
 using GleamTech.AspNet.NetFramework;
 using GleamTech.AspNet.UI;
-using GleamTech.FileUltimate.AspNet.UI;
+using GleamTech.Web.UI;
 using GleamTech.FileVista.Models;
 using GleamTech.FileVista.Web.UI;
 using GleamTech.Globalization;

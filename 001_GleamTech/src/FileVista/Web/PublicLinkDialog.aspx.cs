@@ -12,7 +12,7 @@ using GleamTech.AspNet;
 using GleamTech.FileVista;
 using GleamTech.AspNet.UI;
 using GleamTech.FileVista.Models;
-using GleamTech.FileUltimate.AspNet.UI;
+using GleamTech.Web.UI;
 using GleamTech.Globalization;
 using GleamTech.IO;
 using System.Globalization;

@@ -6,7 +6,8 @@ using System.Web.UI.HtmlControls;
 using GleamTech.FileVista.Models;
 using System.Linq;
 using GleamTech.FileSystems;
-using GleamTech.FileUltimate.AspNet.UI;
+using GleamTech.Web.UI;
+using PermissionTypes = GleamTech.Web.UI.FileManagerPermissions;
 using GleamTech.IO;
 using GleamTech.AspNet;
 

@@ -2,7 +2,6 @@ using GleamTech.IO;
 using System;
 using Newtonsoft.Json;
 using System.Web;
-using GleamTech.Util.Localization;
 using GleamTech.AspNet;
 
 namespace GleamTech.FileVista.Web
