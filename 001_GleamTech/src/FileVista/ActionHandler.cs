@@ -280,7 +280,7 @@ namespace GleamTech.FileVista
                 // For a managed group, the current user id and the administrators group id are
                 // passed along. The data layer can then shape the list for a group manager.
                 foreach (var u in managedGroupId.HasValue ?
-                    ApplicationContext.DataContext.GetUsersOfGroup(managedGroupId.Value, user.ModelId, ApplicationContext.Settings.AdministratorsGroupId) :
+                    ApplicationContext.DataContext.GetUsers(managedGroupId.Value, user.ModelId, ApplicationContext.Settings.AdministratorsGroupId) :
                     ApplicationContext.DataContext.GetUsers())
                     result.Users.Add(new object[] { u.Id, u.Description, u.Name, u.FullName, u.LoginCount, __DisplayDateTimeString(u.LastLoginTime), __DisplayDateTimeString(u.CreationTime), __DisplayDateTimeString(u.LastModifiedTime) });
 
@@ -305,7 +305,7 @@ namespace GleamTech.FileVista
                     Groups = new List<object[]>()
                 };
 
-                foreach (var g in ApplicationContext.DataContext.GetGroups())
+                foreach (var g in ApplicationContext.DataContext.GroupGetAll())
                     result.Groups.Add(new object[] { g.Id, g.Description, g.Name, g.MemberCount, __DisplayDateTimeString(g.CreationTime), __DisplayDateTimeString(g.LastModifiedTime) });
 
                 return result;
@@ -336,7 +336,7 @@ namespace GleamTech.FileVista
                 };
 
                 foreach (var rf in managedGroupId.HasValue ?
-                    ApplicationContext.DataContext.GetRootFoldersOfGroup(managedGroupId.Value) :
+                    ApplicationContext.DataContext.GetRootFoldersByGroup(managedGroupId.Value) :
                     ApplicationContext.DataContext.GetRootFolders())
                 {
                     Location rfLocation = Location.Parse(rf.Location);
@@ -378,7 +378,7 @@ namespace GleamTech.FileVista
 
             try
             {
-                var typesValue = types.GetValueOrDefault((int)EventType.All);
+                var typesValue = types.GetValueOrDefault((int)EventSetTypes.All);
                 var userNameValue = userName ?? string.Empty;
 
                 DateTime now = DateTime.Now;
@@ -403,8 +403,8 @@ namespace GleamTech.FileVista
                 };
 
                 foreach (var e in managedGroupId.HasValue ?
-                    ApplicationContext.DataContext.GetEventsOfGroup(typesValue, userNameValue, fromDateValue, toDateValue, managedGroupId.Value, user.ModelId, ApplicationContext.Settings.AdministratorsGroupId) :
-                    ApplicationContext.DataContext.GetEvents(typesValue, userNameValue, fromDateValue, toDateValue))
+                    ApplicationContext.DataContext.LogEvents(typesValue, userNameValue, fromDateValue, toDateValue, managedGroupId.Value, user.ModelId, ApplicationContext.Settings.AdministratorsGroupId) :
+                    ApplicationContext.DataContext.GetEventModels(userNameValue, fromDateValue, toDateValue, typesValue))
                     result.Events.Add(new object[] { e.Id, e.Type, __DisplayDateTimeString(e.DateTime, "dateonly"), __DisplayDateTimeString(e.DateTime, "timeonly"), e.User });
 
                 return result;
@@ -450,16 +450,16 @@ namespace GleamTech.FileVista
                     // Administrators see every link, group managers see links scoped through their
                     // managed groups, and other users see only the links they own.
                     if (user.IsInRole("Administrator"))
-                        publicLinks = ApplicationContext.DataContext.GetPublicLinksByName(rootFolderId.Value, path, name, null, null, null);
+                        publicLinks = ApplicationContext.DataContext.GetPublicLinks(rootFolderId.Value, path, name, null, null, null);
                     else if (user.IsInRole("GroupManager"))
-                        publicLinks = ApplicationContext.DataContext.GetPublicLinksByName(rootFolderId.Value, path, name, null, user.ModelId, ApplicationContext.Settings.AdministratorsGroupId);
+                        publicLinks = ApplicationContext.DataContext.GetPublicLinks(rootFolderId.Value, path, name, null, user.ModelId, ApplicationContext.Settings.AdministratorsGroupId);
                     else
-                        publicLinks = ApplicationContext.DataContext.GetPublicLinksByName(rootFolderId.Value, path, name, user.ModelId, null, null);
+                        publicLinks = ApplicationContext.DataContext.GetPublicLinks(rootFolderId.Value, path, name, user.ModelId, null, null);
                 }
                 else
                 {
                     publicLinks = managedGroupId.HasValue ?
-                        ApplicationContext.DataContext.GetPublicLinksOfGroup(managedGroupId.Value, user.ModelId, ApplicationContext.Settings.AdministratorsGroupId) :
+                        ApplicationContext.DataContext.GetPublicLinksByGroupManager(managedGroupId.Value, user.ModelId, ApplicationContext.Settings.AdministratorsGroupId) :
                         ApplicationContext.DataContext.GetPublicLinks();
                 }
                 foreach (var publicLink in publicLinks)
@@ -516,21 +516,21 @@ namespace GleamTech.FileVista
                 {
                     case 1: //Users and Groups
                         {
-                            foreach (var u in ApplicationContext.DataContext.SearchUsers(searchCriteria))
+                            foreach (var u in ApplicationContext.DataContext.GetUsersLike(searchCriteria))
                                 result.UsersAndGroups.Add(new object[] { "U", u.Id, u.Name });
-                            foreach (var g in ApplicationContext.DataContext.SearchGroups(searchCriteria))
+                            foreach (var g in ApplicationContext.DataContext.GetGroupsLike(searchCriteria))
                                 result.UsersAndGroups.Add(new object[] { "G", g.Id, g.Name });
                         }
                         break;
                     case 2:
                         {
-                            foreach (var u in ApplicationContext.DataContext.SearchUsers(searchCriteria))
+                            foreach (var u in ApplicationContext.DataContext.GetUsersLike(searchCriteria))
                                 result.UsersAndGroups.Add(new object[] { "U", u.Id, u.Name });
                         }
                         break;
                     case 3:
                         {
-                            foreach (var g in ApplicationContext.DataContext.SearchGroups(searchCriteria))
+                            foreach (var g in ApplicationContext.DataContext.GetGroupsLike(searchCriteria))
                                 result.UsersAndGroups.Add(new object[] { "G", g.Id, g.Name });
                         }
                         break;
@@ -538,7 +538,7 @@ namespace GleamTech.FileVista
                         {
                             // Case 4 reads managedGroupId.Value, so it throws when no managed
                             // group is supplied.
-                            foreach (var u in ApplicationContext.DataContext.SearchUsersOfGroup(searchCriteria, managedGroupId.Value, user.ModelId, ApplicationContext.Settings.AdministratorsGroupId))
+                            foreach (var u in ApplicationContext.DataContext.GetGroupMemberUserList(searchCriteria, managedGroupId.Value, user.ModelId, ApplicationContext.Settings.AdministratorsGroupId))
                                 result.UsersAndGroups.Add(new object[] { "U", u.Id, u.Name });
                         }
                         break;

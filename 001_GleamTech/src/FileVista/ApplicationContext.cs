@@ -448,7 +448,7 @@ namespace GleamTech.FileVista
 
             _notifyTrees = new Dictionary<int, NotificationTree>();
 
-            foreach (var entry in DataContext.GetNotificationEntries())
+            foreach (var entry in DataContext.GetAclEntries())
             {
                 NotificationTree notificationTree;
                 // Trees are keyed by root folder id, and entry lists inside a tree are keyed by

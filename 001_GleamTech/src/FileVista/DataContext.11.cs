@@ -67,7 +67,7 @@ namespace GleamTech.FileVista
 					
 					// The root path is excluded from the no-entry rows, so only non-inheriting
 					// subfolders without user entries produce an empty-user row.
-					command.AddParameter("@Root", AccessControlListModel.Root, DbType.String);
+					command.AddParameter("@Root", AccessControlListModel.RootPath, DbType.String);
 
 					using (var reader = command.ExecuteOrdinalReader())
 					{

@@ -58,7 +58,7 @@ namespace GleamTech.FileVista
                 // The ACL row for the folder root is matched by this path value. ACL rows for
                 // subpaths never qualify, so a group with rights only below the root gets no
                 // folder here.
-                command.AddParameter("@Root", AccessControlListModel._PB, DbType.String, 0);
+                command.AddParameter("@Root", AccessControlListModel.RootPath, DbType.String, 0);
                 // The parameter type is taken from MembershipModel.GroupId so it matches that
                 // column's type.
                 command.AddParameter<MembershipModel>("@GroupId", o => o.GroupId, groupId);
@@ -89,11 +89,11 @@ namespace GleamTech.FileVista
         {
             using (var connection = OpenConnection())
             {
-                // Lambdas list the columns in reader order for the _v mapper, so their order must
-                // match how _v reads values.
+                // Lambdas list the columns in reader order for the _SelectRootFolder mapper, so their order must
+                // match how _SelectRootFolder reads values.
                 var rootFolders = Select<RootFolderModel>(
                     connection,
-                    _v,
+                    _SelectRootFolder,
                     s => s.Id,
                     s => s.Name,
                     s => s.Description,

@@ -27,7 +27,7 @@ namespace GleamTech.FileVista
                 // already gone and no rows are left pointing at a deleted user.
                 Delete<MembershipModel>(conn, w => w.UserId == userId);
                 Delete<AccessControlEntryModel>(conn, w => w.UserId == userId);
-                PurgeOrphanedRecords(conn);
+                DeleteUnusedAccessControlLists(conn);
                 // Shared links are removed after the purge, so the purge runs while the user's
                 // links still exist.
                 Delete<PublicLinkModel>(conn, w => w.UserId == userId);
@@ -95,58 +95,6 @@ namespace GleamTech.FileVista
                     },
                     s => s.Name, s => s.Description, s => s.MaximumMembers,
                     w => w.Id == groupId).FirstOrDefault();
-            }
-        }
-
-        /// <summary>
-        /// Gets all existing groups.
-        /// </summary>
-        public IEnumerable<GroupModel> GetGroups()
-        {
-            // The connection and reader stay open until the caller finishes or disposes the
-            // enumeration, because this is an iterator; nothing runs until the first item is
-            // requested.
-            using (var conn = OpenConnection())
-            using (var reader = Select(conn,
-                s => new GroupModel
-                {
-                    Id = s.GetInt32(0),
-                    Name = s.GetString(1),
-                    Description = s.GetString(2),
-                    MaximumMembers = s.GetNullableInt32(3),
-                    CreationTime = s.GetDateTime(4),
-                    LastModifiedTime = s.GetNullableDateTime(5)
-                },
-                SortDirection.Ascending,
-                s => s.Id, s => s.Name, s => s.Description, s => s.MaximumMembers, s => s.CreationTime,
-                s => s.LastModifiedTime))
-            {
-                while (reader.Read())
-                    yield return reader.Value;
-            }
-        }
-
-        /// <summary>
-        /// Searches for groups containing the name specified.
-        /// </summary>
-        public IEnumerable<GroupModel> SearchGroups(string name)
-        {
-            // Like GetGroups, this runs lazily and holds the connection open while the caller
-            // enumerates. The name is wrapped in % wildcards, so an empty name matches every
-            // group, and any % or _ in it also acts as a wildcard.
-            using (var conn = OpenConnection())
-            using (var reader = Select(conn,
-                s => new GroupModel
-                {
-                    Id = s.GetInt32(0),
-                    Name = s.GetString(1),
-                    Description = s.GetString(2)
-                },
-                s => s.Id, s => s.Name, s => s.Description,
-                w => like(w.Name, "%" + name + "%")))
-            {
-                while (reader.Read())
-                    yield return reader.Value;
             }
         }
 
@@ -220,7 +168,7 @@ namespace GleamTech.FileVista
                 // DeleteUser.
                 Delete<MembershipModel>(conn, w => w.GroupId == groupId);
                 Delete<AccessControlEntryModel>(conn, w => w.GroupId == groupId);
-                PurgeOrphanedRecords(conn);
+                DeleteUnusedAccessControlLists(conn);
 
                 Delete<GroupModel>(conn, w => w.Id == groupId);
             }

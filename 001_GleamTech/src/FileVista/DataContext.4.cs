@@ -18,83 +18,9 @@ namespace GleamTech.FileVista
 
         #region GetGroupMembers
 
-        /// <summary>
-        /// Lazily yields the members of one group; the connection stays open until the caller
-        /// finishes or disposes the enumeration, so the result should not be left half-read.
-        /// </summary>
-        public IEnumerable<MembershipModel> GetGroupMembers(int groupId)
-        {
-            using (var connection = OpenConnection())
-            {
-                // Built-in groups sort first, then by group name and user name using the UI
-                // collation.
-                var cursor = SelectCursor(connection, new Expression<Func<MembershipModel, object>>[]
-                    {
-                        c => new {c.UserId, c.GroupId, c.UserName, c.GroupName, c.IsGroupManager}
-                    }, new
-                    {
-                        OrderByClause =
-                            "ORDER BY " + EscapeC("Group") + ".[IsBuiltIn] DESC, " + EscapeC("Group") + ".[Name] COLLATE UI, " + EscapeC("User") + ".[Name] COLLATE UI",
-                        GroupId = groupId
-                    });
-
-                cursor.LayerProvider = this;
-
-                while (cursor.Fetch())
-                {
-                    // Hides the built-in "anonymous" account from group 1, compared
-                    // case-insensitively; every other user of that group is still returned.
-                    if (cursor.GroupId == 1 && string.Equals(cursor.UserName, "anonymous", StringComparison.OrdinalIgnoreCase))
-                        continue;
-
-                    yield return new MembershipModel
-                    {
-                        UserId = cursor.UserId,
-                        UserName = cursor.UserName,
-                        GroupId = cursor.GroupId,
-                        GroupName = cursor.GroupName,
-                        IsGroupManager = cursor.IsGroupManager
-                    };
-                }
-            }
-        }
-
         #endregion
 
         #region GetMembershipsOfUser
-
-        /// <summary>
-        /// Lazily yields the groups of one user, built-in groups first; the connection is held open
-        /// while enumerating.
-        /// </summary>
-        public IEnumerable<MembershipModel> GetMembershipsOfUser(int userId)
-        {
-            using (var connection = OpenConnection())
-            {
-                var cursor = SelectCursor(connection, new Expression<Func<MembershipModel, object>>[]
-                    {
-                        c => new {c.UserId, c.GroupId, c.GroupName, c.IsGroupManager}
-                    }, new
-                    {
-                        OrderByClause =
-                            "ORDER BY " + EscapeC("Group") + ".[IsBuiltIn] DESC, " + EscapeC("Group") + ".[Name] COLLATE UI",
-                        UserId = userId
-                    });
-
-                cursor.LayerProvider = this;
-
-                while (cursor.Fetch())
-                {
-                    yield return new MembershipModel
-                    {
-                        UserId = cursor.UserId,
-                        GroupId = cursor.GroupId,
-                        GroupName = cursor.GroupName,
-                        IsGroupManager = cursor.IsGroupManager
-                    };
-                }
-            }
-        }
 
         #endregion
 
@@ -278,7 +204,7 @@ namespace GleamTech.FileVista
                 var rootFolderId = Insert(connection, new RootFolderModel
                 {
                     Name = name,
-                    Location = Location.Parse(location).ToSecuredString(_Qe),
+                    Location = Location.Parse(location).ToSecuredString(_encryptionKey),
                     Description = description,
                     CreationTime = DateTime.Now
                 }, i => i.Name, i => i.Location, i => i.Description, i => i.CreationTime);
@@ -305,7 +231,7 @@ namespace GleamTech.FileVista
                 var result = Select(connection, s => new RootFolderModel
                 {
                     Name = s.GetString(0),
-                    Location = Location.FromSecuredString(s.GetString(1), _Qe).ToSecuredString(_Qe),
+                    Location = Location.FromSecuredString(s.GetString(1), _encryptionKey).ToSecuredString(_encryptionKey),
                     Description = s.GetString(2)
                 }, new Expression<Func<RootFolderModel, object>>[]
                     {
@@ -322,90 +248,10 @@ namespace GleamTech.FileVista
 
         #region GetRootFolders
 
-        /// <summary>
-        /// All root folders ordered by name; the location column is decrypted by the cursor and
-        /// then secured again for the returned model.
-        /// </summary>
-        public IEnumerable<RootFolderModel> GetRootFolders()
-        {
-            using (var connection = OpenConnection())
-            {
-                var cursor = SelectCursor(connection, new Expression<Func<RootFolderModel, object>>[]
-                    {
-                        r => new {r.Id, r.Name, r.Location, r.Description}
-                    }, new
-                    {
-                        OrderByClause = "ORDER BY " + EscapeC("Name") + " COLLATE UI"
-                    });
-
-                cursor.LayerProvider = this;
-                // Without this decryption, ToSecuredString below would act on the stored encrypted
-                // text instead of the location.
-                cursor.AddDecryption(c => c.Location);
-
-                while (cursor.Fetch())
-                {
-                    yield return new RootFolderModel
-                    {
-                        Id = cursor.Id,
-                        Name = cursor.Name,
-                        Location = cursor.Location.ToSecuredString(_Qe),
-                        Description = cursor.Description
-                    };
-                }
-            }
-        }
         #endregion
 
         #region GetRootFoldersOfGroup
 
-        /// <summary>
-        /// Lazily yields the root folders a group can use, through the group's access control
-        /// lists.
-        /// </summary>
-        public IEnumerable<RootFolderModel> GetRootFoldersOfGroup(int groupId)
-        {
-            // Uses Math.Abs on the group id in the join text so that only a non-negative integer
-            // is concatenated into the SQL; the id is still passed as GroupId to the cursor as
-            // well.
-            using (var connection = OpenConnection())
-            {
-                var cursor = SelectCursor(connection, new Expression<Func<RootFolderModel, object>>[]
-                    {
-                        r => new {r.Id, r.Name, r.Location, r.Description}
-                    }, new
-                    {
-                        OrderByClause = "ORDER BY " + EscapeC("Name") + " COLLATE UI",
-                        InnerJoinClause =
-                            "INNER JOIN " + EscapeC("AccessControlList") + " " +
-                            "ON " + EscapeC("RootFolder") + ".[Id] = " + EscapeC("AccessControlList") + ".[RootFolderId] " +
-                            "AND " + EscapeC("AccessControlList") + ".[Path] = '' " +
-                            "AND (" + EscapeC("AccessControlList") + ".[DownloadFiles] = 1 OR " +
-                            "" + EscapeC("AccessControlList") + ".[UploadFiles] = 1 OR " +
-                            "" + EscapeC("AccessControlList") + ".[CreateSubfolders] = 1 OR " +
-                            "" + EscapeC("AccessControlList") + ".[DeleteFiles] = 1 OR " +
-                            "" + EscapeC("AccessControlList") + ".[DeleteSubfolders] = 1) " +
-                            "AND " + EscapeC("AccessControlList") + ".[GroupId] = " + Math.Abs(groupId),
-                        GroupId = groupId
-                    });
-
-                cursor.LayerProvider = this;
-                // Same decrypt-then-secure step as in GetRootFolders, so both lists return
-                // locations in the same form.
-                cursor.AddDecryption(c => c.Location);
-
-                while (cursor.Fetch())
-                {
-                    yield return new RootFolderModel
-                    {
-                        Id = cursor.Id,
-                        Name = cursor.Name,
-                        Location = cursor.Location.ToSecuredString(_Qe),
-                        Description = cursor.Description
-                    };
-                }
-            }
-        }
         #endregion
 
         #endregion

@@ -44,7 +44,7 @@ namespace GleamTech.FileVista
                 {
                     Update<RootFolderModel>(connection, new RootFolderModel
                     {
-                        Location = Location.Parse(location).ToSecuredString(_Qe),
+                        Location = Location.Parse(location).ToSecuredString(_encryptionKey),
                         Description = description,
                         LastModifiedTime = DateTime.Now
                     }, u => u.Location, u => u.Description, u => u.LastModifiedTime, w => w.Id == rootFolderId);
@@ -78,7 +78,7 @@ namespace GleamTech.FileVista
                 // through AccessControlListId.
                 DeleteAccessControlEntriesOfGroup(connection, rootFolderId, groupId, groupManagerId, 
                     administratorsGroupId);
-                DeleteAccessControlListsOfGroup(connection, rootFolderId, groupId, groupManagerId, administratorsGroupId);
+                DeleteAccessControlEntriesOfGroup(connection, rootFolderId, groupId, groupManagerId, administratorsGroupId);
                 // Passes true here, while the full update in UpdateRootFolder passes false.
                 InsertAccessControlLists(connection, rootFolderId, accessControlLists, true);
             }
@@ -116,7 +116,7 @@ namespace GleamTech.FileVista
 
         /// <summary>
         /// Lists the root-level entry of every group on the root folder, with each group's name.
-        /// Only entries whose list Path equals AccessControlListModel.Root are returned.
+        /// Only entries whose list Path equals AccessControlListModel.RootPath are returned.
         /// </summary>
         public IEnumerable<AccessControlEntryModel> GetAccessControlEntries(int rootFolderId)
         {
@@ -149,7 +149,7 @@ namespace GleamTech.FileVista
                     command.CommandText = selectSql;
 
                     command.AddParameter<AccessControlListModel>("@RootFolderId", r => r.RootFolderId, rootFolderId);
-                    command.AddParameter("@Root", AccessControlListModel.Root);
+                    command.AddParameter("@Root", AccessControlListModel.RootPath);
 
                     // Values are read by position in SELECT order, and the group name is last.
                     using (var reader = command.ExecuteOrdinalReader())
@@ -216,7 +216,7 @@ namespace GleamTech.FileVista
                 {
                     command.CommandText = selectSql;
 
-                    command.AddParameter<AccessControlListModel>("@Root", r => r.Path, AccessControlListModel.Root);
+                    command.AddParameter<AccessControlListModel>("@Root", r => r.Path, AccessControlListModel.RootPath);
                     command.AddParameter<GroupUserModel>("@UserId", r => r.UserId, userId);
 
                     // Reading is by position, so the property order below must follow the SELECT
@@ -240,100 +240,7 @@ namespace GleamTech.FileVista
                                     RootFolderModel = new RootFolderModel
                                     {
                                         Id = reader.GetInt32(),
-                                        Location = reader.GetSecuredString(_Qe),
-                                        Name = reader.GetString()
-                                    }
-                                };
-                        }
-                }
-        }
-
-        /// <summary>
-        /// Returns the root-level entry of one group on one root folder, plus a computed free-space
-        /// figure. The manager and administrators group ids are left out of that computation.
-        /// </summary>
-        public IEnumerable<AccessControlEntryModel> GetAccessControlEntriesOfGroup(int rootFolderId,
-            int groupId, int groupManagerId, int administratorsGroupId)
-        {
-            // The FreeDiskSpace column is NULL when the entry's AllowedPermissions is 0. Otherwise
-            // it is the group's quota left over, capped by the smallest remaining space among the
-            // other matching entries. For example, with TotalQuotaSize 100 and usage s 30:
-            // FreeDiskSpace 50 gives 50, and FreeDiskSpace 90 gives 70. Once usage s reaches 120,
-            // the result is 0.
-            const string selectSql = @"
-                        SELECT [AccessControlEntry].[LimitDiskUsage],
-                               [AccessControlEntry].[QuotaSize] TotalQuotaSize,
-                               [AccessControlEntry].[QuotaUnit],
-                               [AccessControlEntry].[RestrictFileTypes],
-                               [AccessControlEntry].[AllowedFileTypes],
-                               [AccessControlEntry].[DeniedFileTypes],
-                               [AccessControlEntry].[AllowedPermissions],
-                               [AccessControlEntry].[DeniedPermissions],
-                               [AccessControlEntry].[AllowedNotifications],
-                               [AccessControlEntry].[DeniedNotifications],
-                               [RootFolder].[Id],
-                               [RootFolder].[Name],
-                               CASE WHEN [AccessControlEntry].[AllowedPermissions] <> 0
-                                    THEN (SELECT        CASE WHEN s >= TotalQuotaSize THEN 0
-                                                             WHEN TotalQuotaSize - s > FreeDiskSpace THEN FreeDiskSpace
-                                                             WHEN TotalQuotaSize - s <= FreeDiskSpace THEN TotalQuotaSize - s END
-                                          FROM          (SELECT ISNULL(SUM([AccessControlEntryUsage].[QuotaSize]) , 0) s
-                                                         FROM          [AccessControlEntryUsage]
-                                                         INNER JOIN    [AccessControlEntry] ON [AccessControlEntryUsage].[AccessControlEntryId] = [AccessControlEntry].[GroupId],
-                                                         (SELECT MIN([AccessControlEntry].[QuotaSize] - ISNULL(SUM([AccessControlEntryUsage].[QuotaSize]) , 0)) FreeDiskSpace
-                                                          FROM          [AccessControlEntry]
-                                                          INNER JOIN    [AccessControlList] ON [AccessControlEntry].[AccessControlListId] = [AccessControlList].[Id]
-                                                          INNER JOIN    [GroupUser] ON [AccessControlEntry].[GroupId] = [GroupUser].[GroupId]
-                                                          WHERE         [AccessControlList].[RootFolderId] = @RootFolderId AND [AccessControlList].[Path] = @Root
-                                                                        AND [AccessControlEntry].[GroupId] != @GroupManagerId
-                                                                        AND ([AccessControlEntry].[LimitDiskUsage] = 0 OR [GroupId] != [GroupUser].[UserId])) AccessControlEntry
-                                                         WHERE         [AccessControlEntryUsage].[RootFolderId] = @RootFolderId AND [AccessControlEntry].[GroupId] != @AdministratorsGroupId) FoundFreeDiskSpace)
-                               END 'FreeDiskSpace'
-                        FROM   [AccessControlEntry]
-                               INNER JOIN [AccessControlList]
-                                       ON [AccessControlEntry].[AccessControlListId] = [AccessControlList].[Id]
-                               INNER JOIN [RootFolder]
-                                       ON [AccessControlList].[RootFolderId] = [RootFolder].[Id]
-                        WHERE  [AccessControlList].[RootFolderId] = @RootFolderId
-                               AND [AccessControlList].[Path] = @Root
-                               AND [AccessControlEntry].[GroupId] = @GroupId
-                    ";
-
-            using (var connection = OpenConnection())
-                using (var command = connection.CreateCommand())
-                {
-                    command.CommandText = selectSql;
-
-                    command.AddParameter<AccessControlListModel>("@RootFolderId", r => r.RootFolderId, rootFolderId);
-                    command.AddParameter("@Root", AccessControlListModel.Root);
-                    command.AddParameter<AccessControlEntryModel>("@GroupId", r => r.GroupId, groupId);
-                    command.AddParameter("@GroupManagerId", groupManagerId);
-                    command.AddParameter("@AdministratorsGroupId", administratorsGroupId);
-
-                    // Fields are read by position, so the reading order below must stay the same
-                    // as the SELECT column order. TotalQuotaSize is only an alias of QuotaSize and
-                    // is still read by position.
-                    using (var reader = command.ExecuteOrdinalReader())
-                        while (reader.Read())
-                        {
-                            yield return
-                                new AccessControlEntryModel
-                                {
-                                    GroupId = groupId,
-                                    LimitDiskUsage = reader.GetNullableBoolean(),
-                                    QuotaSize = reader.GetNullableInt32(),
-                                    QuotaUnit = reader.GetNullableInt32(),
-                                    RestrictFileTypes = reader.GetNullableBoolean(),
-                                    AllowedFileTypes = reader.GetNullableString(),
-                                    DeniedFileTypes = reader.GetNullableString(),
-                                    AllowedPermissions = reader.GetInt32(),
-                                    DeniedPermissions = reader.GetInt32(),
-                                    AllowedNotifications = reader.GetInt32(),
-                                    DeniedNotifications = reader.GetInt32(),
-                                    QuotaProgress = reader.GetNullableInt64("FreeDiskSpace"),
-                                    RootFolderModel = new RootFolderModel
-                                    {
-                                        Id = reader.GetInt32(),
+                                        Location = reader.GetSecuredString(_encryptionKey),
                                         Name = reader.GetString()
                                     }
                                 };
@@ -376,7 +283,7 @@ namespace GleamTech.FileVista
                     command.CommandText = selectSql;
 
                     command.AddParameter<AccessControlListModel>("@RootFolderId", r => r.RootFolderId, rootFolderId);
-                    command.AddParameter("@Root", AccessControlListModel.Root);
+                    command.AddParameter("@Root", AccessControlListModel.RootPath);
                     command.AddParameter<AccessControlEntryModel>("@GroupId", r => r.GroupId, groupId);
 
                     // Values are read by position in SELECT order.
@@ -430,7 +337,7 @@ namespace GleamTech.FileVista
                     command.CommandText = selectSql;
 
                     command.AddParameter<AccessControlListModel>("@RootFolderId", r => r.RootFolderId, rootFolderId);
-                    command.AddParameter("@Root", AccessControlListModel.Root);
+                    command.AddParameter("@Root", AccessControlListModel.RootPath);
                     command.AddParameter<AccessControlEntryModel>("@GroupId", r => r.GroupId, groupId);
 
                     var result = command.ExecuteScalar();

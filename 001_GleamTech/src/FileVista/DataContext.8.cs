@@ -191,7 +191,7 @@ namespace GleamTech.FileVista
         #region The Rest
 
         /// <summary>
-        /// The stored location string is parsed with the _Qe value before use, so the raw column is
+        /// The stored location string is parsed with the _encryptionKey value before use, so the raw column is
         /// not used directly as a path.
         /// </summary>
         private RootFolderModel _SelectRootFolder(OrdinalDataReader reader) =>
@@ -200,7 +200,7 @@ namespace GleamTech.FileVista
                 Id = reader.GetInt32(),
                 Name = reader.GetString(),
                 Description = reader.GetString(),
-                Location = (string)Provider<Location>.ParseSecured(reader.GetString(), _Qe),
+                Location = (string)Location.ParseSecured(reader.GetString(), _encryptionKey),
                 CreationTime = reader.GetDateTime(),
                 LastModifiedTime = reader.GetNullableDateTime()
             };
@@ -213,7 +213,7 @@ namespace GleamTech.FileVista
             new RootFolderModel
             {
                 Name = reader.GetString(),
-                Location = (string)Provider<Location>.ParseSecured(reader.GetString(), _Qe),
+                Location = (string)Location.ParseSecured(reader.GetString(), _encryptionKey),
                 Description = reader.GetString()
             };
 

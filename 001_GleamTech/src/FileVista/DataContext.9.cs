@@ -202,7 +202,7 @@ namespace GleamTech.FileVista
 								{
 									Id = reader.GetInt32(),
 									Name = reader.GetString(),
-									Location = (string)Location.ParseSecured(reader.GetString(), _provisionOwner)
+									Location = (string)Location.ParseSecured(reader.GetString(), _encryptionKey)
 								}
 							}
 						};

@@ -32,40 +32,6 @@ namespace GleamTech.FileVista
         }
 
         /// <summary>
-        /// The method is an iterator, so the connection opens only when enumeration starts and
-        /// stays open until the caller finishes or disposes the enumerator; nothing runs if the
-        /// result is never enumerated.
-        /// </summary>
-        public IEnumerable<SettingModel> GetSettings()
-        {
-            using (var connection = OpenConnection())
-            using (var command = connection.CreateCommand())
-            {
-                // Ordering by Id keeps settings in insertion order; Name only breaks ties.
-                command.CommandText = @"
-                    SELECT [Id],
-                           [Name],
-                           [Value]
-                    FROM   [Setting]
-                    ORDER  BY [Id], [Name]
-                    ";
-
-                // ExecuteOrdinalReader's getters take no column index, so each call reads the next
-                // column in turn; the property order here must match the SELECT list exactly, and
-                // adding or moving a column in one place without the other shifts every later
-                // value.
-                using (var reader = command.ExecuteOrdinalReader())
-                    while (reader.Read())
-                        yield return new SettingModel
-                        {
-                            Id = reader.GetInt32(),
-                            Name = reader.GetString(),
-                            Value = reader.GetString()
-                        };
-            }
-        }
-
-        /// <summary>
         /// Each setting is matched by Name and only its Value is rewritten; names not already
         /// present update nothing rather than being added.
         /// </summary>
@@ -288,67 +254,5 @@ namespace GleamTech.FileVista
                     .FirstOrDefault();
         }
 
-        /// <summary>
-        /// Deferred like GetSettings: the connection lives for as long as the caller is
-        /// enumerating, so callers that keep the sequence around should materialise it first.
-        /// </summary>
-        public IEnumerable<UserModel> GetUsers()
-        {
-            using (var connection = OpenConnection())
-            using (var command = connection.CreateCommand())
-            {
-                command.CommandText = @"
-                    SELECT [Id],
-                           [Name],
-                           [FullName],
-                           [Email],
-                           [Description],
-                           [Type],
-                           [RoleIds],
-                           [PasswordNeverExpires],
-                           [CannotChangePassword],
-                           [ForceChangePassword],
-                           [IsDisabled],
-                           [IsLockedOut],
-                           [CreationTime],
-                           [LoginCount],
-                           [LoginTime],
-                           [LogoutTime],
-                           [DidSignUp],
-                           [SignUpConfirmed],
-                           [PasswordModifiedTime]
-                    FROM   [User]
-                    ORDER  BY [Type], [Name]
-                    ";
-
-                // Reads follow the SELECT order column by column: Id, Name, FullName, Email,
-                // Description, Type, RoleIds, the five flags, CreationTime, LoginCount, LoginTime,
-                // LogoutTime, the two sign-up flags, then PasswordModifiedTime.
-                using (var reader = command.ExecuteOrdinalReader())
-                    while (reader.Read())
-                        yield return new UserModel
-                        {
-                            Id = reader.GetInt32(),
-                            Name = reader.GetString(),
-                            FullName = reader.GetString(),
-                            Email = reader.GetString(),
-                            Description = reader.GetString(),
-                            Type = (UserType)reader.GetInt32(),
-                            RoleIds = reader.GetString(),
-                            PasswordNeverExpires = reader.GetBoolean(),
-                            CannotChangePassword = reader.GetBoolean(),
-                            ForceChangePassword = reader.GetBoolean(),
-                            IsDisabled = reader.GetBoolean(),
-                            IsLockedOut = reader.GetBoolean(),
-                            CreationTime = reader.GetDateTime(),
-                            LoginCount = reader.GetInt32(),
-                            LoginTime = reader.GetDateTime(),
-                            LogoutTime = reader.GetDateTime(),
-                            DidSignUp = reader.GetBoolean(),
-                            SignUpConfirmed = reader.GetBoolean(),
-                            PasswordModifiedTime = reader.GetDateTime(),
-                        };
-            }
-        }
     }
 }

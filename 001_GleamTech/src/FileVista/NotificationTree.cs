@@ -44,7 +44,7 @@ namespace GleamTech.FileVista
                 if (EntryLists.TryGetValue(currentPath, out entryList))
                     return entryList;
 
-                int lastIndexOfDirectorySeparatorChar = currentPath.LastIndexOf(AccessControlListModel.DirectorySeparatorChar);
+                int lastIndexOfDirectorySeparatorChar = currentPath.LastIndexOf(AccessControlListModel.Separator);
 
                 // A path with no separator has no parent to try.
                 if (lastIndexOfDirectorySeparatorChar < 0)

@@ -133,7 +133,7 @@ namespace GleamTech.FileVista.Web
 
             // ListBoxValues holds members as "name:U<id>|<manager flag>" joined by '/', e.g.
             // "ann:U5|1/bob:U7|0".
-            foreach (MembershipModel membershipModel in ApplicationContext.DataContext.GetGroupMembers(groupId))
+            foreach (MembershipModel membershipModel in ApplicationContext.DataContext.GroupMembershipGetListByGroupId(groupId))
             {
                 strBuilder.Append(membershipModel.UserModel.Name);
                 strBuilder.Append(':');

@@ -4,7 +4,6 @@ using GleamTech.FileSystems;
 using GleamTech.FileSystems.AmazonS3;
 using GleamTech.FileSystems.AzureBlob;
 using GleamTech.FileSystems.Physical;
-using GleamTech.FileVista.Web.UI;
 using GleamTech.IO;
 using GleamTech.Security;
 using System;

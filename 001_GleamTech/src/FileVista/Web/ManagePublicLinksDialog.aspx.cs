@@ -3,7 +3,6 @@ using GleamTech.AspNet.NetFramework;
 using GleamTech.AspNet.UI;
 using GleamTech.Web.UI;
 using GleamTech.FileVista.Models;
-using GleamTech.FileVista.Web.UI;
 using GleamTech.Globalization;
 using GleamTech.IO;
 using GleamTech.Util;

@@ -203,12 +203,12 @@ namespace GleamTech.FileVista.Web
 							// always keep a fixed non-inherited rule for the demo administrator.
 							// Existing entries for that user or the administrators group are
 							// replaced so they cannot be locked out.
-							AccessControlListModel accessControlListModel = accessControlLists.Find((AccessControlListModel o) => o.Path == AccessControlListModel._PB);
+							AccessControlListModel accessControlListModel = accessControlLists.Find((AccessControlListModel o) => o.Path == AccessControlListModel.RootPath);
 							if (accessControlListModel == null)
 							{
 								accessControlListModel = new AccessControlListModel
 								{
-									Path = AccessControlListModel._PB,
+									Path = AccessControlListModel.RootPath,
 									Inherit = false,
 									AccessControlEntryModels = new List<AccessControlEntryModel>()
 								};
@@ -330,7 +330,7 @@ namespace GleamTech.FileVista.Web
 			CensoredLocation.Text = ((GroupId != 0) ? "" : ((string)((GleamTech.FileSystems.Location)rootFolder.Location).ToCensoredString()));
 			Location.Value = ((GroupId != 0) ? "" : rootFolder.Location);
 			Description.Text = rootFolder.Description;
-			IEnumerable<AccessControlEntryModel> accessControlEntries = ((GroupId == 0) ? ApplicationContext.DataContext.GetAccessControlEntries(RootFolderId) : ApplicationContext.DataContext.GetAccessControlEntriesOfGroup(RootFolderId, GroupId, User.ModelId, ApplicationContext.Settings.AdministratorsGroupId));
+			IEnumerable<AccessControlEntryModel> accessControlEntries = ((GroupId == 0) ? ApplicationContext.DataContext.GetAccessControlEntries(RootFolderId) : ApplicationContext.DataContext.GetAccessControlEntryModelsOfRoot(RootFolderId, GroupId, User.ModelId, ApplicationContext.Settings.AdministratorsGroupId));
 			SerializedAccessControlLists = _3E._H(accessControlEntries);
 		}
 

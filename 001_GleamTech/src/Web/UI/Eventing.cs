@@ -18,6 +18,14 @@ namespace GleamTech.Web.UI
 
         public FileManagerRootFolder RootFolder { get; private set; }
         public string Path { get; private set; }
+
+        /// <summary>
+        /// The folder the action was in, within its root folder.
+        /// </summary>
+        public FileManagerFolder Folder
+        {
+            get { return RootFolder.GetFolder(Path); }
+        }
     }
 
     /// <summary>

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Web;
+using GleamTech.FileSystems;
 using GleamTech.IO;
 
 namespace GleamTech.Web.UI
@@ -36,6 +37,78 @@ namespace GleamTech.Web.UI
             // means kilobytes: 5 with index 1 gives 5 * 1024^2 = 5242880.
             QuotaSizeInBytes = (long)(quotaSize * Math.Pow(1024, (int)quotaUnit + 1));
             AllowedFileTypes = allowedFileTypes;
+        }
+
+        private readonly FileManagerRootFolder rootFolder;
+
+        /// <summary>
+        /// A folder within a root folder (<see cref="FileManagerRootFolder.GetFolder"/>): its
+        /// <see cref="Path"/> is the path under the root folder ("/a/b"), not a physical one.
+        /// </summary>
+        internal FileManagerFolder(FileManagerRootFolder rootFolder, string path)
+            : this(System.IO.Path.GetFileName((path ?? string.Empty).TrimEnd('/')), "/" + (path ?? string.Empty).Trim('/'))
+        {
+            this.rootFolder = rootFolder;
+
+            var configuredFolder = rootFolder.FindSubfolder(Path.Trim('/')) ?? rootFolder;
+            Permissions = configuredFolder.Permissions;
+            AllowedFileTypes = configuredFolder.AllowedFileTypes;
+        }
+
+        /// <summary>
+        /// The name of the root folder of a folder got from <see cref="FileManagerRootFolder.GetFolder"/>.
+        /// </summary>
+        public string RootName
+        {
+            get { return rootFolder != null ? rootFolder.Name : Name; }
+        }
+
+        /// <summary>
+        /// The path with the root folder's name in front (<see cref="FileManagerRootFolder.GetFullPath"/>).
+        /// </summary>
+        public string FullPath
+        {
+            get { return (string)FileManagerRootFolder.GetFullPath(RootName, rootFolder != null ? Path : string.Empty); }
+        }
+
+        /// <summary>
+        /// The file system of the root folder's location, opened at this folder.
+        /// </summary>
+        public FileSystem GetFileSystem()
+        {
+            var fileSystem = rootFolder.Location.GetFileSystem();
+            var relativePath = Path.Trim('/');
+            if (relativePath.Length > 0)
+                fileSystem.ChangeFolder(new BackSlashPath(relativePath.Replace('/', '\\')));
+            return fileSystem;
+        }
+
+        /// <summary>
+        /// Throws <see cref="UnauthorizedAccessException"/> unless this folder has all the permissions.
+        /// </summary>
+        public void DemandPermissions(FileManagerPermissions permissions)
+        {
+            if (!CheckPermissions(permissions))
+                throw new UnauthorizedAccessException(string.Format(Res.GetFileManager("Error_AccessDenied"), FullPath));
+        }
+
+        /// <summary>
+        /// Throws unless the subfolder can be seen in this folder (the folder can be listed).
+        /// </summary>
+        public void DemandFolderDiscovery(string folderName)
+        {
+            DemandPermissions(FileManagerPermissions.List);
+        }
+
+        /// <summary>
+        /// Throws unless the file can be seen in this folder (the folder can be listed and the
+        /// file is of an allowed type).
+        /// </summary>
+        public void DemandFileDiscovery(string fileName)
+        {
+            DemandPermissions(FileManagerPermissions.List);
+            if (!IsFileAllowed(fileName))
+                throw new UnauthorizedAccessException(string.Format(Res.GetFileManager("Error_FileTypeNotAllowed"), fileName, AllowedFileTypes));
         }
 
         public string Name { get; set; }

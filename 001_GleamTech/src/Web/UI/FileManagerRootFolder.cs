@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Web;
+using GleamTech.FileSystems;
+using GleamTech.FileSystems.Physical;
 using GleamTech.IO;
 
 namespace GleamTech.Web.UI
@@ -38,6 +40,40 @@ namespace GleamTech.Web.UI
         }
 
         public int ID { get; set; }
+
+        private Location location;
+
+        /// <summary>
+        /// Where the root folder's files are. The control works on physical folders: a
+        /// <see cref="PhysicalLocation"/> sets <see cref="FileManagerFolder.Path"/> to its path.
+        /// </summary>
+        public Location Location
+        {
+            get { return location; }
+            set
+            {
+                location = value;
+                if (value is PhysicalLocation)
+                    Path = value.Path;
+            }
+        }
+
+        /// <summary>
+        /// The folder at <c>path</c> within this root folder ("/" is the root folder itself, "/a/b" a
+        /// subfolder), with the permissions and file types of the closest configured subfolder.
+        /// </summary>
+        public FileManagerFolder GetFolder(string path)
+        {
+            return new FileManagerFolder(this, path);
+        }
+
+        /// <summary>
+        /// The path of a folder with the root folder's name in front, e.g. "Documents/a/b".
+        /// </summary>
+        public static ForwardSlashPath GetFullPath(string rootFolderName, string path)
+        {
+            return new ForwardSlashPath(rootFolderName).Append((path ?? string.Empty).Trim('/'));
+        }
 
         /// <summary>
         /// Add a new subfolder with the a permission set to this root folder.

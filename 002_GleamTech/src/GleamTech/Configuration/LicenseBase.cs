@@ -74,6 +74,16 @@ namespace GleamTech.Configuration
             return false;
         }
 
+        protected virtual bool HasEnterpriseFeaturesInternal()
+        {
+            return false;
+        }
+
+        protected virtual bool HasFlexibleUpgradeFeaturesInternal()
+        {
+            return false;
+        }
+
         private static bool VerifySignature(byte[] text, byte[] signature, byte[] strongNamePublicKey)
         {
             // A strong-name public key is a 12-byte header followed by a CryptoAPI public key blob;

@@ -19,6 +19,12 @@ namespace GleamTech.Reflection
             // Without an AssemblyProduct attribute the assembly's simple name stands for the product.
             Product = assembly.GetCustomAttribute<AssemblyProductAttribute>()?.Product ?? assemblyName.Name;
             Version = assemblyName.Version;
+            Copyright = assembly.GetCustomAttribute<AssemblyCopyrightAttribute>()?.Copyright;
+            FileVersion = assembly.GetCustomAttribute<AssemblyFileVersionAttribute>()?.Version;
+            InformationalVersion = assembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>()?.InformationalVersion ?? Version.ToString();
+            ProductUrl = GetMetadata("ProductUrl");
+            LicenseVersion = GetMetadata("LicenseVersion") is string licenseVersion ? new Version(licenseVersion) : null;
+            DbSchemaVersion = GetMetadata("DbSchemaVersion") is string dbSchemaVersion ? new Version(dbSchemaVersion) : null;
         }
 
         public Assembly Assembly { get; }
@@ -26,6 +32,32 @@ namespace GleamTech.Reflection
         public string Product { get; }
 
         public Version Version { get; }
+
+        public string Copyright { get; }
+
+        public string FileVersion { get; }
+
+        public string InformationalVersion { get; }
+
+        /// <summary>
+        /// The product's web address (AssemblyMetadata "ProductUrl").
+        /// </summary>
+        public string ProductUrl { get; }
+
+        /// <summary>
+        /// The oldest licence version this build accepts (AssemblyMetadata "LicenseVersion").
+        /// </summary>
+        public Version LicenseVersion { get; }
+
+        /// <summary>
+        /// The database schema version this build works with (AssemblyMetadata "DbSchemaVersion").
+        /// </summary>
+        public Version DbSchemaVersion { get; }
+
+        private string GetMetadata(string key)
+        {
+            return Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().FirstOrDefault(a => a.Key == key)?.Value;
+        }
 
         /// <summary>
         /// The build date recorded in the assembly (AssemblyMetadata "BuildDateUtc", round-trip
