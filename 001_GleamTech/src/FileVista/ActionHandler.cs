@@ -12,6 +12,8 @@ using GleamTech.Globalization;
 using GleamTech.FileVista.Models;
 using GleamTech.IO;
 using GleamTech.Util;
+using Language = GleamTech.Globalization.Language;
+using LanguageManager = GleamTech.Globalization.LanguageManager;
 using Newtonsoft.Json;
 
 namespace GleamTech.FileVista
@@ -644,7 +646,7 @@ namespace GleamTech.FileVista
                     // Only a missing path is handled. With createIfNotExists the folder is created
                     // and listed again; otherwise PathNotExists is flagged. Any other file system
                     // error is rethrown.
-                    if (ex.Kind == FileSystemExceptionKind.PathNotFound)
+                    if (ex.Kind == FileSystemExceptionKind.FolderNotFound)
                     {
                         if (createIfNotExists)
                         {
@@ -943,7 +945,7 @@ namespace GleamTech.FileVista
                 throw new ApplicationException(user.Language.GetEntry("522"));
 
             // A throwaway FileManagerRootFolder is given the new name before the rename is stored.
-            new GleamTech.FileUltimate.AspNet.UI.FileManagerRootFolder().Name = newRootFolderName;
+            new FileManagerRootFolder().Name = newRootFolderName;
 
             try
             {

@@ -57,7 +57,7 @@ namespace GleamTech.FileVista
         /// </summary>
         static AdministrationPanel()
         {
-            var styleResources = new ResourceBundle(FileVistaConfiguration.getResource("css/administrationpanel.css"));
+            var styleResources = new ResourceBundle(FileVistaConfiguration.ResManager("css/administrationpanel.css"));
             styleResources.Add(FileVistaConfiguration.FileUltimateAssemblyResourceStore, @"Css\Common.css");
             styleResources.Add(FileVistaConfiguration.FileUltimateAssemblyResourceStore, @"Css\Icons.css");
             styleResources.Add(FileVistaConfiguration.FileUltimateAssemblyResourceStore, @"Css\Panel.css");
@@ -76,7 +76,7 @@ namespace GleamTech.FileVista
             styleResources.Add(FileVistaConfiguration.AssemblyResourceStore,             @"Css\AdministrationPanelIcons.css");
             _styleResources = styleResources;
 
-            var scriptResources = new ResourceBundle(FileVistaConfiguration.getResource("js/administrationpanel.js"));
+            var scriptResources = new ResourceBundle(FileVistaConfiguration.ResManager("js/administrationpanel.js"));
             // The library file is added before the scripts that follow it, so it is placed ahead
             // of them.
             scriptResources.Add(FileVistaConfiguration.FileUltimateAssemblyResourceStore,           @"Library\blazy.js");

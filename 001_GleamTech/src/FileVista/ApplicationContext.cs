@@ -17,6 +17,7 @@ using System.Security;
 using System.IO;
 using GleamTech.FileUltimate;
 using GleamTech.Configuration;
+using GleamTech.Web;
 using HashidsNet;
 
 namespace GleamTech.FileVista
@@ -146,7 +147,7 @@ namespace GleamTech.FileVista
 
                 case LicenseMode.Purchased:
                     License = new License(Settings.LicenseKey, FileVistaConfiguration.AssemblyInfo, false);
-                    MaximumUsers = License.MaximumUsers;
+                    MaximumUsers = License.EditionTotalUsers;
                     break;
 
                 default:
@@ -158,7 +159,7 @@ namespace GleamTech.FileVista
             // false and tries again on the next call.
             if (numberOfUsers > MaximumUsers)
                 throw new ApplicationException(string.Format("Number of users ({0}) exceeds maximum users limit ({1}) of the license type ({2}). Please delete the users in excess to activate the license.",
-                    numberOfUsers, MaximumUsers, License != null ? License.LicenseType : "Trial License"));
+                    numberOfUsers, MaximumUsers, License != null ? License.EditionName : "Trial License"));
         }
 
         public static AuthenticationManager AuthenticationManager
@@ -1005,6 +1006,64 @@ namespace GleamTech.FileVista
 
             LogEvent(EventTypes.Failure, userName, description);
         }
+
+        /// <summary>
+        /// An exception no page handled (Application_Error) is logged.
+        /// </summary>
+        internal static void HandleError(HttpContext context, Exception exception)
+        {
+            LogUnhandledException(context, exception);
+        }
+
+        /// <summary>
+        /// An exception of an action is logged, unless it is an ApplicationException, whose message
+        /// is meant for the user and goes back to the client.
+        /// </summary>
+        internal static void HandleException(HttpContext context, Exception exception)
+        {
+            if (!(exception is ApplicationException))
+                LogUnhandledException(context, exception);
+        }
+
+        /// <summary>
+        /// A failed login is logged as an authentication failure.
+        /// </summary>
+        internal static void HandleLoginException(HttpContext context, Exception exception)
+        {
+            LogAuthenticationFailure(context, exception);
+        }
+
+        /// <summary>
+        /// After a login, forgets the file manager states bound to the user that its session no
+        /// longer holds (their sessions have ended).
+        /// </summary>
+        internal static void DisposeMissingSession(HttpContext context)
+        {
+            List<string> stateIds;
+            if (_activeFileManagers == null || !_activeFileManagers.TryGetValue(context.User.Identity.Name, out stateIds))
+                return;
+
+            lock (stateIds)
+                stateIds.RemoveAll(stateId => context.Session[FileManagerStateKeyPrefix + stateId] == null);
+        }
+
+        /// <summary>
+        /// At logout, removes the states of the user's file managers from the session.
+        /// </summary>
+        internal static void DisposeSessionFormData(User user)
+        {
+            List<string> stateIds;
+            if (_activeFileManagers == null || !_activeFileManagers.TryRemove(user.Name, out stateIds))
+                return;
+
+            var session = HttpContext.Current.Session;
+            lock (stateIds)
+                foreach (var stateId in stateIds)
+                    session.Remove(FileManagerStateKeyPrefix + stateId);
+        }
+
+        //The session key under which the file manager control keeps a state (FileManager.GetState)
+        private const string FileManagerStateKeyPrefix = "FileManagerState_";
 
         internal static string EncryptInstallTime(bool firstTime)
         {

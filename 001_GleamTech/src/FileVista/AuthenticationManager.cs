@@ -28,7 +28,7 @@ namespace GleamTech.FileVista
 		public void Authenticate(HttpContext context)
 		{
 			if (context.Session == null)
-				throw new ApplicationException(Resources.Strings.BasePath_SessionNotEnabled);
+				throw new ApplicationException(Resources.Strings.Error_SessionDisabled);
 
 			//First check if we have internal (session linked) and active user already
 			User user = null;
@@ -231,7 +231,7 @@ namespace GleamTech.FileVista
 
 			//Se go on only if a trusted user is trying to login or credentials matches
 			Security.LogonCredential logonCredential = null;
-			if (isTrustedUser || ((userModel.Type != UserModel.UserType.Database) && LogonWindowsUser(logonCredential = new Security.LogonCredential(userModel.Name, password)))
+			if (isTrustedUser || ((userModel.Type != UserType.Application) && LogonWindowsUser(logonCredential = new Security.LogonCredential(userModel.Name, password)))
 								   || CryptoManager.PasswordEquals(password, userModel.Password))
 			{
 				var user = new User(userModel, languageName, logonCredential);

@@ -782,5 +782,76 @@ namespace GleamTech.FileVista
                     }
             }
         }
+
+        // DataContext.5.cs: GetAccessControlEntryModelsOfUser of DataContext.9.cs is built: this one uses GroupUserModel and AccessControlEntryModel.RootFolderModel, which do not exist
+        /// <summary>
+        /// A user gets one row for every group they belong to that has a root-level entry. The same
+        /// root folder can therefore appear several times.
+        /// </summary>
+        public IEnumerable<AccessControlEntryModel> GetAccessControlEntriesOfUser(int userId)
+        {
+            // Within each root folder, rows with higher DeniedPermissions come first, and ties go
+            // to lower AllowedPermissions. Callers that take the first row per folder get the most
+            // restrictive entry.
+            const string selectSql = @"
+                        SELECT        [AccessControlEntry].[LimitDiskUsage],
+                                      [AccessControlEntry].[QuotaSize],
+                                      [AccessControlEntry].[QuotaUnit],
+                                      [AccessControlEntry].[RestrictFileTypes],
+                                      [AccessControlEntry].[AllowedFileTypes],
+                                      [AccessControlEntry].[DeniedFileTypes],
+                                      [AccessControlEntry].[AllowedPermissions],
+                                      [AccessControlEntry].[DeniedPermissions],
+                                      [AccessControlEntry].[AllowedNotifications],
+                                      [AccessControlEntry].[DeniedNotifications],
+                                      [RootFolder].[Id],
+                                      [RootFolder].[Location],
+                                      [RootFolder].[Name]
+                        FROM          [AccessControlEntry]
+                        INNER JOIN    [AccessControlList] ON [AccessControlEntry].[AccessControlListId] = [AccessControlList].[Id]
+                        INNER JOIN    [RootFolder] ON [AccessControlList].[RootFolderId] = [RootFolder].[Id]
+                        INNER JOIN    [GroupUser] ON [AccessControlEntry].[GroupId] = [GroupUser].[GroupId]
+                        WHERE         [AccessControlList].[Path] = @Root AND [GroupUser].[UserId] = @UserId
+                        ORDER BY      [RootFolder].[Name] ASC, [AccessControlEntry].[DeniedPermissions] DESC,
+                                      [AccessControlEntry].[AllowedPermissions] ASC
+                    ";
+
+            // The connection is deferred until enumeration and stays open until enumeration ends.
+            using (var connection = OpenConnection())
+                using (var command = connection.CreateCommand())
+                {
+                    command.CommandText = selectSql;
+
+                    command.AddParameter<AccessControlListModel>("@Root", r => r.Path, AccessControlListModel.RootPath);
+                    command.AddParameter<GroupUserModel>("@UserId", r => r.UserId, userId);
+
+                    // Reading is by position, so the property order below must follow the SELECT
+                    // column order exactly.
+                    using (var reader = command.ExecuteOrdinalReader())
+                        while (reader.Read())
+                        {
+                            yield return
+                                new AccessControlEntryModel
+                                {
+                                    LimitDiskUsage = reader.GetNullableBoolean(),
+                                    QuotaSize = reader.GetNullableInt32(),
+                                    QuotaUnit = reader.GetNullableInt32(),
+                                    RestrictFileTypes = reader.GetNullableBoolean(),
+                                    AllowedFileTypes = reader.GetNullableString(),
+                                    DeniedFileTypes = reader.GetNullableString(),
+                                    AllowedPermissions = reader.GetInt32(),
+                                    DeniedPermissions = reader.GetInt32(),
+                                    AllowedNotifications = reader.GetInt32(),
+                                    DeniedNotifications = reader.GetInt32(),
+                                    RootFolderModel = new RootFolderModel
+                                    {
+                                        Id = reader.GetInt32(),
+                                        Location = reader.GetSecuredString(_encryptionKey),
+                                        Name = reader.GetString()
+                                    }
+                                };
+                        }
+                }
+        }
     }
 }

@@ -7,17 +7,17 @@ namespace GleamTech.FileVista
 	{
 		protected override void OnConfigurationRequired()
 		{
-			Response.Redirect(FileVistaConfiguration.ResolveUrl(@"expired.aspx"));
+			Response.Redirect(FileVistaConfiguration.GetUrl(@"expired.aspx"));
 		}
 
 		protected override void OnUpdateRequired()
 		{
-			Response.Redirect(FileVistaConfiguration.ResolveUrl(@"expired.aspx"));
+			Response.Redirect(FileVistaConfiguration.GetUrl(@"expired.aspx"));
 		}
 
 		protected override void OnUserNotFound()
 		{
-			Response.Redirect(FileVistaConfiguration.ResolveUrl(@"expired.aspx"));
+			Response.Redirect(FileVistaConfiguration.GetUrl(@"expired.aspx"));
 		}
 	}
 }

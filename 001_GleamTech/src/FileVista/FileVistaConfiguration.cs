@@ -227,8 +227,8 @@ namespace GleamTech.FileVista
                     ResourceManager.Register(bundle);
             }
 
-            ResourceManager.Register(AdministrationPanel.JQueryFullCalendarBundle);
-            ResourceManager.Register(AdministrationPanel.ColorPickerBundle);
+            ResourceManager.Register(AdministrationPanel._styleResources);
+            ResourceManager.Register(AdministrationPanel._scriptResources);
         }
 
         internal static ResourceBundle LocalizationBundle { get; private set; }
@@ -272,6 +272,14 @@ namespace GleamTech.FileVista
         internal static ForwardSlashPath ResManager(string filePath)
         {
             return new ForwardSlashPath(filePath);
+        }
+
+        /// <summary>
+        /// The URL of a page of the application, e.g. "login.aspx" gives "/app/login.aspx".
+        /// </summary>
+        internal static string GetUrl(string page)
+        {
+            return (string)Hosting.ResolveVirtualPath("~/" + page);
         }
 
         #endregion

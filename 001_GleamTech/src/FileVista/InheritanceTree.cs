@@ -16,6 +16,11 @@ namespace GleamTech.FileVista
 
         #region Constructors
 
+        public InheritanceTree()
+            : this(null)
+        {
+        }
+
         public InheritanceTree(InheritanceTree<T> parent)
         {
             Parent = parent;

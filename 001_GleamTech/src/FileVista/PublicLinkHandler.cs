@@ -134,7 +134,7 @@ namespace GleamTech.FileVista
             // from the value read at the start of this request.
             ApplicationContext.DataContext.UpdatePublicLink(publicLinkModel.Id, publicLinkModel.HitCount + 1);
             
-            ApplicationContext.FireAfterPublicLinkHitEvent(Context, publicLinkModel);
+            ApplicationContext.PublicLinkReceiving(Context, publicLinkModel);
         }
 
         #endregion

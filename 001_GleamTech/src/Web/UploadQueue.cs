@@ -1,5 +1,8 @@
+using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Linq;
+using GleamTech.IO;
 
 namespace GleamTech.Web
 {
@@ -17,6 +20,7 @@ namespace GleamTech.Web
         private UploadQueue(string id)
         {
             ID = id;
+            StartTime = DateTime.Now;
         }
 
         public static UploadQueue Get(string id)
@@ -38,6 +42,35 @@ namespace GleamTech.Web
         public IEnumerable<UploadInfo> UploadInfos
         {
             get { lock (uploadInfos) return uploadInfos.ToArray(); }
+        }
+
+        public DateTime StartTime { get; private set; }
+
+        /// <summary>
+        /// The upload method of the queue's files (of the first; Browser while it is empty).
+        /// </summary>
+        public UploadMethod Method
+        {
+            get { return UploadInfos.Select(i => i.UploadMethod).DefaultIfEmpty(UploadMethod.Browser).First(); }
+        }
+
+        public string TotalUploadedSizeAsString
+        {
+            get { return FileInformation.FormatSize(UploadInfos.Sum(i => i.FileSize)); }
+        }
+
+        public string ElapsedTimeAsString
+        {
+            get { return (DateTime.Now - StartTime).ToString(@"hh\:mm\:ss"); }
+        }
+
+        public string TransferRateAsString
+        {
+            get
+            {
+                var seconds = Math.Max((DateTime.Now - StartTime).TotalSeconds, 1);
+                return FileInformation.FormatSize((long)(UploadInfos.Sum(i => i.FileSize) / seconds)) + "/s";
+            }
         }
 
         public void Add(UploadInfo uploadInfo)

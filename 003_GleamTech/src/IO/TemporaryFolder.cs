@@ -76,6 +76,29 @@ namespace GleamTech.IO
         }
 
         /// <summary>
+        /// Like <see cref="Access()"/>; with <paramref name="changeAccess"/> the folder is reached as the
+        /// process identity (an impersonation is reverted until the result is disposed), as the system
+        /// temporary folder always is.
+        /// </summary>
+        public IDisposable Access(bool changeAccess)
+        {
+            if (!changeAccess || IsSystem)
+                return Access();
+
+            var context = GetSystemTemporaryPathContext();
+            try
+            {
+                Access();
+                return context;
+            }
+            catch
+            {
+                context?.Dispose();
+                throw;
+            }
+        }
+
+        /// <summary>
         /// Attempts to create the temporary folder and write permissions.
         /// </summary>
         /// <exception cref="TemporaryPathException">Temporary path is not accessible.</exception>

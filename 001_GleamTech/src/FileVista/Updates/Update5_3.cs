@@ -66,7 +66,7 @@ namespace GleamTech.FileVista.Updates
                     ";
 
                 Update4_0.AddParameter(commandForUpdate, "@NewPassword", null, DbType.String, 64);
-                Update4_0.AddParameter(commandForUpdate, "@Id", null);
+                Update4_0.AddParameter(commandForUpdate, "@Id", null, DbType.Int32);
 
                 foreach (var passwordToMigrate in passwordsToMigrate)
                 {

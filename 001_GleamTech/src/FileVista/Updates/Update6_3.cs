@@ -109,7 +109,7 @@ namespace GleamTech.FileVista.Updates
                 commandForUpdate.Parameters.Clear();
                 Update4_0.AddParameter(commandForUpdate, "@DisplayCulture", null, DbType.String, 16);
                 Update4_0.AddParameter(commandForUpdate, "@FormatCulture", null, DbType.String, 16);
-                Update4_0.AddParameter(commandForUpdate, "@Id", null);
+                Update4_0.AddParameter(commandForUpdate, "@Id", null, DbType.Int32);
 
                 foreach (var cultureToMigrate in culturesToMigrate)
                 {

@@ -76,7 +76,7 @@ namespace GleamTech.FileVista.Updates
                         ";
 
                     Update4_0.AddParameter(commandForReadAndUpdate, "@Location", null, DbType.String);
-                    Update4_0.AddParameter(commandForReadAndUpdate, "@Id", null);
+                    Update4_0.AddParameter(commandForReadAndUpdate, "@Id", null, DbType.Int32);
 
                     foreach (var locationToMigrate in locationsToMigrate)
                     {

@@ -41,10 +41,10 @@ namespace GleamTech.FileVista.Web
             if (ApplicationContext.Settings.LicenseMode == LicenseMode.Unlicensed || ApplicationContext.Settings.LicenseMode == LicenseMode.Trial &&
                 !User.IsTrialReminded)
             {
-                Response.Redirect(FileVistaConfiguration.GetApplicationPath("showdialog.aspx?dialog=License"));
+                Response.Redirect(FileVistaConfiguration.GetUrl("showdialog.aspx?dialog=License"));
             }
 
-            if (User.Type == UserType.User)
+            if (User.Type == Models.UserType.Application)
             {
                 // Redirects when a change is forced, or when the password can expire and its
                 // whole-day age has reached the maximum; a password changed 90 days ago with a
@@ -52,7 +52,7 @@ namespace GleamTech.FileVista.Web
                 if (User.ForceChangePassword || (!User.PasswordNeverExpires && 
                     (DateTime.Now - User.PasswordModifiedTime).Days >= ApplicationContext.Settings.MaximumPasswordAge))
                 {
-                    Response.Redirect(FileVistaConfiguration.GetApplicationPath("showdialog.aspx?dialog=ChangePassword"));
+                    Response.Redirect(FileVistaConfiguration.GetUrl("showdialog.aspx?dialog=ChangePassword"));
                 }
             }
 
@@ -71,7 +71,7 @@ namespace GleamTech.FileVista.Web
             IsGroupManager = User.IsInRole("GroupManager") ? "true" : "false";
             // Users signed in externally or through Windows get no logout option.
             CanLogout = (User.LoggedInByExternal || User.LoggedInByWindows) ? "false" : "true";
-            ActionBasePath = (string)FileVistaConfiguration.GetActionPath(null).AppendTrailingSlash();
+            ActionBasePath = (string)FileVistaConfiguration.ActionHandlerPath(null).AppendTrailingSlash();
             ResourceBasePath = FileVistaConfiguration.ResourceBasePath;
             FileUltimateResourceBasePath = FileVistaConfiguration.FileUltimateResourceBasePath;
 
@@ -135,21 +135,21 @@ namespace GleamTech.FileVista.Web
             // Maps each event type's numeric value to its icon file; the keys are distinct, and
             // Add throws if any two ever share a value.
             var eventIcons = new Dictionary<int, string>();
-            eventIcons.Add((int)EventTypes.UserLogin, "login.png");
-            eventIcons.Add((int)EventTypes.UserLogout, "logout.png");
-            eventIcons.Add((int)EventTypes.UserLoginFailure, "failure.png");
-            eventIcons.Add((int)EventTypes.FileListed, "explore.png");
-            eventIcons.Add((int)EventTypes.FileCreated, "newfolder.png");
-            eventIcons.Add((int)EventTypes.FileDeleted, "delete.png");
-            eventIcons.Add((int)EventTypes.FileRenamed, "rename.png");
-            eventIcons.Add((int)EventTypes.FileCopied, "copy.png");
-            eventIcons.Add((int)EventTypes.FileCut, "cut.png");
-            eventIcons.Add((int)EventTypes.FileCompressed, "compress.png");
-            eventIcons.Add((int)EventTypes.FileDecompressed, "extractall.png");
-            eventIcons.Add((int)EventTypes.FileUploaded, "upload.png");
-            eventIcons.Add((int)EventTypes.FileDownloaded, "download.png");
-            eventIcons.Add((int)EventTypes.FilePubliclyLinked, "publiclink.png");
-            eventIcons.Add((int)EventTypes.FilePreviewed, "preview.png");
+            eventIcons.Add((int)EventTypes.Login, "login.png");
+            eventIcons.Add((int)EventTypes.Logout, "logout.png");
+            eventIcons.Add((int)EventTypes.Failure, "failure.png");
+            eventIcons.Add((int)EventTypes.Browse, "explore.png");
+            eventIcons.Add((int)EventTypes.Create, "newfolder.png");
+            eventIcons.Add((int)EventTypes.Delete, "delete.png");
+            eventIcons.Add((int)EventTypes.Rename, "rename.png");
+            eventIcons.Add((int)EventTypes.Copy, "copy.png");
+            eventIcons.Add((int)EventTypes.Move, "cut.png");
+            eventIcons.Add((int)EventTypes.Compress, "compress.png");
+            eventIcons.Add((int)EventTypes.Extract, "extractall.png");
+            eventIcons.Add((int)EventTypes.Upload, "upload.png");
+            eventIcons.Add((int)EventTypes.Download, "download.png");
+            eventIcons.Add((int)EventTypes.PublicLink, "publiclink.png");
+            eventIcons.Add((int)EventTypes.Preview, "preview.png");
 
             EventIcons = SerializeToJson(eventIcons);
         }
@@ -177,7 +177,7 @@ namespace GleamTech.FileVista.Web
         /// </summary>
         static AdministrationPage()
         {
-            _cssBundle = new ResourceBundle(FileVistaConfiguration.GetResourceName("administration-combined.css"));
+            _cssBundle = new ResourceBundle(FileVistaConfiguration.ResManager("administration-combined.css"));
             _cssBundle.Add(FileVistaConfiguration.AssemblyResourceStore, @"Css\Common.css");
             _cssBundle.Add(FileVistaConfiguration.AssemblyResourceStore, @"Css\ToolBar.css");
             _cssBundle.Add(FileVistaConfiguration.AssemblyResourceStore, @"Css\TreeView.css");
@@ -189,7 +189,7 @@ namespace GleamTech.FileVista.Web
             _cssBundle.Add(FileVistaConfiguration.AssemblyResourceStore, @"Css\Header.css");
             _cssBundle.Add(FileVistaConfiguration.AssemblyResourceStore, @"Css\Administration.css");
 
-            _jsBundle = new ResourceBundle(FileVistaConfiguration.GetResourceName("administration-combined.js"));
+            _jsBundle = new ResourceBundle(FileVistaConfiguration.ResManager("administration-combined.js"));
             _jsBundle.Add(FileVistaConfiguration.AssemblyResourceStore, @"Js\Json.js");
             _jsBundle.Add(FileVistaConfiguration.AssemblyResourceStore, @"Js\Util.js");
             _jsBundle.Add(FileVistaConfiguration.AssemblyResourceStore, @"Js\ToolBar.js");

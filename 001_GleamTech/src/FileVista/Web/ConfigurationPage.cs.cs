@@ -82,7 +82,7 @@ namespace GleamTech.FileVista.Web
 
         static ConfigurationPage()
         {
-            var resourceBundle = new ResourceBundle(FileVistaConfiguration.GetResourceBundleName("configuration-combined.js"));
+            var resourceBundle = new ResourceBundle(FileVistaConfiguration.ResManager("configuration-combined.js"));
             resourceBundle.Add(FileVistaConfiguration.AssemblyResourceStore, @"Js\Common.js");
             resourceBundle.Add(FileVistaConfiguration.AssemblyResourceStore, @"Js\Configuration.js");
             ConfigurationResourceBundle = resourceBundle;
@@ -98,7 +98,7 @@ namespace GleamTech.FileVista.Web
                 // configured application.
                 if (!IsPostBack && ApplicationContext.IsUpdateRequired)
                 {
-                    Response.Redirect(FileVistaConfiguration.Url("update.aspx"));
+                    Response.Redirect(FileVistaConfiguration.GetUrl("update.aspx"));
                 }
                 FieldSetupStep.Value = "0";
             }

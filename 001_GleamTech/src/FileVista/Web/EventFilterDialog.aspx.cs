@@ -24,7 +24,7 @@ namespace GleamTech.FileVista.Web
 
         static EventFilterDialogPage()
         {
-            ResourceBundle bundle = new ResourceBundle(FileVistaConfiguration.GetResourcePath("eventfilterdialog-combined.js"));
+            ResourceBundle bundle = new ResourceBundle(FileVistaConfiguration.ResManager("eventfilterdialog-combined.js"));
             bundle.Add(FileVistaConfiguration.AssemblyResourceStore, @"Js\Util.js", null);
             bundle.Add(FileVistaConfiguration.AssemblyResourceStore, @"Js\Common.js", null);
             bundle.Add(FileVistaConfiguration.AssemblyResourceStore, @"Js\EventPanel.js", null);

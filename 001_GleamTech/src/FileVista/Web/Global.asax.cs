@@ -14,7 +14,7 @@ namespace GleamTech.FileVista.Web
         {
             GleamTechWebConfiguration.ApplicationStarted += delegate
             {
-                FileVistaConfiguration.InitializeWebAssembly(typeof(Global).Assembly);
+                FileVistaConfiguration.WebInit(typeof(Global).Assembly);
             };
         }
 

@@ -28,7 +28,7 @@ namespace GleamTech.FileVista.Web
         static GroupDialogPage()
         {
             groupDialogJsBundle = new ResourceBundle(
-                FileVistaConfiguration.CombineWithContentPath("groupdialog-combined.js"))
+                FileVistaConfiguration.ResManager("groupdialog-combined.js"))
             {
                 { FileVistaConfiguration.AssemblyResourceStore, "Js\\Json.js", null },
                 { FileVistaConfiguration.AssemblyResourceStore, "Js\\Util.js", null },
@@ -88,7 +88,7 @@ namespace GleamTech.FileVista.Web
                 Button6.Text = Language.GetEntry("552");
                 Button7.Text = Language.GetEntry("566");
                 CheckBox1.Text = Language.GetEntry("567");
-                ActionBasePath.Value = (string)FileVistaConfiguration.CombineWithActionPath(null).AppendTrailingSlash();
+                ActionBasePath.Value = (string)FileVistaConfiguration.ActionHandlerPath(null).AppendTrailingSlash();
 
                 CheckBoxMaxMembers.Text = Language.GetEntry("725");
                 CheckBoxMaxMembers.Attributes["onclick"] = "enableElement('TextBoxMaxMembers', this.checked);";

@@ -4,6 +4,7 @@ using GleamTech.AspNet;
 using GleamTech.Configuration;
 using GleamTech.Globalization;
 using GleamTech.IO;
+using GleamTech.Util;
 
 namespace GleamTech.FileVista.Web
 {
@@ -36,7 +37,7 @@ namespace GleamTech.FileVista.Web
 
         static LicenseDialogPage()
         {
-            ResourceBundle bundle = new ResourceBundle(FileVistaConfiguration.GetResourcePath("licensedialog-combined.js"));
+            ResourceBundle bundle = new ResourceBundle(FileVistaConfiguration.ResManager("licensedialog-combined.js"));
             bundle.Add(FileVistaConfiguration.AssemblyResourceStore, @"Js\Util.js", null);
             bundle.Add(FileVistaConfiguration.AssemblyResourceStore, @"Js\Common.js", null);
             bundle.Add(FileVistaConfiguration.AssemblyResourceStore, @"Js\LicenseDialog.js", null);
@@ -64,8 +65,8 @@ namespace GleamTech.FileVista.Web
                 if (ApplicationContext.Settings.LicenseMode == LicenseMode.Purchased)
                 {
                     this.RadioButtonPurchasedLicenseMode.Checked = true;
-                    this.LicenseType.Text = ApplicationContext.License.TypeDescription;
-                    this.LicenseFeatures.Text = ApplicationContext.License.FeaturesDescription;
+                    this.LicenseType.Text = ApplicationContext.License.EditionName;
+                    this.LicenseFeatures.Text = ApplicationContext.License.EditionDescription;
                     this.LicensedTo.Text = ApplicationContext.License.Owner;
                     this.LicenseDate.Text = ApplicationContext.License.PurchaseDate.ToLongDateWithoutDayString();
                     this.LicenseVersion.Text = ApplicationContext.License.Version?.ToString() + "+";
@@ -163,7 +164,7 @@ namespace GleamTech.FileVista.Web
                             ApplicationContext.Settings.LicenseMode = LicenseMode.Trial;
                             if (_trialCodeRenewRequired)
                             {
-                                ApplicationContext.Settings.TrialCode = ApplicationContext.CreateTrialCode(false);
+                                ApplicationContext.Settings.TrialCode = ApplicationContext.EncryptInstallTime(false);
                             }
                             break;
                         }
@@ -182,7 +183,7 @@ namespace GleamTech.FileVista.Web
 
                 try
                 {
-                    ApplicationContext.LoadLicense();
+                    ApplicationContext.InitializeLicense();
 
                     ApplicationContext.DataContext.UpdateSettings(ApplicationContext.Settings.ToSettingModels(s =>
                         s.LicenseMode,
@@ -192,8 +193,8 @@ namespace GleamTech.FileVista.Web
 
                     if (ApplicationContext.Settings.LicenseMode == LicenseMode.Purchased)
                     {
-                        LicenseType.Text = ApplicationContext.License.TypeDescription;
-                        LicenseFeatures.Text = ApplicationContext.License.FeaturesDescription;
+                        LicenseType.Text = ApplicationContext.License.EditionName;
+                        LicenseFeatures.Text = ApplicationContext.License.EditionDescription;
                         LicensedTo.Text = ApplicationContext.License.Owner;
                         LicenseDate.Text = ApplicationContext.License.PurchaseDate.ToLongDateWithoutDayString();
                         LicenseVersion.Text = ApplicationContext.License.Version?.ToString() + "+";
@@ -225,7 +226,7 @@ namespace GleamTech.FileVista.Web
                     ApplicationContext.Settings.LicenseKey = oldLicenseKey;
                     ApplicationContext.Settings.TrialCode = oldTrialCode;
 
-                    ApplicationContext.LoadLicense();
+                    ApplicationContext.InitializeLicense();
 
                     throw;
                 }

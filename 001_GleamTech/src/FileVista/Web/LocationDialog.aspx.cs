@@ -279,7 +279,7 @@ namespace GleamTech.FileVista.Web
         /// </summary>
         static LocationDialog()
         {
-            var R = new ResourceBundle(FileVistaConfiguration.GetCacheItemName("locationdialog-combined.js"));
+            var R = new ResourceBundle(FileVistaConfiguration.ResManager("locationdialog-combined.js"));
 
             R.Add(FileVistaConfiguration.AssemblyResourceStore, "Js\\Util.js");
             R.Add(FileVistaConfiguration.AssemblyResourceStore, "Js\\ToolTip.js");

@@ -28,7 +28,7 @@ namespace GleamTech.FileVista.Web
             // Built once per app domain by the static constructor and shared by all requests.
             // Scripts are added in load order, so Json.js and Util.js come before Login.js, which
             // is assumed to depend on them.
-            var bundle = new ResourceBundle(FileVistaConfiguration.GetBundleName("login-combined.js"));
+            var bundle = new ResourceBundle(FileVistaConfiguration.ResManager("login-combined.js"));
             bundle.Add(FileVistaConfiguration.AssemblyResourceStore, @"Js\Json.js", null);
             bundle.Add(FileVistaConfiguration.AssemblyResourceStore, @"Js\Util.js", null);
             bundle.Add(FileVistaConfiguration.AssemblyResourceStore, @"Js\Login.js", null);
@@ -45,7 +45,7 @@ namespace GleamTech.FileVista.Web
 
         protected override void PageLoad(object sender, EventArgs e)
         {
-            LoginAction = (string)FileVistaConfiguration.GetActionPath("Login");
+            LoginAction = (string)FileVistaConfiguration.ActionHandlerPath("Login");
             
             // Encoded because the value is written into an HTML attribute. This runs on postbacks
             // too, so the field always shows the remembered name.

@@ -45,7 +45,7 @@ namespace GleamTech.FileVista.Web
                     Language.Culture.Name,
                     FileVistaConfiguration.ResourceBasePath,
                     FileVistaConfiguration.FileUltimateResourceBasePath,
-                    FileVistaConfiguration.GetImagesFolderPath(null).AppendTrailingSlash().ToString(),
+                    FileVistaConfiguration.ActionHandlerPath(null).AppendTrailingSlash().ToString(),
                     rootFolderId,
                     path,
                     fileName,
@@ -61,7 +61,7 @@ namespace GleamTech.FileVista.Web
             FileManagerState state;
             // stateId identifies the file manager instance that opened the dialog. Its root
             // folders decide which paths can be resolved.
-            if (!ComponentStateManager.TryGetState(Request.QueryString["stateId"], out state))
+            if (!FileManager.TryGetState(Request.QueryString["stateId"], out state))
             {
                 OnUserNotFound();
                 return;
@@ -87,7 +87,7 @@ namespace GleamTech.FileVista.Web
 
         static ManagePublicLinksDialogPage()
         {
-            var n = new ResourceBundle(FileVistaConfiguration.GetCacheItemName("managepubliclinksdialog-combined.css"));
+            var n = new ResourceBundle(FileVistaConfiguration.ResManager("managepubliclinksdialog-combined.css"));
 
             n.Add(FileVistaConfiguration.AssemblyResourceStore, "Css\\Common.css");
             n.Add(FileVistaConfiguration.AssemblyResourceStore, "Css\\GridView.css");
@@ -97,7 +97,7 @@ namespace GleamTech.FileVista.Web
 
             ManagePublicLinksDialogPage._n = n;
 
-            var R = new ResourceBundle(FileVistaConfiguration.GetCacheItemName("managepubliclinksdialog-combined.js"));
+            var R = new ResourceBundle(FileVistaConfiguration.ResManager("managepubliclinksdialog-combined.js"));
 
             R.Add(FileVistaConfiguration.AssemblyResourceStore, "Js\\Json.js");
             R.Add(FileVistaConfiguration.AssemblyResourceStore, "Js\\Util.js");

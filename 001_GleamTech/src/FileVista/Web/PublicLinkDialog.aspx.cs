@@ -39,14 +39,14 @@ namespace GleamTech.FileVista.Web
         static PublicLinkDialogPage()
         {
             publicLinkDialogCssBundle = new ResourceBundle(
-                FileVistaConfiguration.CombineWithContentPath("publiclinkdialog-combined.css"))
+                FileVistaConfiguration.ResManager("publiclinkdialog-combined.css"))
             {
                 { FileVistaConfiguration.AssemblyResourceStore, "Css\\Page.css", null },
                 { FileVistaConfiguration.AssemblyResourceStore, "Css\\TabPanel.css", null }
             };
 
             publicLinkDialogJsBundle = new ResourceBundle(
-                FileVistaConfiguration.CombineWithContentPath("publiclinkdialog-combined.js"))
+                FileVistaConfiguration.ResManager("publiclinkdialog-combined.js"))
             {
                 { FileVistaConfiguration.AssemblyResourceStore, "Js\\Util.js", null },
                 { FileVistaConfiguration.AssemblyResourceStore, "Js\\TabPanel.js", null },
@@ -255,7 +255,7 @@ namespace GleamTech.FileVista.Web
             }
 
             FileManagerState fileManagerState;
-            if (!ComponentStateManager.TryGetState(fileManagerStateId, out fileManagerState))
+            if (!FileManager.TryGetState(fileManagerStateId, out fileManagerState))
             {
                 // Without a valid file manager state there is no folder to resolve, so fmFolder
                 // stays null.
@@ -268,7 +268,7 @@ namespace GleamTech.FileVista.Web
 
                 // The permission and discovery checks run before any link is created, so a user
                 // cannot share an item they could not see in the file manager.
-                fmFolder.DemandPermissions(FileManagerPermissions.ListFolderContent);
+                fmFolder.DemandPermissions(FileManagerPermissions.List);
 
                 if (suppliedNameIsFolder)
                 {
@@ -539,7 +539,7 @@ namespace GleamTech.FileVista.Web
         {
             string resourceName = PublicLinkHandler.GetResourceName(publicLinkModel);
 
-            string virtualPath = ApplicationContext.GetResourcePath(resourceName);
+            string virtualPath = ApplicationContext.GetPublicLinkHandlerPath(resourceName);
             
             Uri requestUrl;
             string uriString = ApplicationContext.Settings.BaseUrl;

@@ -56,7 +56,7 @@ namespace GleamTech.FileVista.Web
 
                     // The OK button posts the password to the value obtained for passwordfor
                     // rather than back to this page.
-                    ButtonOK.PostBackUrl = (string)ApplicationContext._XA(passwordFor);
+                    ButtonOK.PostBackUrl = (string)ApplicationContext.GetPublicLinkHandlerPath(passwordFor);
 
                     if (Request.QueryString["error"] == "invalidpassword")
                     {

@@ -62,14 +62,14 @@ namespace GleamTech.FileVista.Web
 		/// </summary>
 		static RootFolderDialogPage()
 		{
-			ResourceBundle cssBundle = new ResourceBundle(FileVistaConfiguration._uD("rootfolderdialog-combined.css"));
+			ResourceBundle cssBundle = new ResourceBundle(FileVistaConfiguration.ResManager("rootfolderdialog-combined.css"));
 			cssBundle.Add(FileVistaConfiguration.AssemblyResourceStore, "Css\\TreeView.css", null);
 			cssBundle.Add(FileVistaConfiguration.AssemblyResourceStore, "Css\\ModalDialog.css", null);
 			cssBundle.Add(FileVistaConfiguration.AssemblyResourceStore, "Css\\Page.css", null);
 			cssBundle.Add(FileVistaConfiguration.AssemblyResourceStore, "Css\\TabPanel.css", null);
 			CssBundle = cssBundle;
 
-			ResourceBundle jsBundle = new ResourceBundle(FileVistaConfiguration._uD("rootfolderdialog-combined.js"));
+			ResourceBundle jsBundle = new ResourceBundle(FileVistaConfiguration.ResManager("rootfolderdialog-combined.js"));
 			jsBundle.Add(FileVistaConfiguration.AssemblyResourceStore, "Js\\Json.js", null);
 			jsBundle.Add(FileVistaConfiguration.AssemblyResourceStore, "Js\\Util.js", null);
 			jsBundle.Add(FileVistaConfiguration.AssemblyResourceStore, "Js\\IScroll.js", null);
@@ -141,11 +141,11 @@ namespace GleamTech.FileVista.Web
 			// Fetched on every request, postbacks included, because OnSubmit caps the posted rules
 			// against this entry.
 			groupAccessControlEntry = ((GroupId == 0) ? null : ApplicationContext.DataContext.GetRootAccessControlEntryOfGroup(RootFolderId, GroupId));
-			SerializedGroupAccessControlEntry = _3E._7B(groupAccessControlEntry);
+			SerializedGroupAccessControlEntry = AccessControlSerializer.SerializeGroupEntry(groupAccessControlEntry);
 			if (!base.Page.IsPostBack)
 			{
 				ResourceBasePath.Value = FileVistaConfiguration.ResourceBasePath;
-				ActionBasePath.Value = FileVistaConfiguration._2b(null).AppendTrailingSlash();
+				ActionBasePath.Value = FileVistaConfiguration.ActionHandlerPath(null).AppendTrailingSlash();
 				FileUltimateResourceBasePath.Value = FileVistaConfiguration.FileUltimateResourceBasePath;
 				NameValidator.ErrorMessage = Language.GetEntry("568");
 				CensoredLocation.Attributes.Add("readonly", "true");
@@ -184,7 +184,7 @@ namespace GleamTech.FileVista.Web
 			string text = string.Empty;
 			try
 			{
-				List<AccessControlListModel> accessControlLists = _3E._FB(SerializedAccessControlLists);
+				List<AccessControlListModel> accessControlLists = AccessControlSerializer.Deserialize(SerializedAccessControlLists);
 				if (RootFolderId != 0)
 				{
 					if (DemoMode)
@@ -303,16 +303,16 @@ namespace GleamTech.FileVista.Web
 					ByteSizeUnit.Bytes.ToString("D")
 				},
 				{
-					ByteSizeUnit.Kilobytes.ToString(),
-					 ByteSizeUnit.Kilobytes.ToString("D")
+					ByteSizeUnit.KB.ToString(),
+					 ByteSizeUnit.KB.ToString("D")
 				},
 				{
-					ByteSizeUnit.Megabytes.ToString(),
-					 ByteSizeUnit.Megabytes.ToString("D")
+					ByteSizeUnit.MB.ToString(),
+					 ByteSizeUnit.MB.ToString("D")
 				},
 				{
-					ByteSizeUnit.Gigabytes.ToString(),
-					 ByteSizeUnit.Gigabytes.ToString("D")
+					ByteSizeUnit.GB.ToString(),
+					 ByteSizeUnit.GB.ToString("D")
 				}
 			};
 		}
@@ -331,7 +331,7 @@ namespace GleamTech.FileVista.Web
 			Location.Value = ((GroupId != 0) ? "" : rootFolder.Location);
 			Description.Text = rootFolder.Description;
 			IEnumerable<AccessControlEntryModel> accessControlEntries = ((GroupId == 0) ? ApplicationContext.DataContext.GetAccessControlEntries(RootFolderId) : ApplicationContext.DataContext.GetAccessControlEntryModelsOfRoot(RootFolderId, GroupId, User.ModelId, ApplicationContext.Settings.AdministratorsGroupId));
-			SerializedAccessControlLists = _3E._H(accessControlEntries);
+			SerializedAccessControlLists = AccessControlSerializer.Serialize(accessControlEntries);
 		}
 
 		/// <summary>

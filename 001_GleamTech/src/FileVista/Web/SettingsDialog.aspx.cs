@@ -110,12 +110,12 @@ public class SettingsDialogPage : DialogPage
     /// </summary>
     static SettingsDialogPage()
     {
-        ResourceBundle cssBundle = new ResourceBundle(FileVistaConfiguration.GetResourceName("settingsdialog-combined.css"));
+        ResourceBundle cssBundle = new ResourceBundle(FileVistaConfiguration.ResManager("settingsdialog-combined.css"));
         cssBundle.Add(FileVistaConfiguration.AssemblyResourceStore, "Css\\Page.css");
         cssBundle.Add(FileVistaConfiguration.AssemblyResourceStore, "Css\\TabPanel.css");
         Css = cssBundle;
 
-        ResourceBundle jsBundle = new ResourceBundle(FileVistaConfiguration.GetResourceName("settingsdialog-combined.js"));
+        ResourceBundle jsBundle = new ResourceBundle(FileVistaConfiguration.ResManager("settingsdialog-combined.js"));
         jsBundle.Add(FileVistaConfiguration.AssemblyResourceStore, "Js\\Util.js");
         jsBundle.Add(FileVistaConfiguration.AssemblyResourceStore, "Js\\TabPanel.js");
         jsBundle.Add(FileVistaConfiguration.AssemblyResourceStore, "Js\\Common.js");
@@ -406,11 +406,11 @@ public class SettingsDialogPage : DialogPage
                 // "10" and the unit value give "10" followed by that value. If parsing fails, the
                 // value stays default(ByteSizeValue) and is saved that way.
                 ByteSizeValue.TryParse(TextBoxMaxSizeToCompress.Text + DropDownMaxSizeToCompress.SelectedValue,
-                    ref maxSizeToCompress);
+                    out maxSizeToCompress);
 
                 ByteSizeValue downloadWithChunkedTransferThreshold = default(ByteSizeValue);
                 ByteSizeValue.TryParse(TextBoxDownloadWithChunkedTransferThreshold.Text + DropDownDownloadWithChunkedTransferThreshold.SelectedValue,
-                    ref downloadWithChunkedTransferThreshold);
+                    out downloadWithChunkedTransferThreshold);
 
                 // Only the properties named in ToSettingModels are written. A new setting must be
                 // added to both the initializer and the selector list, or it is silently not

@@ -18,7 +18,7 @@ namespace GleamTech.FileVista.Web
         {
             // Built once per app domain. Util.js and ModalDialog.js are added before ShowDialog.js
             // so they load first.
-            var bundle = new ResourceBundle(FileVistaConfiguration.GetBundleName("showdialog-combined.js"));
+            var bundle = new ResourceBundle(FileVistaConfiguration.ResManager("showdialog-combined.js"));
             bundle.Add(FileVistaConfiguration.AssemblyResourceStore, @"Js\Util.js", null);
             bundle.Add(FileVistaConfiguration.AssemblyResourceStore, @"Js\ModalDialog.js", null);
             bundle.Add(FileVistaConfiguration.AssemblyResourceStore, @"Js\ShowDialog.js", null);
@@ -32,7 +32,7 @@ namespace GleamTech.FileVista.Web
             InsertDialog = HttpUtility.HtmlAttributeEncode(Request.QueryString["dialog"]);
             // A trailing slash is ensured so that action names can be appended directly to this
             // base path.
-            ActionBasePath = (string)FileVistaConfiguration.GetActionPath(null).AppendTrailingSlash();
+            ActionBasePath = (string)FileVistaConfiguration.ActionHandlerPath(null).AppendTrailingSlash();
             InsertFileUltimateResourceBasePath = FileVistaConfiguration.FileUltimateResourceBasePath;
         }
 

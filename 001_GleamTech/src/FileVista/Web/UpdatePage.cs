@@ -51,7 +51,7 @@ namespace GleamTech.FileVista.Web
 			{
 				if (ApplicationContext.IsConfigurationRequired)
 				{
-					Response.Redirect(FileVistaConfiguration.GetPageUrl("configuration.aspx"));
+					Response.Redirect(FileVistaConfiguration.GetUrl("configuration.aspx"));
 				}
 				else if (!ApplicationContext.IsUpdateRequired)
 				{

@@ -42,7 +42,7 @@ namespace GleamTech.FileVista.Web
 
         static UserDialogPage()
         {
-            ResourceBundle bundle = new ResourceBundle(FileVistaConfiguration.GetResourcePath("userdialog-combined.js"));
+            ResourceBundle bundle = new ResourceBundle(FileVistaConfiguration.ResManager("userdialog-combined.js"));
             bundle.Add(FileVistaConfiguration.AssemblyResourceStore, @"Js\Util.js", null);
             bundle.Add(FileVistaConfiguration.AssemblyResourceStore, @"Js\Common.js", null);
             bundle.Add(FileVistaConfiguration.AssemblyResourceStore, @"Js\UserDialog.js", null);

@@ -19,7 +19,7 @@ namespace GleamTech.FileVista.Web
 		protected override void WriteProperties(PropertyWriter propertyWriter)
 		{
 			base.WriteProperties(propertyWriter);
-			propertyWriter.Write("handlerUrl", FileVistaConfiguration._2b(null).AppendTrailingSlash());
+			propertyWriter.Write("handlerUrl", FileVistaConfiguration.ActionHandlerPath(null).AppendTrailingSlash());
 			// The server's machine name is passed to the client-side importer.
 			propertyWriter.Write("machineName", Environment.MachineName);
 		}

@@ -16,7 +16,7 @@ namespace GleamTech.FileVista.Web
 		/// </summary>
 		static UserImportDialog()
 		{
-			ResourceBundle jsBundle = new ResourceBundle(FileVistaConfiguration._uD("userimport-combined.js"));
+			ResourceBundle jsBundle = new ResourceBundle(FileVistaConfiguration.ResManager("userimport-combined.js"));
 			jsBundle.Add(FileVistaConfiguration.FileUltimateAssemblyResourceStore, "Js\\MessageBox.js", null);
 			jsBundle.Add(FileVistaConfiguration.AssemblyResourceStore, "Js\\UserImport.js", null);
 			JsBundle = jsBundle;

@@ -42,7 +42,7 @@ namespace GleamTech.FileVista.Web
 		/// </summary>
 		static UserSettingsDialogPage()
 		{
-			var bundle = new ResourceBundle(FileVistaConfiguration.GetResourceName("usersettingsdialog-combined.js"));
+			var bundle = new ResourceBundle(FileVistaConfiguration.ResManager("usersettingsdialog-combined.js"));
 			bundle.Add(FileVistaConfiguration.AssemblyResourceStore, @"Js\Util.js");
 			bundle.Add(FileVistaConfiguration.AssemblyResourceStore, @"Js\Common.js");
 			bundle.Add(FileVistaConfiguration.AssemblyResourceStore, @"Js\UserSettingsDialog.js");
@@ -55,7 +55,7 @@ namespace GleamTech.FileVista.Web
 
 			if (!Page.IsPostBack)
 			{
-				CommandUrl.Value = FileVistaConfiguration.GetApplicationUrl(null).AppendTrailingSlash();
+				CommandUrl.Value = FileVistaConfiguration.ActionHandlerPath(null).AppendTrailingSlash();
 
 				Button1.Text = Language.GetEntry("551");
 				Button2.Text = Language.GetEntry("552");

@@ -33,6 +33,19 @@ namespace GleamTech.Web.UI
 
         public UploadQueue UploadQueue { get; private set; }
 
+        public UploadQueue Queue
+        {
+            get { return UploadQueue; }
+        }
+
+        /// <summary>
+        /// The uploaded file, completed.
+        /// </summary>
+        public UploadItem[] Items
+        {
+            get { return new[] { new UploadItem(UploadInfo, GleamTech.Web.AjaxUpload.UploadStatus.Completed) }; }
+        }
+
         #endregion
     }
 
@@ -59,6 +72,11 @@ namespace GleamTech.Web.UI
         #region Properties
 
         public string ZipFileName { get; private set; }
+
+        public string ArchiveFileName
+        {
+            get { return ZipFileName; }
+        }
 
         public string ToSubfolder { get; private set; }
 
@@ -168,6 +186,29 @@ namespace GleamTech.Web.UI
 
         public object FailedActionParameters { get; private set; }
 
+        /// <summary>
+        /// The failed action's name and its parameters by name.
+        /// </summary>
+        public FileManagerFailedActionInfo FailedActionInfo
+        {
+            get { return new FileManagerFailedActionInfo(FailedAction.ToString(), FailedActionParameters); }
+        }
+
+        /// <summary>
+        /// The folder the action was in, when its parameters name a root folder and a path.
+        /// </summary>
+        public FileManagerFolder Folder
+        {
+            get
+            {
+                var parameters = (System.Collections.Generic.Dictionary<string, object>)FailedActionInfo.Parameters;
+                object rootFolder, path;
+                if (parameters.TryGetValue("RootFolder", out rootFolder) && rootFolder is FileManagerRootFolder && parameters.TryGetValue("Path", out path))
+                    return ((FileManagerRootFolder)rootFolder).GetFolder(path as string);
+                return null;
+            }
+        }
+
         #endregion
     }
 
@@ -204,6 +245,11 @@ namespace GleamTech.Web.UI
         public string[] ItemNames { get; private set; }
 
         public string[] TargetItemNames { get; private set; }
+
+        public FileManagerFolder TargetFolder
+        {
+            get { return TargetRootFolder.GetFolder(TargetPath); }
+        }
 
         #endregion
     }

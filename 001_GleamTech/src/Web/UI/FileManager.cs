@@ -358,6 +358,16 @@ namespace GleamTech.Web.UI
 		/// that has expired or never rendered throws with the SessionExpiredOrInstanceNotFound key,
 		/// so callers can recognise that case.
 		/// </summary>
+		/// <summary>
+		/// Like <see cref="GetState"/>, but false when the session or the state is not there.
+		/// </summary>
+		public static bool TryGetState(string instanceID, out FileManagerState state)
+		{
+			var session = HttpContext.Current?.Session;
+			state = string.IsNullOrEmpty(instanceID) || session == null ? null : session["FileManagerState_" + instanceID] as FileManagerState;
+			return state != null;
+		}
+
 		public static FileManagerState GetState(string instanceID)
 		{
 			var context = HttpContext.Current;

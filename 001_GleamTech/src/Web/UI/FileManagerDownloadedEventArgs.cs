@@ -19,5 +19,14 @@ namespace GleamTech.Web.UI
         public string DownloadFileName { get; private set; }
 
         public bool OpenInBrowser { get; private set; }
+
+        /// <summary>
+        /// The transfer's figures, set by the action that sent the download (null until it does).
+        /// </summary>
+        public string TotalDownloadedSizeAsString { get; internal set; }
+
+        public string ElapsedTimeAsString { get; internal set; }
+
+        public string TransferRateAsString { get; internal set; }
     }
 }

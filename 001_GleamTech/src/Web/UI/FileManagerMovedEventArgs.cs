@@ -24,5 +24,10 @@ namespace GleamTech.Web.UI
         public string TargetPath { get; private set; }
 
         public string[] ItemNames { get; private set; }
+
+        public FileManagerFolder TargetFolder
+        {
+            get { return TargetRootFolder.GetFolder(TargetPath); }
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -10,9 +11,10 @@ namespace GleamTech.AspNet
     /// <summary>
     /// Several resources served as one file under a name (e.g. "viewer.js"), in the order they
     /// were added, each followed by a line break. A part is an embedded resource (optionally
-    /// transformed) or content made from the URL's parameters.
+    /// transformed) or content made from the URL's parameters. Parts can be given in a collection
+    /// initializer.
     /// </summary>
-    public class ResourceBundle
+    public class ResourceBundle : IEnumerable
     {
         private readonly List<Tuple<Func<IDictionary<string, string>, Stream>, Func<IDictionary<string, string>, DateTime>>> _parts =
             new List<Tuple<Func<IDictionary<string, string>, Stream>, Func<IDictionary<string, string>, DateTime>>>();
@@ -52,6 +54,11 @@ namespace GleamTech.AspNet
         public void Add(Func<IDictionary<string, string>, Stream> content, Func<IDictionary<string, string>, DateTime> lastModifiedTimeUtc)
         {
             _parts.Add(Tuple.Create(content, lastModifiedTimeUtc));
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return _parts.GetEnumerator();
         }
 
         internal DateTime GetLastModifiedTimeUtc(IDictionary<string, string> parameters)

@@ -60,6 +60,14 @@ namespace GleamTech.Configuration
         public Version Version { get; }
 
         /// <summary>
+        /// The licence key encrypted for passing in a URL (e.g. to an upgrade page).
+        /// </summary>
+        public static string ToEncryptedKey(string licenseKey)
+        {
+            return Uri.EscapeDataString(CryptoManager.Encrypt(licenseKey ?? string.Empty, typeof(LicenseBase).FullName));
+        }
+
+        /// <summary>
         /// Whether this licence lets the product run without trial limits.
         /// </summary>
         internal bool AllowsUse => IsFullyLicensed();

@@ -20,7 +20,7 @@ namespace GleamTech.Reflection
             Product = assembly.GetCustomAttribute<AssemblyProductAttribute>()?.Product ?? assemblyName.Name;
             Version = assemblyName.Version;
             Copyright = assembly.GetCustomAttribute<AssemblyCopyrightAttribute>()?.Copyright;
-            FileVersion = assembly.GetCustomAttribute<AssemblyFileVersionAttribute>()?.Version;
+            FileVersion = assembly.GetCustomAttribute<AssemblyFileVersionAttribute>()?.Version is string fileVersion ? new Version(fileVersion) : Version;
             InformationalVersion = assembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>()?.InformationalVersion ?? Version.ToString();
             ProductUrl = GetMetadata("ProductUrl");
             LicenseVersion = GetMetadata("LicenseVersion") is string licenseVersion ? new Version(licenseVersion) : null;
@@ -35,7 +35,7 @@ namespace GleamTech.Reflection
 
         public string Copyright { get; }
 
-        public string FileVersion { get; }
+        public Version FileVersion { get; }
 
         public string InformationalVersion { get; }
 

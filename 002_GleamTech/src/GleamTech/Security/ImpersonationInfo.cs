@@ -28,6 +28,32 @@ namespace GleamTech.Security
 
         public LogonType LogonType { get; }
 
+        /// <summary>
+        /// The name of the identity the application runs as.
+        /// </summary>
+        public static string GetApplicationPoolIdentityName()
+        {
+            using (var identity = WindowsIdentity.GetCurrent())
+                return identity.Name;
+        }
+
+        /// <summary>
+        /// The name of the Windows user the web server authenticated for the request, or null.
+        /// </summary>
+        public static string GetAuthenticatedWindowsIdentityName()
+        {
+            return (HttpContext.Current?.User?.Identity as WindowsIdentity)?.Name;
+        }
+
+        /// <summary>
+        /// The name of the claims user authenticated for the request, or null.
+        /// </summary>
+        public static string GetAuthenticatedClaimsIdentityName()
+        {
+            var identity = HttpContext.Current?.User?.Identity as ClaimsIdentity;
+            return identity != null && identity.IsAuthenticated ? identity.Name : null;
+        }
+
         public ImpersonationContext Impersonate()
         {
             if (AuthenticatedUser == null)

@@ -41,5 +41,13 @@ namespace GleamTech.Security
 
             return token;
         }
+
+        /// <summary>
+        /// Ends a logon made by <see cref="Logon"/>: its access token is closed.
+        /// </summary>
+        public void Logoff(SafeAccessTokenHandle token)
+        {
+            token.Dispose();
+        }
     }
 }

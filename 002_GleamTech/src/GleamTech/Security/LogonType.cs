@@ -6,7 +6,9 @@ namespace GleamTech.Security
     public enum LogonType
     {
         LogonUser = 2,
+        Interactive = LogonUser,
         Network = 3,
+        NetworkCleartext = 8,
         NewCredentials = 9
     }
 }

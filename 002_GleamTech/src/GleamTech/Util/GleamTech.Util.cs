@@ -71,6 +71,16 @@ namespace GleamTech.Util
         {
             return Newtonsoft.Json.JsonConvert.DeserializeObject<DateTime>("\"" + value + "\"");
         }
+
+        /// <summary>
+        /// The date in the current culture's long date pattern without the name of the day, e.g.
+        /// "Monday, June 15, 2009" becomes "June 15, 2009".
+        /// </summary>
+        public static string ToLongDateWithoutDayString(this DateTime value)
+        {
+            var pattern = System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.LongDatePattern;
+            return value.ToString(System.Text.RegularExpressions.Regex.Replace(pattern, @"\s*,?\s*dddd\s*,?\s*", " ").Trim());
+        }
     }
 
     /// <summary>
