@@ -14,7 +14,13 @@ namespace GleamTech.Web.UI
             Name = name;
 
             var dictionary = new Dictionary<string, object>();
-            if (parameters is IDictionary)
+            // The handlers' bags are ExpandoObjects: a dictionary of string keys, not an IDictionary.
+            if (parameters is IDictionary<string, object>)
+            {
+                foreach (var pair in (IDictionary<string, object>)parameters)
+                    dictionary[pair.Key] = pair.Value;
+            }
+            else if (parameters is IDictionary)
             {
                 foreach (DictionaryEntry entry in (IDictionary)parameters)
                     dictionary[entry.Key.ToString()] = entry.Value;

@@ -53,6 +53,7 @@ namespace GleamTech.Web.UI
             var configuredFolder = rootFolder.FindSubfolder(Path.Trim('/')) ?? rootFolder;
             Permissions = configuredFolder.Permissions;
             AllowedFileTypes = configuredFolder.AllowedFileTypes;
+            DeniedFileTypes = configuredFolder.DeniedFileTypes;
         }
 
         /// <summary>
@@ -183,6 +184,25 @@ namespace GleamTech.Web.UI
                                                   RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
             }
         }
+
+        /// <summary>
+        /// File types refused in this folder even when <see cref="AllowedFileTypes"/> lets them in,
+        /// written like it ("*.exe;*.bat"); null or empty when none are.
+        /// </summary>
+        public string DeniedFileTypes
+        {
+            get { return deniedFileTypes; }
+            set
+            {
+                deniedFileTypes = string.IsNullOrWhiteSpace(value) ? null : value.Trim();
+                deniedFileTypesRegex = deniedFileTypes == null ? null : new Regex("^(" + string.Join("|",
+                    deniedFileTypes.Split(';').Select(pattern => pattern.Replace(@".", @"\.").Replace("*", ".*").Trim())) + ")$",
+                    RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
+            }
+        }
+
+        private string deniedFileTypes;
+        private Regex deniedFileTypesRegex;
 
         /// <summary>
         /// Returns the full OS path.
@@ -324,6 +344,9 @@ namespace GleamTech.Web.UI
 
         public bool IsFileAllowed(string fileName)
         {
+            if (deniedFileTypesRegex != null && deniedFileTypesRegex.IsMatch(fileName))
+                return false;
+
             // A null regex means all file types are allowed.
             if (allowedFileTypesRegex == null)
                 return true;
