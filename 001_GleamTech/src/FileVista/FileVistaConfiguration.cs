@@ -239,7 +239,8 @@ namespace GleamTech.FileVista
             try
             {
                 //To support ASP.NET versions lower than 4.0 (ex. 3.5), do nothing when settings are not supported
-                ValidationSettings.UnobtrusiveValidationMode = UnobtrusiveValidationMode.None;
+                //(set in a lambda, so that a missing type fails when it runs, inside this try, not when this method is compiled)
+                ((Action)(() => ValidationSettings.UnobtrusiveValidationMode = UnobtrusiveValidationMode.None))();
             }
             catch
             {

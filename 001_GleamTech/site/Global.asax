@@ -1,0 +1,1 @@
+<%@ Application Inherits="GleamTech.FileVista.Web.Global" Language="C#" %>
