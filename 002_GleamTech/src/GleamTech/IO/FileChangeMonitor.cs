@@ -23,12 +23,16 @@ namespace GleamTech.IO
             _delay = delay;
             _timer = new Timer(_ => _callback(_filePath), null, Timeout.Infinite, Timeout.Infinite);
 
-            // The folder may not exist yet (a site before its first setup); there is then nothing to watch.
+            // The file's folder may not exist yet (a site before its first setup): the nearest folder
+            // that exists is watched with its subfolders then.
             var folder = Path.GetDirectoryName((string)filePath);
-            if (!Directory.Exists(folder))
-                return;
+            var watchedFolder = folder;
+            while (!Directory.Exists(watchedFolder))
+                watchedFolder = Path.GetDirectoryName(watchedFolder);
 
-            _watcher = new FileSystemWatcher(folder, Path.GetFileName((string)filePath));
+            _watcher = watchedFolder == folder
+                ? new FileSystemWatcher(folder, Path.GetFileName((string)filePath))
+                : new FileSystemWatcher(watchedFolder) { IncludeSubdirectories = true };
             _watcher.Changed += OnChanged;
             _watcher.Created += OnChanged;
             _watcher.Deleted += OnChanged;
@@ -38,12 +42,17 @@ namespace GleamTech.IO
 
         private void OnChanged(object sender, FileSystemEventArgs e)
         {
+            var renamed = e as RenamedEventArgs;
+            if (!string.Equals(e.FullPath, (string)_filePath, StringComparison.OrdinalIgnoreCase) &&
+                (renamed == null || !string.Equals(renamed.OldFullPath, (string)_filePath, StringComparison.OrdinalIgnoreCase)))
+                return;
+
             _timer.Change(_delay, Timeout.InfiniteTimeSpan);
         }
 
         public void Dispose()
         {
-            _watcher?.Dispose();
+            _watcher.Dispose();
             _timer.Dispose();
         }
     }
