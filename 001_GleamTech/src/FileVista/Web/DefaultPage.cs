@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Web;
 using GleamTech.IO;
 using GleamTech.Web;
@@ -43,10 +44,13 @@ namespace GleamTech.FileVista.Web
             FileManager.ShowHiddenFilesAndFolders = settings.ShowHiddenFilesAndFolders;
             FileManager.ShowSystemFilesAndFolders = settings.ShowSystemFilesAndFolders;
             FileManager.MaxZipFileSize = settings.MaxSizeToCompress == null ? string.Empty : ToSizeText(settings.MaxSizeToCompress);
-            // The control takes an existing folder; Access creates the configured one when missing.
-            var temporaryFolder = GleamTechConfiguration.Current.TemporaryFolder;
-            using (temporaryFolder.Access(true))
-                FileManager.TemporaryFolder = temporaryFolder.ToString();
+            // The control takes an existing folder, so the configured one is made when missing.
+            if (!string.IsNullOrWhiteSpace(settings.TemporaryFilesLocation))
+            {
+                var temporaryFolder = FileManagerFolder.GetPhysicalPath(settings.TemporaryFilesLocation);
+                Directory.CreateDirectory(temporaryFolder);
+                FileManager.TemporaryFolder = temporaryFolder;
+            }
             FileManager.Language = User.DisplayCulture.Name;
 
             foreach (var rootFolder in User.RootFolders.Values)
