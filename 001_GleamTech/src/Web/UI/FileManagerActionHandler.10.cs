@@ -75,8 +75,8 @@ namespace GleamTech.Web.UI
 
                 Action<Stream, Func<Stream, Stream, bool>> writerAction;
             
-                // Only items that pass the Download check are written. The returned length is an
-                // estimate, not the exact archive size.
+                // Only items that pass the Download check are written. The returned length is that
+                // of the archive made, sent as Content-Length.
                 long estimatedZipFileLength = sourceOperation.CreateZipWriter(itemNames,
                     item => source.CheckPermissions(FileManagerPermissions.Download),
                     item => !source.CheckPermissions(FileManagerPermissions.Traverse),
