@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using Newtonsoft.Json;
 
 namespace GleamTech.Caching
 {
@@ -11,8 +12,10 @@ namespace GleamTech.Caching
     /// file). Expected variation keys are not part of the name: a cached file made for other
     /// expected keys counts as missing and is replaced.
     /// </summary>
+    [JsonObject(MemberSerialization.OptIn)]
     public class FileCacheKey
     {
+        [JsonConstructor]
         protected FileCacheKey()
         {
         }
@@ -29,10 +32,13 @@ namespace GleamTech.Caching
             ExpectedHash = expectedVariationKeys == null ? null : Hash(expectedVariationKeys);
         }
 
+        [JsonProperty]
         protected string BaseName { get; set; }
 
+        [JsonProperty]
         protected string Extension { get; set; }
 
+        [JsonProperty]
         internal string ExpectedHash { get; private set; }
 
         public string Value => string.IsNullOrEmpty(Extension) ? BaseName : BaseName + "." + Extension;

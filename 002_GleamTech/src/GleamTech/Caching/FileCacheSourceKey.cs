@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using Newtonsoft.Json;
 
 namespace GleamTech.Caching
 {
@@ -9,6 +10,11 @@ namespace GleamTech.Caching
     /// </summary>
     public class FileCacheSourceKey : FileCacheKey
     {
+        [JsonConstructor]
+        private FileCacheSourceKey()
+        {
+        }
+
         /// <summary>
         /// The state object is kept for the key's owner; it is not part of the key.
         /// </summary>

@@ -57,6 +57,13 @@ namespace GleamTech.Examples
             propertyWriter.WriteObject("projects", ExampleProjects.Select(p => new { name = p.Name, url = (string)Hosting.ResolveVirtualPath(p.Url) }));
         }
 
+        protected override Tag[] GetBodyTags()
+        {
+            var container = new Tag("div");
+            container.Attributes.Add("id", Id);
+            return new[] { container }.Concat(base.GetBodyTags()).ToArray();
+        }
+
         protected override MetaTag[] GetMetaTags()
         {
             return new MetaTag[0];
