@@ -16,5 +16,24 @@ namespace GleamTech.AspNet
             var basePath = new PhysicalPath(AppDomain.CurrentDomain.GetData(".appPath") as string ?? AppDomain.CurrentDomain.BaseDirectory);
             return PathResolver.ResolvePath(basePath, appRelativePath, overrideBaseForNonRooted);
         }
+
+        /// <summary>
+        /// Resolves "~" to the application's virtual path ("/" outside a web host), so "~/a.aspx"
+        /// becomes "/app/a.aspx".
+        /// </summary>
+        public static ForwardSlashPath ResolveVirtualPath(ForwardSlashPath appRelativePath, ForwardSlashPath overrideBaseForNonRooted = null)
+        {
+            var basePath = new ForwardSlashPath(AppDomain.CurrentDomain.GetData(".appVPath") as string ?? "/");
+            return PathResolver.ResolvePath(basePath, appRelativePath, overrideBaseForNonRooted);
+        }
+
+        /// <summary>
+        /// The physical path of a content file of the application; a relative path is taken from
+        /// the application's folder.
+        /// </summary>
+        public static PhysicalPath ResolveContentPath(string path)
+        {
+            return ResolvePhysicalPath(path);
+        }
     }
 }
