@@ -102,7 +102,7 @@ namespace GleamTech.AspNet
             response.ClearHeaders();
             response.ClearContent();
             response.BufferOutput = false;
-            response.ContentType = contentType ?? (forceSave ? "application/octet-stream" : MimeMapping.GetMimeMapping(fileName));
+            response.ContentType = contentType ?? (forceSave ? "application/octet-stream" : System.Web.MimeMapping.GetMimeMapping(fileName));
             response.SetCacheControl(neverExpires ? "Public" : "Private", neverExpires ? TimeSpan.FromDays(365) : TimeSpan.Zero);
 
             var asciiName = new string(fileName.Select(c => c < 32 || c > 126 || c == '"' || c == '\\' ? '_' : c).ToArray());
