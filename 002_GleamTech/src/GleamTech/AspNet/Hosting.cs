@@ -24,7 +24,7 @@ namespace GleamTech.AspNet
         /// </summary>
         public static ForwardSlashPath ResolveVirtualPath(ForwardSlashPath appRelativePath, ForwardSlashPath overrideBaseForNonRooted = null)
         {
-            var basePath = new ForwardSlashPath(HostingEnvironment.ApplicationVirtualPath ?? "/");
+            var basePath = new ForwardSlashPath(AppDomain.CurrentDomain.GetData(".appVPath") as string ?? "/");
             return PathResolver.ResolvePath(basePath, appRelativePath, overrideBaseForNonRooted);
         }
 
