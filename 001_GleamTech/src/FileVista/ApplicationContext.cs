@@ -118,7 +118,7 @@ namespace GleamTech.FileVista
             DefaultLanguage= LanguageManager.GetLinkedLanguage(DefaultDisplayCulture);
             
             if (!string.IsNullOrWhiteSpace(Settings.TemporaryFilesLocation))
-                GleamTechConfiguration.Current.TemporaryFolder = Settings.TemporaryFilesLocation;
+                GleamTechConfiguration.Current.TemporaryFolder = (string)Hosting.ResolvePhysicalPath(Settings.TemporaryFilesLocation);
 
             LoadLogSize();
         }
