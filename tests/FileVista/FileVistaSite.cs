@@ -96,7 +96,7 @@ namespace Tests.FileVista
             return document.SelectSingleNode("/FileVistaConfiguration/" + element)?.InnerText;
         }
 
-        private static string Send(HttpClient client, string url, string page, Dictionary<string, string> values)
+        public static string Send(HttpClient client, string url, string page, Dictionary<string, string> values)
         {
             HttpResponseMessage response;
             if (page == null)

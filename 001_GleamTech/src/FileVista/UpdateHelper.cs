@@ -44,7 +44,7 @@ namespace GleamTech.FileVista
 
         /// <summary>
         /// The schema version the database holds ([Setting] DbSchemaVersion, before 7.2.0
-        /// DatabaseVersion, before 4.0 [Configuration] ApplicationVersion), an empty Version for a
+        /// DatabaseVersion, before 5.0 [Configuration] ApplicationVersion), an empty Version for a
         /// database without settings, or null when it can not be read.
         /// </summary>
         public static Version DetectDbSchemaVersion(string provider, string connectionString)
@@ -96,7 +96,7 @@ namespace GleamTech.FileVista
                 using (var connection = dbProvider.OpenConnection())
                 using (var command = connection.CreateCommand())
                 {
-                    command.CommandText = fromVersion < new Version(4, 0)
+                    command.CommandText = fromVersion < new Version(5, 0)
                         ? "SELECT [Value] FROM [Configuration] WHERE [Key] = 'LicenseKey'"
                         : "SELECT [Value] FROM [Setting] WHERE [Name] = 'LicenseKey'";
                     var licenseKey = command.ExecuteScalar() as string;
@@ -132,7 +132,7 @@ namespace GleamTech.FileVista
         }
 
         /// <summary>
-        /// Copies the files that exist to ~/App_Data/Backup/&lt;fromVersion&gt;/.
+        /// Copies the files and folders that exist to ~/App_Data/Backup/&lt;fromVersion&gt;/.
         /// </summary>
         public static void CreateBackup(string fromVersion, params string[] filePaths)
         {
@@ -141,6 +141,14 @@ namespace GleamTech.FileVista
 
             foreach (var filePath in filePaths.Where(File.Exists))
                 File.Copy(filePath, Path.Combine(backupFolder, Path.GetFileName(filePath)), true);
+
+            foreach (var folderPath in filePaths.Where(Directory.Exists))
+                foreach (var filePath in Directory.GetFiles(folderPath, "*", SearchOption.AllDirectories))
+                {
+                    var backupFilePath = Path.Combine(backupFolder, Path.GetFileName(folderPath), filePath.Substring(folderPath.Length + 1));
+                    Directory.CreateDirectory(Path.GetDirectoryName(backupFilePath));
+                    File.Copy(filePath, backupFilePath, true);
+                }
         }
 
         /// <summary>

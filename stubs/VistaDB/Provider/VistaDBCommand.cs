@@ -5,6 +5,7 @@
 using System.Data;
 using System.Data.Common;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Mono.Data.Sqlite;
 
@@ -103,10 +104,29 @@ namespace VistaDB.Provider
             return new VistaDBDataReader(Translated().ExecuteReader(behavior));
         }
 
+        /// <summary>
+        /// The command with the batch in SQLite. A batch that changes a table's schema runs statement by
+        /// statement, each made from the schema that the ones before it leave, and the last is left to
+        /// run as asked (";" when it was a change that made itself).
+        /// </summary>
         private SqliteCommand Translated()
         {
             command.Connection = connection.Inner;
-            command.CommandText = SqlTranslator.Translate(CommandText, connection.CaseInsensitive);
+            bool stepwise;
+            var statements = SqlTranslator.Translate(CommandText, connection.CaseInsensitive, out stepwise);
+            if (stepwise)
+            {
+                for (var i = 0; i < statements.Count - 1; i++)
+                {
+                    command.CommandText = statements[i](connection.Inner);
+                    if (command.CommandText.Length > 0)
+                        command.ExecuteNonQuery();
+                }
+
+                statements.RemoveRange(0, statements.Count - 1);
+            }
+
+            command.CommandText = string.Join(";\n", statements.Select(statement => statement(connection.Inner))) + ";";
             return command;
         }
 

@@ -20,6 +20,11 @@ namespace VistaDB.Provider
 
         private SqliteConnection connection;
 
+        static VistaDBConnection()
+        {
+            SqliteFunction.RegisterFunction(typeof(TSqlAdd));
+        }
+
         public VistaDBConnection()
         {
         }
