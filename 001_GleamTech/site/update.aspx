@@ -36,7 +36,7 @@
             </div>
 
             <div id="divUpdateStep2">
-                <p><asp:Literal ID="LiteralLicenceInfo" runat="server" /></p>
+                <div><asp:Literal ID="LiteralLicenceInfo" runat="server" /></div>
                 <% if (UpdateLicenseKey.Value == "1") { %>
                 <p><asp:TextBox ID="TextBoxLicenceKey" runat="server" TextMode="MultiLine" Rows="4" Columns="60" /></p>
                 <% } %>
@@ -44,7 +44,7 @@
 
             <div id="divUpdateStep3">
                 <p>The update did not complete. The backup in App_Data/Backup holds the files as they were before it.</p>
-                <p><asp:TextBox ID="TextBoxUpdateError" runat="server" TextMode="MultiLine" Rows="12" Columns="70" ReadOnly="true" /></p>
+                <p><asp:TextBox ID="TextBoxUpdateError" runat="server" TextMode="MultiLine" Rows="12" Columns="60" ReadOnly="true" /></p>
             </div>
 
             <div id="divUpdateStep4">
