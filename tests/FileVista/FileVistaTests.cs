@@ -130,6 +130,8 @@ namespace Tests.FileVista
             using (var client = _site.NewClient())
                 Assert.Equal("true", FileVistaSite.Login(client, "admin", "anything").Body);
             Assert.Equal("false", _site.ReadConfig("RecoveryModeEnabled"));
+            // Saving the config makes the site reload it: wait, as above, so later requests don't meet the reload.
+            Thread.Sleep(1500);
 
             using (var client = _site.NewClient())
             {
