@@ -45,8 +45,8 @@ namespace GleamTech.Util
                 if (!string.IsNullOrEmpty(jsVarName))
                 {
                     // With a variable name the result becomes a script statement such as var cfg =
-                    // {...};
-                    jsonWriter.Write("var " + jsVarName + " = ");
+                    // {...}; a dotted name (ns.cfg) is assigned as a property, since "var ns.cfg" is no statement.
+                    jsonWriter.Write((jsVarName.Contains(".") ? "" : "var ") + jsVarName + " = ");
                 }
                 jsonWriter.Write(jsonStr);
                 if (!string.IsNullOrEmpty(jsVarName))

@@ -1,0 +1,1 @@
+// Placeholder: the client class of the administration panel component (AdministrationPanel), which no page shows.

@@ -1,0 +1,1 @@
+// Placeholder: touch scrolling of the panes. The panes scroll natively (overflow: auto).
