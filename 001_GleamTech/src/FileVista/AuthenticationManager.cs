@@ -251,6 +251,7 @@ namespace GleamTech.FileVista
 
 				//Contextify user
 				SetContextUser(context, user);
+				ApplicationContext.User_LoggedIn(context);
 				
 				ApplicationContext.DisposeMissingSession(context);
 
@@ -268,6 +269,7 @@ namespace GleamTech.FileVista
 		public void LogoutUser(User user)
 		{
 			HttpContext context = HttpContext.Current;
+			ApplicationContext.User_LoggedOut(user);
 
 			//Remove from logged in users list
 			string userKey = context.Session.SessionID + "." + user.Name;

@@ -64,6 +64,15 @@ namespace GleamTech.FileVista
 
             PublicLinkModel publicLinkModel = ApplicationContext.DataContext.GetPublicLink(publicLinkId, nameForUrl, urlVersion);
 
+            // A hash can be all digits and is then read as an id (URL version 2); when no link has
+            // that id and name, it is read as the hash it is.
+            if (publicLinkModel == null && urlVersion == 2)
+            {
+                int[] ids = ApplicationContext.IdHasher.Decode(resourceName.Substring(0, resourceName.IndexOf('/')));
+                if (ids.Length == 1)
+                    publicLinkModel = ApplicationContext.DataContext.GetPublicLink(ids[0], nameForUrl, null);
+            }
+
             if (publicLinkModel == null)
             {
                 Context.Server.Transfer("~/publiclinkerror.aspx?error=linknotfound");
