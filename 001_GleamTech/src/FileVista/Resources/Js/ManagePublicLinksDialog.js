@@ -1,6 +1,7 @@
 // The public links of an item of the file manager: a list of them (the action handler's GetPublicLinks
 // rows: id, name in the URL, path, owner, hits, last hit, expiration, hit limit, created, modified). A
-// double click edits a link in the public link dialog; the context menu opens or deletes it.
+// double click or the context menu edits a link in the public link dialog; the context menu also opens
+// or deletes it.
 var GleamTech = window.GleamTech || {};
 GleamTech.FileVista = GleamTech.FileVista || {};
 GleamTech.FileVista.ManagePublicLinksDialog = (function () {
@@ -19,9 +20,9 @@ GleamTech.FileVista.ManagePublicLinksDialog = (function () {
                 onOpen: function (row) { run("Edit", row); },
                 onContextMenu: function (e) {
                     var menus = GleamTech.FileVista.ManagePublicLinksDialogContextMenusData.ContextMenus.Section.filter(function (s) { return s.id === "6"; })[0];
-                    GleamTech.ContextMenu.show(e.pageX, e.pageY, menus.Item.map(function (item) {
+                    GleamTech.ContextMenu.show(e.pageX, e.pageY, [{ command: "Edit", text: entry("FileVista.Administration.Edit") }].concat(menus.Item.map(function (item) {
                         return { command: item.command, text: entry(item.text) };
-                    }), function (command) { run(command, grid.selected[0]); });
+                    })), function (command) { run(command, grid.selected[0]); });
                 }
             });
             var load = function () {
