@@ -34,11 +34,15 @@
             </div>
             <asp:CheckBox ID="CheckBox1" runat="server" />
         </fieldset>
-        <p><asp:CheckBox ID="CheckBoxMaxMembers" runat="server" /> <asp:TextBox ID="TextBoxMaxMembers" runat="server" Columns="6" /></p>
+        <p><asp:CheckBox ID="CheckBoxMaxMembers" runat="server" /> <asp:TextBox ID="TextBoxMaxMembers" runat="server" CssClass="narrow" /></p>
         <div class="buttons">
             <asp:Button ID="Button1" runat="server" OnClick="Button1_Click" OnClientClick="saveMembers();" />
             <asp:Button ID="Button2" runat="server" CausesValidation="false" OnClientClick="GleamTech.Dialog.close(false); return false;" />
         </div>
     </form>
+    <script type="text/javascript">
+        // the texts this dialog's script shows
+        GleamTech.Util.Language.entries["FileVista.Administration.Manager"] = <%= SerializeToJson(Language.GetEntry("FileVista.Administration.Manager")) %>;
+    </script>
 </body>
 </html>

@@ -44,7 +44,7 @@
         </table>
         <div class="buttons">
             <asp:Button ID="SubmitButton" runat="server" OnClick="OnSubmit" />
-            <button type="button" onclick="GleamTech.Dialog.close(false)"><%= Language.GetEntry("552") %></button>
+            <button type="button" id="CancelButton" onclick="GleamTech.Dialog.close(false)"><%= Language.GetEntry("552") %></button>
         </div>
     </form>
 </body>

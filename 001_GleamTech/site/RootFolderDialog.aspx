@@ -71,9 +71,15 @@
         </div>
         <div class="buttons">
             <asp:Button ID="SubmitButton" runat="server" OnClick="OnSubmit" OnClientClick="savePostedAccessControlLists();" />
-            <button type="button" onclick="GleamTech.Dialog.close(false)"><%= Language.GetEntry("552") %></button>
+            <button type="button" id="CancelButton" onclick="GleamTech.Dialog.close(false)"><%= Language.GetEntry("552") %></button>
         </div>
     </form>
+    <script type="text/javascript">
+        // the texts this dialog's script shows
+        GleamTech.Util.Language.entries["FileVista.Administration.Group"] = <%= SerializeToJson(Language.GetEntry("FileVista.Administration.Group")) %>;
+        GleamTech.Util.Language.entries["FileVista.Administration.Allow"] = <%= SerializeToJson(Language.GetEntry("FileVista.Administration.Allow")) %>;
+        GleamTech.Util.Language.entries["FileVista.Administration.Deny"] = <%= SerializeToJson(Language.GetEntry("FileVista.Administration.Deny")) %>;
+    </script>
     <script type="text/javascript">
         var RootFolderDialogOptions = {
             rootFolderId: <%= RootFolderId %>,

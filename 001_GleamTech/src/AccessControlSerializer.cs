@@ -197,6 +197,9 @@ entry.AllowedPermissions = reader.ReadAsInt32().Value;
 entry.DeniedPermissions = reader.ReadAsInt32().Value;
 entry.AllowedNotifications = reader.ReadAsInt32().Value;
 entry.DeniedNotifications = reader.ReadAsInt32().Value;
+// Steps onto the entry's EndArray, so that the loop goes on to the folder's next entry instead of
+// ending there (the folder's own EndArray ends it).
+reader.Read();
 
 // Entries with no settings at all are dropped, so they are not restored.
 if (!IsEmpty(entry))

@@ -43,8 +43,9 @@ namespace GleamTech.FileVista
         {
             DemoMode = new DemoMode();
 
+            //This instance is the one Current is being made of (reading Current here would re-enter its creation)
             if (File.Exists((string)DefaultConfigFilePath))
-                Current.Load((string)DefaultConfigFilePath);
+                Load((string)DefaultConfigFilePath);
         }
 
         public void Load(string filePath, ConfigurationFileFormat format = ConfigurationFileFormat.Xml, bool ignoreErrors = false)

@@ -330,7 +330,7 @@ namespace GleamTech.FileVista.Web
 			CensoredLocation.Text = ((GroupId != 0) ? "" : ((string)((GleamTech.FileSystems.Location)rootFolder.Location).ToCensoredString()));
 			Location.Value = ((GroupId != 0) ? "" : rootFolder.Location);
 			Description.Text = rootFolder.Description;
-			IEnumerable<AccessControlEntryModel> accessControlEntries = ((GroupId == 0) ? ApplicationContext.DataContext.GetAccessControlEntries(RootFolderId) : ApplicationContext.DataContext.GetAccessControlEntryModelsOfRoot(RootFolderId, GroupId, User.ModelId, ApplicationContext.Settings.AdministratorsGroupId));
+			IEnumerable<AccessControlEntryModel> accessControlEntries = ((GroupId == 0) ? ApplicationContext.DataContext.GetAccessControlEntriesOfRootFolder(RootFolderId) : ApplicationContext.DataContext.GetAccessControlEntryModelsOfRoot(RootFolderId, GroupId, User.ModelId, ApplicationContext.Settings.AdministratorsGroupId));
 			SerializedAccessControlLists = AccessControlSerializer.Serialize(accessControlEntries);
 		}
 

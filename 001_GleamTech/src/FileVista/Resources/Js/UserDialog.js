@@ -13,4 +13,10 @@
             byId("PasswordConfirm").value = "";
         }
     };
+
+    window.addEventListener("load", function () {
+        enableElement("CheckBox1", !byId("CheckBox3").checked);
+        enableElement("CheckBox2", !byId("CheckBox3").checked);
+        enableElement("CheckBox3", !(byId("CheckBox1").checked || byId("CheckBox2").checked));
+    });
 })();
