@@ -136,7 +136,7 @@ namespace GleamTech.Configuration
         /// <summary>
         /// Sets properties from name/value pairs whose names are the key prefix (if any) and the
         /// property name; a value is read with the property type's converter, or its Parse/TryParse
-        /// method, and an empty value sets a property of a reference type to null.
+        /// method, and an empty value sets a property of a reference type other than string to null.
         /// </summary>
         public void Load(NameValueCollection values, string keyPrefix, bool ignoreErrors)
         {
@@ -171,7 +171,11 @@ namespace GleamTech.Configuration
                 try
                 {
                     var value = property.GetValue(this);
-                    values[(keyPrefix ?? string.Empty) + property.Name] = value == null ? null : TypeDescriptor.GetConverter(property.PropertyType).ConvertToInvariantString(value);
+                    var converter = TypeDescriptor.GetConverter(property.PropertyType);
+                    // A type that its converter can not read back (a list such as UploadMethodList) is
+                    // written with ToString, the form its Parse reads.
+                    values[(keyPrefix ?? string.Empty) + property.Name] = value == null ? null
+                        : converter.CanConvertFrom(typeof(string)) ? converter.ConvertToInvariantString(value) : value.ToString();
                 }
                 catch (Exception) when (ignoreErrors)
                 {
@@ -182,7 +186,7 @@ namespace GleamTech.Configuration
         private static object ConvertFromString(Type type, string value)
         {
             var underlyingType = Nullable.GetUnderlyingType(type);
-            if (value.Length == 0 && (!type.IsValueType || underlyingType != null))
+            if (value.Length == 0 && type != typeof(string) && (!type.IsValueType || underlyingType != null))
                 return null;
             type = underlyingType ?? type;
 

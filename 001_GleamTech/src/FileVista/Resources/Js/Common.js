@@ -8,6 +8,7 @@ function showClientMessage(confirmation) {
 
 // The dialog pages (framed by ModalDialog.js): after each postback their hidden fields OnLoadCommand
 // and ClientMessage tell what to do; a dialog script can add or replace commands before the page loads.
+var GleamTech = window.GleamTech || {};
 GleamTech.Dialog = {
     host: function () {
         try { return window.parent !== window && window.parent.GleamTech ? window.parent.GleamTech.ModalDialog : null; } catch (e) { return null; }

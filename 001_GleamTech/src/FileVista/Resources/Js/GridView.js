@@ -68,8 +68,10 @@ GleamTech.GridView.prototype = {
         });
         var body = table.appendChild(document.createElement("tbody"));
         var start = this.page * this.pageSize;
+        this.shown = [];
         this.rows.slice(start, start + this.pageSize).forEach(function (row) {
             var tr = body.insertRow(-1);
+            self.shown.push([row, tr]);
             if (self.selected.indexOf(row) >= 0) tr.className = "selected";
             self.columns.forEach(function (column) {
                 var cell = tr.insertCell(-1);
@@ -118,7 +120,8 @@ GleamTech.GridView.prototype = {
             if (i >= 0) this.selected.splice(i, 1); else this.selected.push(row);
         } else
             this.selected = [row];
-        this.render();
+        var selected = this.selected;
+        this.shown.forEach(function (pair) { pair[1].className = selected.indexOf(pair[0]) >= 0 ? "selected" : ""; });
         if (this.options.onSelectionChange)
             this.options.onSelectionChange(this.selected);
     }
