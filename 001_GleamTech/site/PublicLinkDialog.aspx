@@ -29,9 +29,9 @@
         </div>
         <table class="fields indent">
             <tr><td><asp:Label ID="LabelPassword" runat="server" AssociatedControlID="Password"><%= Language.GetEntry("FileVista.Administration.Password") %>:</asp:Label></td>
-                <td><asp:TextBox ID="Password" runat="server" TextMode="Password" /><asp:RequiredFieldValidator ID="RequiredFieldValidator2" runat="server" ControlToValidate="Password" Display="None" /></td></tr>
+                <td><asp:TextBox ID="Password" runat="server" TextMode="Password" /><asp:RequiredFieldValidator ID="RequiredFieldValidator2" runat="server" ControlToValidate="Password" Display="None" Enabled="false" /></td></tr>
             <tr><td><asp:Label ID="LabelPasswordConfirm" runat="server" AssociatedControlID="PasswordConfirm"><%= Language.GetEntry("FileVista.Administration.ConfirmPassword") %>:</asp:Label></td>
-                <td><asp:TextBox ID="PasswordConfirm" runat="server" TextMode="Password" /><asp:CompareValidator ID="CompareValidator1" runat="server" ControlToValidate="PasswordConfirm" ControlToCompare="Password" Display="None" /></td></tr>
+                <td><asp:TextBox ID="PasswordConfirm" runat="server" TextMode="Password" /><asp:CompareValidator ID="CompareValidator1" runat="server" ControlToValidate="PasswordConfirm" ControlToCompare="Password" Display="None" Enabled="false" /></td></tr>
         </table>
         <div class="buttons">
             <asp:Button ID="ButtonCreate" runat="server" OnClick="ButtonCreate_Click" />

@@ -10,9 +10,11 @@
         enableElement("PasswordConfirm", enabled);
         byId("LabelPassword").className = enabled ? "" : "disabled";
         byId("LabelPasswordConfirm").className = enabled ? "" : "disabled";
+        // The password validators are off in the page and work in the browser only, while the password is
+        // asked for; the client validation of ASP.NET reads a validator's "enabled", Mono's its "_enabled".
         ["RequiredFieldValidator2", "CompareValidator1"].forEach(function (id) {
-            if (window.ValidatorEnable && byId(id))
-                ValidatorEnable(byId(id), enabled);
+            if (byId(id))
+                byId(id).enabled = byId(id)._enabled = enabled;
         });
     };
 
