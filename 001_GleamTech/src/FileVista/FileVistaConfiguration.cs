@@ -43,6 +43,7 @@ namespace GleamTech.FileVista
         {
             DemoMode = new DemoMode();
 
+            //This instance is the one Current is being made of (reading Current here would re-enter its creation)
             if (File.Exists((string)DefaultConfigFilePath))
                 Load((string)DefaultConfigFilePath);
         }
