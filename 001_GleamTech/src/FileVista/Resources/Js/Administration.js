@@ -14,7 +14,7 @@ GleamTech.FileVista.AdministrationPage = (function () {
         "2": { method: "GetGroups", list: "Groups", columns: [[2, "Name"], [1, "Description"], [3, "Members"], [4, "Created"], [5, "Modified"]] },
         "3": { method: "GetRootFolders", list: "RootFolders", columns: [[2, "Name"], [1, "Description"], [3, "Location"], [4, "Created"], [5, "Modified"]] },
         "4": { method: "GetEvents", list: "Events", columns: [[1, "Type"], [2, "Date"], [3, "Time"], [4, "User"]] },
-        "6": { method: "GetPublicLinks", list: "PublicLinks", columns: [[1, "Name"], [2, "Url"], [3, "Owner"], [4, "Hits"], [5, "LastHit"], [6, "Expiration"], [7, "HitLimit"], [8, "Created"], [9, "Modified"]] }
+        "6": { method: "GetPublicLinks", list: "PublicLinks", columns: [[1, "Link"], [2, "Path"], [3, "Owner"], [4, "Hits"], [5, "LastHit"], [6, "Expiration"], [7, "HitLimit"], [8, "Created"], [9, "Modified"]] }
     };
     var dialogSizes = {
         UserDialog: [480, 470], GroupDialog: [560, 500], RootFolderDialog: [860, 620], EventDialog: [480, 380], EventFilterDialog: [480, 470],
@@ -135,14 +135,14 @@ GleamTech.FileVista.AdministrationPage = (function () {
             case "Delete": return deleteSelected();
             case "Rename": return renameSelected();
             case "Filter": return openDialog("EventFilterDialog", "", false);
-            case "Open": return row && window.open(row[2], "_blank");
+            case "Open": return row && window.open("public.ashx/" + row[1], "_blank");
             case "Edit":
                 if (!row) return;
                 if (current === "1") openDialog("UserDialog", "userId=" + row[0] + "&" + groupQuery, true);
                 else if (current === "2") openDialog("GroupDialog", "groupId=" + row[0], true);
                 else if (current === "3") openDialog("RootFolderDialog", "rootFolderId=" + row[0] + "&" + groupQuery, true);
                 else if (current === "4") openDialog("EventDialog", "eventId=" + row[0] + "&" + groupQuery, false);
-                else if (current === "6") window.open(row[2], "_blank");
+                else if (current === "6") run("Open");
         }
     };
 
