@@ -44,7 +44,7 @@ namespace GleamTech.FileVista.Web
                     ApplicationTitle = "FileVista",
                     DisplayCulture = DisplayLanguagesDropDownList.SelectedValue,
                     FormatCulture = FormatLanguagesDropDownList.SelectedValue,
-                    MaximumPasswordAge = 0,
+                    MaximumPasswordAge = 90,
                     MaximumInvalidLoginAttempts = 5,
                     BaseUrl = string.Empty,
                     UploadMethods = UploadMethodList.Parse("Ajax,Browser"),
@@ -74,6 +74,8 @@ namespace GleamTech.FileVista.Web
                     MaximumPublicLinkHits = 0
                 };
                 dataContext.CreateSettings(settings.ToSettingModels());
+                // The settings dialog saves only while the temporary files folder exists.
+                System.IO.Directory.CreateDirectory(GleamTech.AspNet.Hosting.ResolvePhysicalPath(settings.TemporaryFilesLocation));
 
                 var rootFolderLocation = Location.Parse(TextBoxRFPath.Text);
                 using (var fileSystem = rootFolderLocation.GetFileSystem())
