@@ -6,6 +6,8 @@ SUDO=""; [ "$(id -u)" -ne 0 ] && SUDO="sudo"
 $SUDO apt-get update -qq
 # libgdiplus (System.Drawing under Mono) and fonts-dejavu-core draw the pages of the document engine stand-ins
 $SUDO apt-get install -y -qq mono-complete mono-fastcgi-server4 nginx libgdiplus fonts-dejavu-core >/dev/null
+# slapd (OpenLDAP) and ldap-utils: the LDAP server that the user import tests start on loopback with their own configuration
+$SUDO apt-get install -y -qq slapd ldap-utils >/dev/null
 command -v dotnet >/dev/null || { echo "setup.sh: the dotnet SDK is needed on PATH" >&2; exit 1; }
 # s3rver (Amazon S3) and azurite (Azure Blob): local servers that the file system tests start on loopback
 command -v npm >/dev/null || $SUDO apt-get install -y -qq nodejs npm >/dev/null
