@@ -1,6 +1,7 @@
 // The user importer (GleamTech.FileVista.UserImporter) in its plainest form: choose the directory (this
 // machine, Active Directory, AD LDS), give its server, container, credentials and a name filter, list the
-// users that action.ashx/GetUserPrincipals finds, tick some and import them with ImportUserPrincipals.
+// users that action.ashx/GetUserPrincipals finds, tick some and import them with ImportUserPrincipals; the
+// server's errors are shown in the file manager's message box (Js/MessageBox.js of the "fu" store, first in the bundle).
 // The component's page script creates it through Ext.onReady/Ext.create; where no Ext library is on the
 // page, the two are defined here.
 var Ext = window.Ext || {
@@ -35,7 +36,7 @@ GleamTech.FileVista.UserImporter = function (config) {
         '<tr><td><label for="ImportNameStartsWith">Name starts with:</label></td><td><input type="text" id="ImportNameStartsWith" /></td></tr>' +
         '</table>' +
         '<div class="buttons"><input type="button" id="ImportSearch" value="Search" /></div>' +
-        '<div id="ImportMessage" class="message"></div>' +
+        '<div id="ImportMessage"></div>' +
         '<table id="ImportUsers" class="grid"><thead><tr><th><input type="checkbox" id="ImportSelectAll" /></th>' +
         '<th>User name</th><th>Full name</th><th>E-mail</th><th>Description</th><th>Result</th></tr></thead><tbody></tbody></table>' +
         '<div class="buttons"><input type="button" id="ImportButton" value="Import selected users" disabled="disabled" /></div>';
@@ -52,21 +53,20 @@ GleamTech.FileVista.UserImporter = function (config) {
             var result;
             try { result = JSON.parse(request.responseText); } catch (e) { result = { message: request.statusText }; }
             if (request.status === 200) success(result);
-            else showMessage(result && result.message || request.statusText, true);
+            else showError(result && result.message || request.statusText);
         };
-        request.onerror = function () { showMessage("The request failed.", true); };
+        request.onerror = function () { showError("The request failed."); };
         request.send(JSON.stringify(parameters));
     }
 
-    // Messages of the server may hold line breaks as <br/>; anything else is shown as text.
-    function showMessage(text, isError) {
-        var message = byId("ImportMessage");
-        message.className = isError ? "message error" : "message";
-        message.textContent = "";
-        text.split(/<br\s*\/?>/i).forEach(function (line, i) {
-            if (i > 0) message.appendChild(document.createElement("br"));
-            message.appendChild(document.createTextNode(line));
-        });
+    function showMessage(text) {
+        byId("ImportMessage").textContent = text;
+    }
+
+    // The server's error messages (line breaks written as <br/>) go to the message box.
+    function showError(text) {
+        showMessage("");
+        GleamTech.MessageBox.show("Error", text);
     }
 
     function cell(row, content) {
@@ -135,7 +135,7 @@ GleamTech.FileVista.UserImporter = function (config) {
         }).map(function (checkBox) { return self.users[checkBox.value]; });
 
         if (selected.length === 0) {
-            showMessage("Select the users to import.", true);
+            showError("Select the users to import.");
             return;
         }
 
