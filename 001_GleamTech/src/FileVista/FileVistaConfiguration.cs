@@ -44,7 +44,7 @@ namespace GleamTech.FileVista
             DemoMode = new DemoMode();
 
             if (File.Exists((string)DefaultConfigFilePath))
-                Current.Load((string)DefaultConfigFilePath);
+                Load((string)DefaultConfigFilePath);
         }
 
         public void Load(string filePath, ConfigurationFileFormat format = ConfigurationFileFormat.Xml, bool ignoreErrors = false)
