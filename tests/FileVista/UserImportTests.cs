@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
+using System.Threading;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -27,6 +28,8 @@ namespace Tests.FileVista
                 "dn: cn=Jane Roe," + SlapdServer.People + "\nobjectClass: user\ncn: Jane Roe\nsn: Roe\nsAMAccountName: jroe\n" +
                 "userPrincipalName: jroe@example.test\ndisplayName: Jane Roe\nmail: jroe@example.test\n");
             Site = new ConfiguredVistaDbSite();
+            // The wizard's config file is reloaded 200 ms after it is written (cleared, then read): let that pass.
+            Thread.Sleep(1000);
             Admin = Site.NewClient();
             FileVistaSite.Login(Admin, "admin", FileVistaSite.AdministratorPassword);
         }
@@ -53,6 +56,13 @@ namespace Tests.FileVista
         public (HttpStatusCode Status, string Body) Import(params JToken[] users)
         {
             return FileVistaSite.Action(Admin, "ImportUserPrincipals", new JObject { ["users"] = new JArray(users) }.ToString());
+        }
+
+        public JArray ImportAccepted(params JToken[] users)
+        {
+            var reply = Import(users);
+            Assert.True(reply.Status == HttpStatusCode.OK, reply.Body);
+            return JArray.Parse(reply.Body);
         }
 
         /// <summary>
@@ -97,6 +107,16 @@ namespace Tests.FileVista
         }
     }
 
+    /// <summary>
+    /// Runs alone, after the other tests: its site, slapd and useradd load the machine that the other
+    /// FileVista tests time their configuration reloads on.
+    /// </summary>
+    [CollectionDefinition(nameof(UserImportTests), DisableParallelization = true)]
+    public class UserImportCollection
+    {
+    }
+
+    [Collection(nameof(UserImportTests))]
     public class UserImportTests : IClassFixture<UserImportFixture>
     {
         private readonly UserImportFixture _fixture;
@@ -130,7 +150,7 @@ namespace Tests.FileVista
             Assert.Equal(Environment.MachineName + "\\" + _fixture.AccountName, (string)user["userName"]);
             Assert.Equal("Import Tester", (string)user["fullName"]);
 
-            var imported = JArray.Parse(_fixture.Import(user).Body).Single();
+            var imported = _fixture.ImportAccepted(user).Single();
             Assert.Equal("Import successful.", (string)imported["importMessage"]);
             Assert.Equal(3L, Convert.ToInt64(_fixture.QueryDatabase("SELECT [Type] FROM [User] WHERE [Name] = @Name", (string)user["userName"])));
             Assert.Equal("Import Tester", _fixture.QueryDatabase("SELECT [FullName] FROM [User] WHERE [Name] = @Name", (string)user["userName"]));
@@ -149,7 +169,7 @@ namespace Tests.FileVista
             var jroe = Assert.Single(_fixture.GetUserPrincipals("ApplicationDirectory", LdapServer, nameStartsWith: "jr"));
             Assert.Equal("jroe@example.test", (string)jroe["userName"]);
 
-            var imported = JArray.Parse(_fixture.Import(jdoe, jroe).Body);
+            var imported = _fixture.ImportAccepted(jdoe, jroe);
             Assert.All(imported, u => Assert.True((bool)u["importSuccess"]));
             Assert.Equal(1L, Convert.ToInt64(_fixture.QueryDatabase("SELECT [Type] FROM [User] WHERE [Name] = @Name", LdapServer + "\\jdoe")));
             Assert.Equal(2L, Convert.ToInt64(_fixture.QueryDatabase("SELECT [Type] FROM [User] WHERE [Name] = @Name", "jroe@example.test")));
@@ -159,7 +179,7 @@ namespace Tests.FileVista
         [Fact]
         public void Import_ReportsANameAlreadyPresent_AndRefusesABatchPastTheTrialsFiveUsers()
         {
-            var existing = JArray.Parse(_fixture.Import(new JObject { ["userName"] = "admin", ["type"] = 3 }).Body).Single();
+            var existing = _fixture.ImportAccepted(new JObject { ["userName"] = "admin", ["type"] = 3 }).Single();
             Assert.False((bool)existing["importSuccess"]);
             Assert.Equal("Import failed: User already exists.", (string)existing["importMessage"]);
 
