@@ -103,7 +103,7 @@ namespace Tests.FileVista
             string hash;
             using (var md5 = MD5.Create())
                 hash = BitConverter.ToString(md5.ComputeHash(Encoding.UTF8.GetBytes("admin" + _site.ReadConfig("AuthenticationKey")))).Replace("-", "").ToLowerInvariant();
-            foreach (var (cookieHash, signedIn) in new[] { (hash, true), ("0" + hash.Substring(1), false) })
+            foreach (var (cookieHash, signedIn) in new[] { (hash, true), ((hash[0] == '0' ? "1" : "0") + hash.Substring(1), false) })
             {
                 var external = new CookieContainer();
                 external.Add(new Uri(_site.BaseUrl), new Cookie("FileVista.ExternalUser", "name=admin&hash=" + cookieHash, "/"));
