@@ -1,9 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading;
+using Tests.Web;
 
 namespace Tests.FileSystems
 {
@@ -18,10 +16,7 @@ namespace Tests.FileSystems
 
         protected LocalStorageServer(string nodeOptions, string command, string argumentsFormat)
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            Port = HostFixture.FreePort();
 
             _dataFolder = Path.Combine(Path.GetTempPath(), "storage-server-tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(_dataFolder);
@@ -36,18 +31,7 @@ namespace Tests.FileSystems
             _process.BeginOutputReadLine();
             _process.BeginErrorReadLine();
 
-            for (var waited = 0; ; waited += 100)
-            {
-                try
-                {
-                    using (new TcpClient("127.0.0.1", Port))
-                        break;
-                }
-                catch (SocketException) when (waited < 30000 && !_process.HasExited)
-                {
-                    Thread.Sleep(100);
-                }
-            }
+            HostFixture.WaitForListener(_process, Port, 300);
         }
 
         public int Port { get; }

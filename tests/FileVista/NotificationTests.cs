@@ -10,6 +10,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using Tests.Web;
 using Xunit;
 
 namespace Tests.FileVista
@@ -82,7 +83,7 @@ namespace Tests.FileVista
             Assert.Contains("Subject: FileVista notification: Create", mail);
             Assert.Contains("Created Folder: \n\tMailed by pickup", mail.Replace("\r", ""));
 
-            var port = ((Func<int>)(() => { var l = new TcpListener(IPAddress.Loopback, 0); l.Start(); var p = ((IPEndPoint)l.LocalEndpoint).Port; l.Stop(); return p; }))();
+            var port = HostFixture.FreePort();
             var received = new StringBuilder();
             using (var smtp = Process.Start(new ProcessStartInfo("python3", "-u -m smtpd -n -c DebuggingServer 127.0.0.1:" + port)
                 { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true }))

@@ -1,9 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading;
+using Tests.Web;
 
 namespace Tests.FileVista
 {
@@ -51,10 +49,7 @@ objectclass ( 1.2.840.113556.1.5.9 NAME 'user' SUP inetOrgPerson STRUCTURAL MAY 
                     throw new InvalidOperationException("slapadd failed (is slapd installed? run scripts/setup.sh): " + error);
             }
 
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            Port = HostFixture.FreePort();
 
             _slapd = Process.Start(new ProcessStartInfo("/usr/sbin/slapd", "-f " + config + " -h ldap://127.0.0.1:" + Port + "/ -d 0")
                 { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
@@ -63,18 +58,7 @@ objectclass ( 1.2.840.113556.1.5.9 NAME 'user' SUP inetOrgPerson STRUCTURAL MAY 
             _slapd.BeginOutputReadLine();
             _slapd.BeginErrorReadLine();
 
-            for (var attempt = 0; ; attempt++)
-            {
-                try
-                {
-                    using (new TcpClient("127.0.0.1", Port))
-                        break;
-                }
-                catch (SocketException) when (attempt < 100 && !_slapd.HasExited)
-                {
-                    Thread.Sleep(100);
-                }
-            }
+            HostFixture.WaitForListener(_slapd, Port, 100);
         }
 
         public int Port { get; }

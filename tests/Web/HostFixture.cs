@@ -102,13 +102,32 @@ namespace Tests.Web
             }
         }
 
-        private static int FreePort()
+        internal static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             var port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             return port;
+        }
+
+        /// <summary>
+        /// Waits (attempts × 100 ms at most) until the process that was started accepts connections on the loopback port.
+        /// </summary>
+        internal static void WaitForListener(Process process, int port, int attempts)
+        {
+            for (var attempt = 0; ; attempt++)
+            {
+                try
+                {
+                    using (new TcpClient("127.0.0.1", port))
+                        return;
+                }
+                catch (SocketException) when (attempt < attempts && !process.HasExited)
+                {
+                    Thread.Sleep(100);
+                }
+            }
         }
 
         public void Dispose()
