@@ -33,6 +33,7 @@
                 <tr><td><label for="RegionDropDownList">Region:</label></td><td><asp:DropDownList ID="RegionDropDownList" runat="server" /></td></tr>
                 <tr><td><label for="AccessKeyIdTextBox">Access key ID:</label></td><td><asp:TextBox ID="AccessKeyIdTextBox" runat="server" /></td></tr>
                 <tr><td><label for="SecretAccessKeyTextBox">Secret access key:</label></td><td><asp:TextBox ID="SecretAccessKeyTextBox" runat="server" TextMode="Password" /></td></tr>
+                <tr><td><label for="ServiceUrlTextBox">Service URL:</label></td><td><asp:TextBox ID="ServiceUrlTextBox" runat="server" CssClass="wide" /></td></tr>
             </tbody>
             <tbody id="AzureBlobFields" class="location-fields" data-type="AzureBlob">
                 <tr><td><label for="ContainerTextBox">Container:</label></td><td><asp:TextBox ID="ContainerTextBox" runat="server" /></td></tr>
@@ -40,6 +41,7 @@
                 <tr><td><label for="AccountKeyTextBox">Account key:</label></td><td><asp:TextBox ID="AccountKeyTextBox" runat="server" TextMode="Password" /></td></tr>
                 <tr><td></td><td><asp:CheckBox ID="UseHttpsCheckBox" runat="server" Text="Use HTTPS" /></td></tr>
                 <tr><td><label for="EndpointSuffixTextBox">Endpoint suffix:</label></td><td><asp:TextBox ID="EndpointSuffixTextBox" runat="server" /></td></tr>
+                <tr><td><label for="BlobEndpointTextBox">Blob endpoint:</label></td><td><asp:TextBox ID="BlobEndpointTextBox" runat="server" CssClass="wide" /></td></tr>
             </tbody>
         </table>
         <div class="buttons">

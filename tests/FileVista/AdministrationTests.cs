@@ -168,7 +168,7 @@ namespace Tests.FileVista
         }
 
         [Fact]
-        public void RootFolderDialog_SavesEntriesOfUsersAndGroupsPerPath_WhichReadBackInTheDialogAndTheList()
+        public void RootFolderDialog_SavesEntriesOfUsersAndGroupsPerPath_AndTheLocationWithItsSecret_WhichReadBackInTheDialogAndTheList()
         {
             var client = SignIn();
             CreateUser(client, "carol");
@@ -177,15 +177,23 @@ namespace Tests.FileVista
                       "\"/sub\":[false,{\"carol\":[false," + carol[0] + ",true,5,2,null,null,null,0,0,0,0]}]}";
 
             var page = Get(client, "RootFolderDialog.aspx");
-            var created = Postback(client, "RootFolderDialog.aspx", page, ("RFName", "Docs"), ("Location", "~/App_Data/Docs"), ("CensoredLocation", "~/App_Data/Docs"),
+            var location = "Type=Physical;UserName=u;Password=secret;Path=~/App_Data/Docs";
+            var created = Postback(client, "RootFolderDialog.aspx", page, ("RFName", "Docs"), ("Location", location), ("CensoredLocation", location),
                 ("PostedAccessControlLists", acl), ("SubmitButton", "OK"));
             Assert.Equal("RefreshClose", Field(created, "OnLoadCommand"));
             var docs = Row(List(client, "GetRootFolders", "RootFolders"), 2, "Docs");
-            Assert.Equal("Type=Physical;Path=~/App_Data/Docs", (string)docs[3]);
+            Assert.Equal(location.Replace("secret", "********"), (string)docs[3]);
 
-            var dialog = Get(client, "RootFolderDialog.aspx?rootFolderId=" + docs[0]);
-            var read = JObject.Parse(Regex.Match(dialog, "accessControlLists: (.*),\\r?\\n").Groups[1].Value);
-            Assert.True(JToken.DeepEquals(JObject.Parse(acl), read), read.ToString());
+            // Opened and saved twice, the dialog keeps the same location and entries.
+            for (var save = 0; save < 3; save++)
+            {
+                var dialog = Get(client, "RootFolderDialog.aspx?rootFolderId=" + docs[0]);
+                var read = JObject.Parse(Regex.Match(dialog, "accessControlLists: (.*),\\r?\\n").Groups[1].Value);
+                Assert.True(JToken.DeepEquals(JObject.Parse(acl), read), read.ToString());
+                Assert.Equal(location, Field(dialog, "Location"));
+                if (save < 2)
+                    Assert.Equal("RefreshClose", Field(Postback(client, "RootFolderDialog.aspx?rootFolderId=" + docs[0], dialog, ("PostedAccessControlLists", acl), ("SubmitButton", "OK")), "OnLoadCommand"));
+            }
 
             Assert.Equal("true", FileVistaSite.Action(client, "RenameRootFolder", "{\"rootFolderId\":" + docs[0] + ",\"newRootFolderName\":\"Docs2\"}").Body);
             Assert.Equal("true", FileVistaSite.Action(client, "DeleteRootFolder", "{\"rootFolderId\":" + docs[0] + "}").Body);

@@ -17,7 +17,7 @@ namespace Tests.FileVista
     /// <summary>
     /// A configured site with two users and a root folder each, on temporary folders: alice's "Work"
     /// grants every permission; bob's "Limited" grants every permission but Delete, has a 2 KB quota
-    /// and denies *.exe. Users and root folders are written through FileVista's DataContext (setup
+    /// and denies *.exe; carol's "Cloud" is on Amazon S3, not on this server. Users and root folders are written through FileVista's DataContext (setup
     /// only); the event log is read through it.
     /// </summary>
     public class FileManagerSite : ConfiguredVistaDbSite
@@ -42,6 +42,11 @@ namespace Tests.FileVista
                 DeniedPermissions = (int)GleamTech.Web.UI.FileManagerPermissions.Delete,
                 LimitDiskUsage = true, QuotaSize = 2, QuotaUnit = (int)GleamTech.IO.ByteSizeUnit.KB,
                 RestrictFileTypes = true, DeniedFileTypes = "*.exe"
+            });
+            CreateRootFolder("Cloud", "Type=AmazonS3;BucketName=files;Region=us-east-1;ServiceUrl=http://127.0.0.1:9", new AccessControlEntryModel
+            {
+                UserId = DataContext.CreateUser("carol", "Carol", "", "", "carol1", true, false, false, false),
+                AllowedPermissions = (int)PermissionSetType.Full
             });
         }
 
@@ -355,6 +360,19 @@ namespace Tests.FileVista
 
             Assert.False(Directory.Exists(Path.Combine(_site.TempFolder, "..", "escaped")));
             Assert.False(Directory.Exists(Path.Combine(_site.TempFolder, "escaped")));
+        }
+
+        [Fact]
+        public void ACloudRootFolder_RefusesItsActions_AndReachesNothingOnTheServersDisk()
+        {
+            var carol = new FileManagerPage(_site, "carol", "carol1");
+
+            var list = carol.Call("ListFolder", new { rootFolderIndex = 0, path = "/etc", isRefresh = false });
+            var download = carol.Call("Download", new { rootFolderIndex = 0, path = "/etc", fileName = "passwd", openInBrowser = false });
+
+            Assert.Equal(HttpStatusCode.InternalServerError, list.Status);
+            Assert.Contains("\\\"Cloud\\\" is not a folder on this server", list.Body);
+            Assert.Equal(list.Body.Trim(), download.Body.Trim());
         }
     }
 }

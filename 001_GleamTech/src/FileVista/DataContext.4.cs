@@ -231,7 +231,7 @@ namespace GleamTech.FileVista
                 var result = Select(connection, s => new RootFolderModel
                 {
                     Name = s.GetString(0),
-                    Location = Location.ParseSecured(s.GetString(1), _encryptionKey).ToSecuredString(_encryptionKey),
+                    Location = (string)Location.ParseSecured(s.GetString(1), _encryptionKey),
                     Description = s.GetString(2)
                 }, new Expression<Func<RootFolderModel, object>>[]
                     {

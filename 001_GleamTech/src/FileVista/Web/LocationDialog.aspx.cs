@@ -170,6 +170,7 @@ namespace GleamTech.FileVista.Web
                 RegionDropDownList.SelectedValue = amazonS3Location.Region;
                 AccessKeyIdTextBox.Text = amazonS3Location.AccessKeyId;
                 SecretAccessKeyTextBox.Text = amazonS3Location.SecretAccessKey;
+                ServiceUrlTextBox.Text = amazonS3Location.ServiceUrl;
             }
             else if (location is AzureBlobLocation)
             {
@@ -182,7 +183,12 @@ namespace GleamTech.FileVista.Web
                 AccountKeyTextBox.Text = azureBlobLocation.AccountKey;
                 UseHttpsCheckBox.Checked = azureBlobLocation.UseHttps;
                 EndpointSuffixTextBox.Text = azureBlobLocation.EndpointSuffix;
+                BlobEndpointTextBox.Text = azureBlobLocation.BlobEndpoint;
             }
+
+            // A password-mode box renders no Text: its value attribute sends the saved secret back with the form.
+            foreach (var secretTextBox in new[] { PasswordTextBox, SecretAccessKeyTextBox, AccountKeyTextBox })
+                secretTextBox.Attributes["value"] = secretTextBox.Text;
         }
 
         private void SetLocationHiddenValueFromControls()
@@ -231,6 +237,8 @@ namespace GleamTech.FileVista.Web
                 };
                 if (!string.IsNullOrWhiteSpace(PathTextBox.Text))
                     amazonS3Location.Path = PathTextBox.Text;
+                if (!string.IsNullOrWhiteSpace(ServiceUrlTextBox.Text))
+                    amazonS3Location.ServiceUrl = ServiceUrlTextBox.Text;
                 // Keys are set only when an access key id is given. A blank id leaves both keys
                 // unset, even if a secret was typed.
                 if (!string.IsNullOrWhiteSpace(AccessKeyIdTextBox.Text))
@@ -250,7 +258,8 @@ namespace GleamTech.FileVista.Web
                     AccountName = AccountNameTextBox.Text,
                     AccountKey = AccountKeyTextBox.Text,
                     UseHttps = UseHttpsCheckBox.Checked,
-                    EndpointSuffix = EndpointSuffixTextBox.Text
+                    EndpointSuffix = EndpointSuffixTextBox.Text,
+                    BlobEndpoint = BlobEndpointTextBox.Text
                 };
 
                 location = azureBlobLocation;
@@ -305,11 +314,13 @@ namespace GleamTech.FileVista.Web
         protected DropDownList RegionDropDownList;
         protected TextBox AccessKeyIdTextBox;
         protected TextBox SecretAccessKeyTextBox;
+        protected TextBox ServiceUrlTextBox;
         protected TextBox ContainerTextBox;
         protected TextBox AccountNameTextBox;
         protected TextBox AccountKeyTextBox;
         protected CheckBox UseHttpsCheckBox;
         protected TextBox EndpointSuffixTextBox;
+        protected TextBox BlobEndpointTextBox;
         protected HiddenField OnLoadCommand;
         protected HiddenField ClientMessage;
         protected HiddenField SerializedLocation;

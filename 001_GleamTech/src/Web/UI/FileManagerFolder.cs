@@ -312,6 +312,10 @@ namespace GleamTech.Web.UI
             if (relativePath.Split('/', '\\').Any(segment => segment.Trim().Length > 1 && segment.Trim().Trim('.').Length == 0))
                 throw new ArgumentException("Invalid path.", "relativePath");
 
+            // A root folder whose location is not physical (Amazon S3, Azure Blob) has no path here.
+            if (string.IsNullOrEmpty(PhysicalPath))
+                throw new ApplicationException(string.Format(Res.GetFileManager("Error_NotPhysical"), Name));
+
             return FolderInformation.CombinePath(PhysicalPath, relativePath);
         }
 

@@ -12,7 +12,8 @@ namespace GleamTech.Web.UI
             { "Error_InvalidQuota", "A quota must be empty or a whole number followed by KB, MB, GB or TB, such as \"500 MB\"." },
             { "Error_FileTypeNotAllowed", "The file \"{0}\" is not of an allowed type ({1})." },
             { "Error_QuotaExceeded", "\"{0}\" ({1}) does not fit in the quota of {2}." },
-            { "Error_AccessDenied", "Access to \"{0}\" is denied." }
+            { "Error_AccessDenied", "Access to \"{0}\" is denied." },
+            { "Error_NotPhysical", "\"{0}\" is not a folder on this server: the file manager opens physical root folders only." }
         };
 
         internal static string GetFileManager(string name)
