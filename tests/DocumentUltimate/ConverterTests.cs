@@ -53,6 +53,16 @@ namespace Tests.DocumentUltimate
         }
 
         [Fact]
+        public void Ods_ToCsv_BySpreadsheet_KeepsCellParagraphsInTheirRows()
+        {
+            const string row = "<table:table-row><table:table-cell><text:p>{0}</text:p></table:table-cell><table:table-cell><text:p>{1}</text:p></table:table-cell></table:table-row>";
+            var ods = Zip("sheet.ods", ("content.xml", "<office:document-content xmlns:office='urn:oasis:names:tc:opendocument:xmlns:office:1.0' xmlns:table='urn:oasis:names:tc:opendocument:xmlns:table:1.0' xmlns:text='urn:oasis:names:tc:opendocument:xmlns:text:1.0'><office:body><office:spreadsheet><table:table>"
+                + string.Format(row, "Odsinput", "beaver") + string.Format(row, "12", "34") + "</table:table></office:spreadsheet></office:body></office:document-content>"));
+
+            Assert.Equal("Odsinput,beaver\r\n12,34", File.ReadAllText(Convert(ods, DocumentFormat.Csv, DocumentEngine.Spreadsheet)));
+        }
+
+        [Fact]
         public void Pptx_ToPng_ByPresentation_OnePagePerSlide()
         {
             const string slide = "<p:sld xmlns:p='http://schemas.openxmlformats.org/presentationml/2006/main' xmlns:a='http://schemas.openxmlformats.org/drawingml/2006/main'><p:cSld><p:spTree><p:sp><p:txBody><a:p><a:r><a:t>{0}</a:t></a:r></a:p></p:txBody></p:sp></p:spTree></p:cSld></p:sld>";

@@ -55,7 +55,9 @@ namespace StandIns
 
         public static IEnumerable<string> SplitLines(string text)
         {
-            return text.Replace("\r\n", "\n").Replace('\r', '\n').Split('\n');
+            // A final line break ends the last line; it starts no empty one.
+            var lines = text.Replace("\r\n", "\n").Replace('\r', '\n').Split('\n');
+            return lines.Length > 1 && lines[lines.Length - 1].Length == 0 ? lines.Take(lines.Length - 1) : lines;
         }
 
         public static IEnumerable<string> MessageToLines(MimeMessage message, bool withHeader)
@@ -218,8 +220,9 @@ namespace StandIns
         }
 
         /// <summary>
-        /// Paragraphs, rows and text elements end lines; cells are separated by tabs; a shared
-        /// string reference of a worksheet cell is replaced by its text.
+        /// Paragraphs (not those of a table cell, which spaces part), rows and text elements end
+        /// lines; cells are separated by tabs; a shared string reference of a worksheet cell is
+        /// replaced by its text.
         /// </summary>
         private static IEnumerable<string> XmlToLines(XElement root, List<string> sharedStrings)
         {
@@ -247,6 +250,8 @@ namespace StandIns
 
                 if (name == "c" || name == "tc" || name == "table-cell")
                     line.Append('\t');
+                else if (name == "p" && element.Ancestors().Any(a => a.Name.LocalName == "tc" || a.Name.LocalName == "table-cell"))
+                    line.Append(element.ElementsAfterSelf().Any(e => e.Name.LocalName == "p") ? " " : "");
                 else if (name == "p" || name == "row" || name == "tr" || name == "table-row" || name == "h" || name == "Text")
                 {
                     lines.AddRange(SplitLines(line.ToString().TrimEnd('\t')));
