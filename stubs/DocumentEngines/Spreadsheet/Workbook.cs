@@ -195,7 +195,7 @@ public class PageImageRenderer
 
     public void ToImage(int pageIndex, Stream stream)
     {
-        Writer.WriteImage(_pages[pageIndex], _options.SaveFormat == SaveFormat2.Svg ? "svg" : _options.ImageType.ToString().ToLowerInvariant(), stream, _options.HorizontalResolution);
+        Writer.Write(new[] { _pages[pageIndex] }, _options.SaveFormat == SaveFormat2.Svg ? "svg" : _options.ImageType.ToString().ToLowerInvariant(), stream, _options.HorizontalResolution);
     }
 }
 
