@@ -50,11 +50,14 @@ namespace DocumentUltimate.Examples
                 var result = DocumentConverter.Convert(new LocationFileProvider(folder, fileName), format);
 
                 message.Text = "Converted in " + result.ElapsedTime.TotalSeconds.ToString("0.00") + " s:";
-                outputFiles.DataSource = result.OutputFiles.Select(f => new
-                {
-                    Name = Path.GetFileName(f),
-                    Url = ExamplesConfiguration.GetDownloadUrl(Path.Combine(folder, f))
-                }).ToList();
+                // An output folder (e.g. Web's index.html with its files) is offered file by file.
+                outputFiles.DataSource = result.OutputFiles.Select(f => Path.Combine(folder, f.TrimEnd('\\', '/')))
+                    .SelectMany(f => Directory.Exists(f) ? Directory.GetFiles(f, "*", SearchOption.AllDirectories).OrderBy(p => p) : new[] { f }.AsEnumerable())
+                    .Select(f => new
+                    {
+                        Name = f.Substring(folder.Length + 1),
+                        Url = ExamplesConfiguration.GetDownloadUrl(f)
+                    }).ToList();
                 outputFiles.DataBind();
             }
             catch (Exception ex)
