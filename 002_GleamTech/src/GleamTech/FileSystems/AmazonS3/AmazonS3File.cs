@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Amazon.S3;
 using Amazon.S3.Model;
 
@@ -22,12 +23,12 @@ namespace GleamTech.FileSystems.AmazonS3
         /// <summary>
         /// The object is copied onto itself with its metadata replaced, keeping its other metadata.
         /// </summary>
-        protected override void SaveDates(MetadataCollection metadata)
+        protected override void SaveDates(IDictionary<string, string> metadata)
         {
             _client.CopyObjectWithMetadata(_bucketName, Key, request =>
             {
-                foreach (var key in metadata.Keys)
-                    request.Metadata[key] = metadata[key];
+                foreach (var pair in metadata)
+                    request.Metadata[pair.Key] = pair.Value;
             });
         }
     }

@@ -40,7 +40,7 @@ namespace GleamTech.FileSystems.AmazonS3
         /// <summary>
         /// A prefix has no object of its own to keep dates in.
         /// </summary>
-        protected override void SaveDates(MetadataCollection metadata)
+        protected override void SaveDates(IDictionary<string, string> metadata)
         {
             throw new NotSupportedException("Amazon S3 keeps no dates for a folder.");
         }
