@@ -10,6 +10,8 @@ $SUDO apt-get install -y -qq mono-complete mono-fastcgi-server4 nginx libgdiplus
 command -v python3 >/dev/null || $SUDO apt-get install -y -qq python3 >/dev/null
 # slapd (OpenLDAP) and ldap-utils: the LDAP server that the user import tests start on loopback with their own configuration
 $SUDO apt-get install -y -qq slapd ldap-utils >/dev/null
+# gcc and libpam0g-dev build stubs/Logon, the stand-in for Windows' logon that checks this machine's accounts through PAM
+$SUDO apt-get install -y -qq gcc libpam0g-dev >/dev/null
 command -v dotnet >/dev/null || { echo "setup.sh: the dotnet SDK is needed on PATH" >&2; exit 1; }
 # s3rver (Amazon S3) and azurite (Azure Blob): local servers that the file system tests start on loopback
 command -v npm >/dev/null || $SUDO apt-get install -y -qq nodejs npm >/dev/null

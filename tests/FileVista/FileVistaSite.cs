@@ -7,6 +7,7 @@ using System.Net.Http;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Xml;
+using Newtonsoft.Json.Linq;
 using Tests.Web;
 
 namespace Tests.FileVista
@@ -86,7 +87,7 @@ namespace Tests.FileVista
 
         public static (HttpStatusCode Status, string Body) Login(HttpClient client, string userName, string password, bool remember = false)
         {
-            return Action(client, "Login", "{\"userName\":\"" + userName + "\",\"password\":\"" + password + "\",\"languageName\":\"en\",\"remember\":" + (remember ? "true" : "false") + "}");
+            return Action(client, "Login", new JObject { ["userName"] = userName, ["password"] = password, ["languageName"] = "en", ["remember"] = remember }.ToString());
         }
 
         public string ReadConfig(string element)

@@ -22,6 +22,7 @@ namespace Tests.FileVista
         {
             AccountName = "fvimp" + new Random().Next(100000, 999999);
             RunAsRoot("useradd", "-M -N -c \"Import Tester,Room 1\" " + AccountName);
+            RunAsRoot("chpasswd", "", AccountName + ":" + AccountPassword);
             Ldap = new SlapdServer(
                 "dn: cn=John Doe," + SlapdServer.People + "\nobjectClass: user\ncn: John Doe\nsn: Doe\nsAMAccountName: jdoe\n" +
                 "userPrincipalName: jdoe@example.test\ndisplayName: John Doe\nmail: jdoe@example.test\ndescription: Sales\n\n" +
@@ -35,6 +36,8 @@ namespace Tests.FileVista
         }
 
         public string AccountName { get; }
+
+        public const string AccountPassword = "Import-Pa55";
 
         public SlapdServer Ldap { get; }
 
@@ -87,11 +90,16 @@ namespace Tests.FileVista
             }
         }
 
-        private static void RunAsRoot(string fileName, string arguments)
+        private static void RunAsRoot(string fileName, string arguments, string input = null)
         {
             var asRoot = Environment.UserName == "root";
-            using (var process = Process.Start(new ProcessStartInfo(asRoot ? fileName : "sudo", asRoot ? arguments : fileName + " " + arguments) { UseShellExecute = false }))
+            using (var process = Process.Start(new ProcessStartInfo(asRoot ? fileName : "sudo", asRoot ? arguments : fileName + " " + arguments) { UseShellExecute = false, RedirectStandardInput = input != null }))
             {
+                if (input != null)
+                {
+                    process.StandardInput.WriteLine(input);
+                    process.StandardInput.Close();
+                }
                 process.WaitForExit();
                 if (process.ExitCode != 0)
                     throw new InvalidOperationException(fileName + " " + arguments + " failed with exit code " + process.ExitCode);
@@ -154,6 +162,21 @@ namespace Tests.FileVista
             Assert.Equal("Import successful.", (string)imported["importMessage"]);
             Assert.Equal(3L, Convert.ToInt64(_fixture.QueryDatabase("SELECT [Type] FROM [User] WHERE [Name] = @Name", (string)user["userName"])));
             Assert.Equal("Import Tester", _fixture.QueryDatabase("SELECT [FullName] FROM [User] WHERE [Name] = @Name", (string)user["userName"]));
+        }
+
+        [Fact]
+        public void ImportedLocalAccount_SignsInWithItsPassword_AndIsRefusedAWrongOne()
+        {
+            // The machine context test may have imported the account already.
+            var name = Environment.MachineName + "\\" + _fixture.AccountName;
+            _fixture.Import(new JObject { ["userName"] = name, ["type"] = 3 });
+
+            using (var client = _fixture.Site.NewClient())
+            {
+                Assert.Contains("Logon failure", FileVistaSite.Login(client, name, "wrong").Body);
+                Assert.Equal("true", FileVistaSite.Login(client, name, UserImportFixture.AccountPassword).Body);
+                Assert.Contains(name, client.GetStringAsync("./").Result);
+            }
         }
 
         [Fact]
