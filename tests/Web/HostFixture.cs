@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -102,13 +103,24 @@ namespace Tests.Web
             }
         }
 
+        private static readonly HashSet<int> HandedOutPorts = new HashSet<int>();
+
+        /// <summary>
+        /// A free loopback port that this run has not handed out before: the system may offer a port
+        /// again once its listener stops, before the first taker has bound it.
+        /// </summary>
         internal static int FreePort()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
+            lock (HandedOutPorts)
+                while (true)
+                {
+                    var listener = new TcpListener(IPAddress.Loopback, 0);
+                    listener.Start();
+                    var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                    listener.Stop();
+                    if (HandedOutPorts.Add(port))
+                        return port;
+                }
         }
 
         /// <summary>
