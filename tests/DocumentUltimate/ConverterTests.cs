@@ -13,8 +13,8 @@ namespace Tests.DocumentUltimate
 {
     /// <summary>
     /// Conversions through DocumentConverter.Convert, one per engine, from small files made here.
-    /// The tests of this class run one after another (the trial test changes the trial's start date).
     /// </summary>
+    [Collection(nameof(TrialCollection))]
     public class ConverterTests : IDisposable
     {
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "du-tests", Guid.NewGuid().ToString("N"));
@@ -250,5 +250,15 @@ namespace Tests.DocumentUltimate
                         return true;
             return false;
         }
+    }
+
+    /// <summary>
+    /// The trial tests of ConverterTests and DocumentCacheTests set the machine's trial start date
+    /// back for a moment: their tests run one after another and apart from all others (the examples
+    /// site reads the same trial).
+    /// </summary>
+    [CollectionDefinition(nameof(TrialCollection), DisableParallelization = true)]
+    public class TrialCollection
+    {
     }
 }

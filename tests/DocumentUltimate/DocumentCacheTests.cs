@@ -12,6 +12,7 @@ namespace Tests.DocumentUltimate
     /// The rules of the viewer's cache: its keys follow the options, and an expired trial adds the
     /// watermark.
     /// </summary>
+    [Collection(nameof(TrialCollection))]
     public class DocumentCacheTests : IDisposable
     {
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "du-cache-tests", Guid.NewGuid().ToString("N"));
