@@ -17,8 +17,8 @@ namespace Tests.FileVista
     /// <summary>
     /// A configured site with two users and a root folder each, on temporary folders: alice's "Work"
     /// grants every permission; bob's "Limited" grants every permission but Delete, has a 2 KB quota
-    /// and denies *.exe; carol's "Cloud" is on Amazon S3, not on this server. Users and root folders are written through FileVista's DataContext (setup
-    /// only); the event log is read through it.
+    /// and denies *.exe; carol's "Cloud" is on Amazon S3, not on this server. Users and root folders
+    /// are written through FileVista's DataContext (setup only); the event log is read through it.
     /// </summary>
     public class FileManagerSite : ConfiguredVistaDbSite
     {
