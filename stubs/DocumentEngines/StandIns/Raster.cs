@@ -12,6 +12,9 @@ namespace StandIns
 {
     internal static class Raster
     {
+        // libgdiplus draws text from one thread at a time: two threads drawing at once can crash the process.
+        private static readonly object TextLock = new object();
+
         public static Bitmap Render(Page page, double dpi, Color? background = null, Color? foreground = null)
         {
             var scale = dpi / 72.0;
@@ -33,8 +36,9 @@ namespace StandIns
                 foreach (var s in page.Segments)
                     graphics.DrawLine(pen, (float)(s[0] * scale), (float)(s[1] * scale), (float)(s[2] * scale), (float)(s[3] * scale));
 
-                for (var i = 0; i < page.Lines.Count; i++)
-                    graphics.DrawString(page.Lines[i], font, brush, (float)(Page.Margin * scale), (float)((Page.Margin + i * Page.LineHeight) * scale));
+                lock (TextLock)
+                    for (var i = 0; i < page.Lines.Count; i++)
+                        graphics.DrawString(page.Lines[i], font, brush, (float)(Page.Margin * scale), (float)((Page.Margin + i * Page.LineHeight) * scale));
             }
 
             return bitmap;
