@@ -208,9 +208,9 @@ namespace GleamTech.FileVista
 			eventType = (EventTypes)int.Parse(Configuration["eventType"]);
 			maxNumberOfEvents = int.Parse(Configuration["maxNumberOfEvents"]);
 			deletedNumberOfEvents = int.Parse(Configuration["deletedNumberOfEvents"]);
-			// The flag is true when the key named "notificationsDisabled" holds "1". Every
+			// The flag is true unless the key named "notificationsDisabled" holds "1". Every
 			// notification path tests this field.
-			notificationsEnabled = Configuration["notificationsDisabled"] == "1";
+			notificationsEnabled = Configuration["notificationsDisabled"] != "1";
 
 			var version = new Version(Configuration["version"]);
 			// A stored 4.5 version is overwritten with the running assembly version. No other
@@ -494,7 +494,7 @@ namespace GleamTech.FileVista
 						mailData.body = DefaultLanguage.GetString("mail_body");
 						mailData.body = mailData.body + "\r\n\r\n" + DefaultLanguage.GetString("mail_details") + "\r\n";
 						mailData.body = mailData.body + DefaultLanguage.GetString("message") + ":\t" + DefaultLanguage.GetString(messageText) + "\r\n";
-						mailData.body = mailData.body + DefaultLanguage.GetString("user") + ":\t" + currentUserName;
+						mailData.body = mailData.body + DefaultLanguage.GetString("user") + ":\t" + (currentUserName == null ? null : currentUserName.Replace("{", "{{").Replace("}", "}}"));
 						if (currentUserID == 0)
 							mailData.body += "\r\n";
 						else
@@ -508,20 +508,23 @@ namespace GleamTech.FileVista
 						mailData.body += description == null ? null : description.Replace("{", "{{").Replace("}", "}}");
 
 						//Mail Queue
-						if (mailQueue.Count == 0)
+						lock (mailQueue)
 						{
-							mailQueue.Add(mailData, recipients);
-							var worker = new MailSenderMethod(ProcessMailQueue);
-							// The worker runs on a thread-pool thread through the delegate's
-							// BeginInvoke. EndWorker must call EndInvoke to observe completion and
-							// release the async state.
-							worker.BeginInvoke(mailData, recipients,
-								new AsyncCallback(EndWorker), worker);
-							return;
-						}
+							if (mailQueue.Count == 0)
+							{
+								mailQueue.Add(mailData, recipients);
+								var worker = new MailSenderMethod(ProcessMailQueue);
+								// The worker runs on a thread-pool thread through the delegate's
+								// BeginInvoke. EndWorker must call EndInvoke to observe completion and
+								// release the async state.
+								worker.BeginInvoke(mailData, recipients,
+									new AsyncCallback(EndWorker), worker);
+								return;
+							}
 
-						mailHeap.Enqueue(mailData);
-						mailQueue.Add(mailData, recipients);
+							mailHeap.Enqueue(mailData);
+							mailQueue.Add(mailData, recipients);
+						}
 					}
 				}
 			}
@@ -547,18 +550,18 @@ namespace GleamTech.FileVista
 			var recipient = recipientsQueue.Dequeue();
 			string name = recipient.Email;
 			string displayName = string.IsNullOrEmpty(recipient.FullName) ? recipient.Name : recipient.FullName;
-			var address = new MailAddress(name, displayName);
-
-			// One MailMessage is reused for every recipient of the event, so To is reset and the
-			// body re-formatted each time, with {0} replaced by the recipient's user name.
-			mailData.message.To.Clear();
-			mailData.message.To.Add(address);
-			mailData.message.Body = string.Format(mailData.body, recipient.Name);
-
-			// A failed send is swallowed so the remaining recipients and parked messages still get
-			// processed.
+			// A bad address or failed send is swallowed so the remaining recipients and parked
+			// messages still get processed.
 			try
 			{
+				var address = new MailAddress(name, displayName);
+
+				// One MailMessage is reused for every recipient of the event, so To is reset and the
+				// body re-formatted each time, with {0} replaced by the recipient's user name.
+				mailData.message.To.Clear();
+				mailData.message.To.Add(address);
+				mailData.message.Body = string.Format(mailData.body, recipient.Name);
+
 				smtpClient.Send(mailData.message);
 			}
 			catch
@@ -568,17 +571,20 @@ namespace GleamTech.FileVista
 
 			if (recipientsQueue.Count == 0)
 			{
-				mailQueue.Remove(mailData);
-				mailData.message.Dispose();
-
-				//Next
-				if (mailHeap.Count > 0)
+				lock (mailQueue)
 				{
-					mailData = mailHeap.Dequeue();
-					// Reassigning the parameters hands the next message to the recursive call
-					// below. When the heap is empty, recipientsQueue stays empty and the recursion
-					// stops.
-					mailQueue.TryGetValue(mailData, out recipientsQueue);
+					mailQueue.Remove(mailData);
+					mailData.message.Dispose();
+
+					//Next
+					if (mailHeap.Count > 0)
+					{
+						mailData = mailHeap.Dequeue();
+						// Reassigning the parameters hands the next message to the recursive call
+						// below. When the heap is empty, recipientsQueue stays empty and the recursion
+						// stops.
+						mailQueue.TryGetValue(mailData, out recipientsQueue);
+					}
 				}
 			}
 
@@ -967,9 +973,9 @@ namespace GleamTech.FileVista
 			// HTML entities such as "&amp;" are stripped before other characters are turned into
 			// dashes.
 			cleanString = Regex.Replace(cleanString, @"&.+?;", "");
-			// Upper-case letters are not in the allowed set, so they become dashes here before the
-			// final lower-casing. "AbC" becomes "b".
-			cleanString = Regex.Replace(cleanString, @"[^0-9a-z-]", "-");
+			// Letters are lower-cased first, so only characters outside the allowed set become
+			// dashes here. "AbC" becomes "abc".
+			cleanString = Regex.Replace(cleanString.ToLowerInvariant(), @"[^0-9a-z-]", "-");
 			cleanString = Regex.Replace(cleanString, @"(-)+", "-");
 			cleanString = cleanString.Trim(new char[] { '-' });
 			return cleanString.ToLowerInvariant();
