@@ -519,7 +519,7 @@ namespace GleamTech.FileVista
                 appSettings.Add("FileSystemPath", "");
                 appSettings.Add("AdminControlGuardRedirectUrl", "");
                 appSettings.Add("AdminControlGuardKey", CryptoManager.Encrypt("<ADMIN_CONTROL_GUARD_KEY>@" + DateTime.UtcNow.ToString("ddMMyy"), "<ENCRYPTION_PASSWORD>"));
-                appSettings.Add("AdminRootFolderId", groupId.ToString());
+                appSettings.Add("AdminRootFolderId", rootFolderId.ToString());
                 appSettings.Add("LanguageCode", DropDownListCultures.SelectedValue);
                 appSettings.Add("LocalizationOption", "All");
                 appSettings.Add("EncryptionKey", "");
