@@ -177,6 +177,12 @@ namespace Tests.FileVista
                 Assert.Equal("true", FileVistaSite.Login(client, name, UserImportFixture.AccountPassword).Body);
                 Assert.Contains(name, client.GetStringAsync("./").Result);
             }
+
+            // By its short name too; a _ typed in a name stands for itself, not for any character.
+            using (var client = _fixture.Site.NewClient())
+                Assert.Equal("true", FileVistaSite.Login(client, _fixture.AccountName, UserImportFixture.AccountPassword).Body);
+            using (var client = _fixture.Site.NewClient())
+                Assert.NotEqual("true", FileVistaSite.Login(client, "fvimp_" + _fixture.AccountName.Substring(6), UserImportFixture.AccountPassword).Body);
         }
 
         [Fact]

@@ -220,8 +220,10 @@ namespace GleamTech.FileVista
 			if (userModel == null)
 			{
 				//If can't find user with the given username, search on windows domain for users like %\{givenUsername} or {givenUsername}@%
-				UserModel userFound = ApplicationContext.DataContext.FindUser(string.Format(@"%\{0}", username)) ??
-									 ApplicationContext.DataContext.FindUser(string.Format("{0}@%", username));
+				//% and _ in the given username are escaped with FindUser's escape character !, so they match only themselves
+				string likeUsername = username.Replace("!", "!!").Replace("%", "!%").Replace("_", "!_");
+				UserModel userFound = ApplicationContext.DataContext.FindUser(string.Format(@"%\{0}", likeUsername)) ??
+									 ApplicationContext.DataContext.FindUser(string.Format("{0}@%", likeUsername));
 
 				if (userFound == null)
 					return null;

@@ -198,12 +198,12 @@ namespace GleamTech.FileVista
                         SELECT [Id],
                                [Name]
                         FROM   [User]
-                        WHERE  [Name] LIKE @Name
+                        WHERE  [Name] LIKE @Name ESCAPE '!'
                         ORDER  BY [Name] 
                     ";
 
-                // The value goes in as a parameter, but LIKE still treats any % or _ inside name
-                // as wildcards, so a name containing them can match other users.
+                // The value goes in as a parameter; the caller's % wildcards stay, while a % or _
+                // escaped with ! (as the caller escapes the typed user name) is an ordinary character.
                 command.AddParameter(@"@Name", (Expression<Func<UserModel, object>>)(o => o.Name), name);
 
                 // Only the first row in name order is returned, so when the pattern matches
