@@ -96,6 +96,12 @@ namespace GleamTech.FileVista
             // and value lists stay aligned only because both are built from the same loop.
             foreach (String permissionName in _permissions.Keys)
             {
+                if (queryFieldList.Length > 0)
+                {
+                    queryFieldList.Append(", ");
+                    queryValueList.Append(", ");
+                }
+
                 queryFieldList.Append("["); 
                 queryFieldList.Append(permissionName);
                 queryFieldList.Append("]");
@@ -114,6 +120,12 @@ namespace GleamTech.FileVista
 
             foreach (String notificationName in _notifications.Keys)
             {
+                if (queryFieldList.Length > 0)
+                {
+                    queryFieldList.Append(", ");
+                    queryValueList.Append(", ");
+                }
+
                 queryFieldList.Append("[");
                 queryFieldList.Append(notificationName);
                 queryFieldList.Append("]");
@@ -127,19 +139,24 @@ namespace GleamTech.FileVista
 
             // Placeholders {0}-{3} in InsertAccessControl take permission fields, permission
             // values, notification fields and notification values, in that order.
-            SqlStatements.InsertAccessControl = String.Format(SqlStatements.InsertAccessControl,
+            SqlStatements.InsertAccessControl = FormatTemplate(SqlStatements.InsertAccessControl,
                 queryFieldListStr, queryValueListStr, queryFieldListStr2, queryValueListStr2);
 
             // SelectAccessControlByUser and SelectAccessControlByGroup only receive the permission
             // columns, so readers of those queries cannot read notification columns.
-            SqlStatements.SelectAccessControlByUser = String.Format(SqlStatements.SelectAccessControlByUser, queryFieldListStr);
-            SqlStatements.SelectAccessControlByGroup = String.Format(SqlStatements.SelectAccessControlByGroup, queryFieldListStr);
-            SqlStatements.SelectMemberUsers = String.Format(SqlStatements.SelectMemberUsers, queryFieldListStr, queryFieldListStr2);
-            SqlStatements.SelectMemberGroups = String.Format(SqlStatements.SelectMemberGroups, queryFieldListStr, queryFieldListStr2);
-            SqlStatements.SelectMemberUsersByGroup = String.Format(SqlStatements.SelectMemberUsersByGroup, queryFieldListStr, queryFieldListStr2);
-            SqlStatements.SelectAccessControlByGroupAndRootFolder = String.Format(SqlStatements.SelectAccessControlByGroupAndRootFolder, queryFieldListStr, queryFieldListStr2);
+            SqlStatements.SelectAccessControlByUser = FormatTemplate(SqlStatements.SelectAccessControlByUser, queryFieldListStr);
+            SqlStatements.SelectAccessControlByGroup = FormatTemplate(SqlStatements.SelectAccessControlByGroup, queryFieldListStr);
+            SqlStatements.SelectMemberUsers = FormatTemplate(SqlStatements.SelectMemberUsers, queryFieldListStr, queryFieldListStr2, queryFieldListStr2);
+            SqlStatements.SelectMemberGroups = FormatTemplate(SqlStatements.SelectMemberGroups, queryFieldListStr, queryFieldListStr2);
+            SqlStatements.SelectMemberUsersByGroup = FormatTemplate(SqlStatements.SelectMemberUsersByGroup, queryFieldListStr, queryFieldListStr2, queryFieldListStr2);
+            SqlStatements.SelectAccessControlByGroupAndRootFolder = FormatTemplate(SqlStatements.SelectAccessControlByGroupAndRootFolder, queryFieldListStr, queryFieldListStr2);
             // SelectNotificationBindings only receives the notification columns.
-            SqlStatements.SelectNotificationBindings = String.Format(SqlStatements.SelectNotificationBindings, queryFieldListStr2);
+            SqlStatements.SelectNotificationBindings = FormatTemplate(SqlStatements.SelectNotificationBindings, queryFieldListStr2);
+        }
+
+        private static string FormatTemplate(string template, params object[] args)
+        {
+            return String.Format(template.Replace("{Prefix}", "{{Prefix}}"), args);
         }
 
         #endregion
@@ -959,7 +976,7 @@ namespace GleamTech.FileVista
                     parameter = command.CreateParameter();
                     // The insert statement names this parameter @IsQuotaUnlimited, so the two
                     // names must be matched if either changes.
-                    parameter.ParameterName = "@QuotaUnlimited";
+                    parameter.ParameterName = "@IsQuotaUnlimited";
                     parameter.DbType = DbType.Boolean;
                     command.Parameters.Add(parameter);
                     DbParameter quotaUnlimitedParameter = parameter;
@@ -1128,9 +1145,9 @@ namespace GleamTech.FileVista
                                 }
                                 
                                 user = new User(UID, name, fullname, culture, pr_dataReader.GetBoolean(9), pr_dataReader.GetBoolean(10));
-                                // GetDateTime on column 12 throws if LastLogin is NULL, as it is
-                                // for a user that has never logged in.
-                                user.SetPasswordState(pr_dataReader.GetBoolean(6), pr_dataReader.GetBoolean(7), pr_dataReader.GetBoolean(8), pr_dataReader.GetDateTime(12));
+                                // A NULL LastLogin in column 12, as for a user that has never
+                                // logged in, is passed as DateTime.MinValue.
+                                user.SetPasswordState(pr_dataReader.GetBoolean(6), pr_dataReader.GetBoolean(7), pr_dataReader.GetBoolean(8), pr_dataReader.IsDBNull(12) ? DateTime.MinValue : pr_dataReader.GetDateTime(12));
 
                                 loginCount = pr_dataReader.GetInt32(11);
                             }
@@ -1160,8 +1177,12 @@ namespace GleamTech.FileVista
                     {
                         while (pr_dataReader.Read())
                         {
-                            // Ordinals 0 to 2 are read as GID, group name and manager flag.
-                            Group group = new Group(pr_dataReader.GetInt32(0), pr_dataReader.GetString(1), pr_dataReader.GetBoolean(2));
+                            // A user with no memberships yields one row whose group columns are NULL.
+                            if (pr_dataReader.IsDBNull(1))
+                                continue;
+
+                            // Ordinals 1 to 3 are read as GID, group name and manager flag.
+                            Group group = new Group(pr_dataReader.GetInt32(1), pr_dataReader.GetString(2), pr_dataReader.GetBoolean(3));
                             groups.Add(group.ID, group);
 
                             // Membership in the administrators group gives the Administrators role
@@ -1427,13 +1448,13 @@ namespace GleamTech.FileVista
 
         /// <summary>
         /// Adds one member row to the access control list, creating the entry for its path if
-        /// needed. Column 0 is read as the path, 1 id, 2 name, 3 unlimited flag, 4 and 5 quota size
-        /// and unit, 6 allowed file types; flags are read by column name.
+        /// needed. Column 1 is read as the path, 2 id, 3 name, 4 unlimited flag, 5 and 6 quota size
+        /// and unit, 7 allowed file types; flags are read by column name.
         /// </summary>
         private void CreateAccessControl(int RFID, DbDataReader reader, SortedDictionary<string, AccessControl> accessControlList, bool isGroup)
         {
             // A NULL path is treated as the root folder, which has the empty path.
-            string path = reader.IsDBNull(0) ? String.Empty : reader.GetString(0);
+            string path = reader.IsDBNull(1) ? String.Empty : reader.GetString(1);
             AccessControl accessControl;
             if (accessControlList.ContainsKey(path))
                 accessControl =  accessControlList[path];
@@ -1443,11 +1464,11 @@ namespace GleamTech.FileVista
                 accessControlList.Add(path, accessControl);
             }
 
-            int ID = reader.GetInt32(1);
-            String name = reader.GetString(2);
-            bool quotaUnlimited = reader.GetBoolean(3);
-            int quotaSize = reader.IsDBNull(4) ? 0 : reader.GetInt32(4);
-            QuotaUnit quotaUnit = (QuotaUnit)(reader.IsDBNull(5) ? 0 : reader.GetInt32(5));
+            int ID = reader.GetInt32(2);
+            String name = reader.GetString(3);
+            bool quotaUnlimited = reader.GetBoolean(4);
+            int quotaSize = reader.IsDBNull(5) ? 0 : reader.GetInt32(5);
+            QuotaUnit quotaUnit = (QuotaUnit)(reader.IsDBNull(6) ? 0 : reader.GetInt32(6));
 
             FileManagerPermissions permissions = default(FileManagerPermissions);
             Notifications notifications = default(Notifications);
@@ -1470,7 +1491,7 @@ namespace GleamTech.FileVista
                 notifications |= notification.Value;
             }
 
-            String allowedFileTypes = reader.IsDBNull(6) ? String.Empty : reader.GetString(6);
+            String allowedFileTypes = reader.IsDBNull(7) ? String.Empty : reader.GetString(7);
 
             AccessControlMember memberAccessControl = new AccessControlMember(ID, isGroup, permissions, quotaUnlimited,
                 quotaSize, quotaUnit, allowedFileTypes, notifications);
