@@ -229,7 +229,7 @@ namespace GleamTech.FileVista
                 var documentUrl = String.Format(HttpRuntime.UsingIntegratedPipeline ? "link/{0}" : "link.ashx?{0}", customName);
                 LabelDirectLink.Text = ApplicationManager.GetExternalUrl(documentUrl);
                 ButtonUpdateDirectLink.Visible = true;
-                ButtonUpdateDirectLink.PostBackUrl = "&FileManagerRootFolderID=" + this.directLinkID.ToString();
+                ButtonUpdateDirectLink.PostBackUrl = Request.RawUrl + (Request.RawUrl.Contains("?") ? "&" : "?") + "FileManagerRootFolderID=" + this.directLinkID.ToString();
                 ButtonCreateDirectLink.Visible = false;
                 ButtonTest.Enabled = true;
                 ButtonEmail.Enabled = true;
