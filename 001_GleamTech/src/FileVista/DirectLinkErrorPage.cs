@@ -34,9 +34,9 @@ namespace GleamTech.FileVista
 
         protected override void PageLoad(object sender, EventArgs e)
         {
-            // Under the integrated pipeline the path gets a "~" prefix so it resolves from the
+            // The app-relative path already starts with "~", so it resolves from the
             // application root when used as PostBackUrl.
-            string formaction = HttpRuntime.UsingIntegratedPipeline ? "~" + Request.AppRelativeCurrentExecutionFilePath : Request.AppRelativeCurrentExecutionFilePath;
+            string formaction = Request.AppRelativeCurrentExecutionFilePath;
 
             if (!Page.IsPostBack)
             {
