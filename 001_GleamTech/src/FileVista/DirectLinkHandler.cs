@@ -12,6 +12,7 @@ namespace GleamTech.FileVista
     /// </summary>
     public class DirectLinkHandler : IHttpHandler, System.Web.SessionState.IRequiresSessionState
     {
+        private static readonly object hitCountLock = new object();
         public void ProcessRequest(HttpContext context)
         {            
             string id;
@@ -93,15 +94,29 @@ namespace GleamTech.FileVista
                 }                
             }
 
-            // Folder links are not transmitted here, but they are still counted and logged below.
+            // The count is re-read, checked and written as that value plus one under a lock, before the file is sent.
+            bool hitLimitReached;
+            lock (hitCountLock)
+            {
+                DirectLink currentLink = ApplicationManager.DataManager.GetDirectLink(id);
+                hitLimitReached = currentLink == null || currentLink.IsHitLimitReached;
+                if (!hitLimitReached)
+                    ApplicationManager.DataManager.UpdateDirectLinkHitCount(currentLink.ID, currentLink.HitCount + 1);
+            }
+
+            if (hitLimitReached)
+            {
+                context.Server.Transfer(
+                    "~/Message.aspx?title=Content not available&messageText=The requested content is not available because the maximum number of allowed hits has reached their limit");
+                return;
+            }
+
+            // Folder links are not transmitted here, but they are still counted above and logged below.
             if (!directLink.IsFolder)
             {
                 FileResponse FileResponse = new FileResponse(context);
                 FileResponse.Transmit(directLink.FullPath, !directLink.IsInline);
             }
-
-            // The count is written as the loaded value plus one, read before the file was sent.
-            ApplicationManager.DataManager.UpdateDirectLinkHitCount(directLink.ID, directLink.HitCount + 1);
 
             ApplicationManager.LogActivity(context, directLink);
         }
