@@ -79,8 +79,8 @@ namespace GleamTech.FileVista
             }
             if (!string.IsNullOrEmpty(Request.QueryString["groupid"]))
             {
-                // A groupid that does not parse, or a failing load, is swallowed, so the page
-                // falls back to add mode instead of failing.
+                // A groupid that does not parse is swallowed, so the page falls back to add mode
+                // instead of failing.
                 try
                 {
                     GroupID = Int32.Parse(Request.QueryString["groupid"]);
@@ -91,7 +91,8 @@ namespace GleamTech.FileVista
                     else
                         isEditMode = true;
                 }
-                catch { }
+                catch (FormatException) { }
+                catch (OverflowException) { }
             }
 
             if (isEditMode)
@@ -259,7 +260,7 @@ namespace GleamTech.FileVista
                                 if (this.GroupID == int.Parse(ApplicationManager.Configuration["DefaultGroupID"]))
                                 {
                                     if (m.Success)
-                                        this.ListBoxValues.Value = this.ListBoxValues.Value.Replace(m.Value, replace);
+                                        this.ListBoxValues.Value = this.ListBoxValues.Value.Replace(m.Value, m.Result(replace));
                                     else
                                         this.ListBoxValues.Value += @"/" + replace;
                                 }
