@@ -82,6 +82,9 @@ namespace Tests.FileVista
             Assert.Contains("To: \"Bob\" <bob@example.com>", mail);
             Assert.Contains("Subject: FileVista notification: Create", mail);
             Assert.Contains("Created Folder: \n\tMailed by pickup", mail.Replace("\r", ""));
+            // Braces in the folder's name are text, not places of the mail's format.
+            Assert.Equal("\"Report {2024}\"", CreateFolder("Report {2024}"));
+            Assert.NotNull(WaitFor(() => Directory.GetFiles(pickupFolder).Select(File.ReadAllText).FirstOrDefault(m => m.Contains("\tReport {2024}"))));
 
             var port = HostFixture.FreePort();
             var received = new StringBuilder();

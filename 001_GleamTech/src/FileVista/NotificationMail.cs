@@ -113,7 +113,7 @@ namespace GleamTech.FileVista
             bodyBuilder.Append(":");
             bodyBuilder.AppendLine();
             bodyBuilder.Append("\t");
-            bodyBuilder.Append(currentUserName);
+            bodyBuilder.Append(EscapeFormat(currentUserName));
             bodyBuilder.AppendLine();
             // The IP is appended after the line break that follows the user name, so it begins a
             // line of its own.
@@ -142,9 +142,9 @@ namespace GleamTech.FileVista
             bodyBuilder.Append(" -");
             bodyBuilder.AppendLine();
             bodyBuilder.AppendLine();
-            // The description goes into the format string as it is, so a brace in it makes
-            // string.Format throw FormatException or inserts the recipient name.
-            bodyBuilder.Append(description);
+            // The description goes into the format string with its braces doubled, so
+            // string.Format keeps them as literal text.
+            bodyBuilder.Append(EscapeFormat(description));
 
             _body = bodyBuilder.ToString();
         }
@@ -165,6 +165,11 @@ namespace GleamTech.FileVista
                 Subject = _subject,
                 Body = string.Format(_body, toName)
             };
+        }
+
+        private static string EscapeFormat(string value)
+        {
+            return value == null ? null : value.Replace("{", "{{").Replace("}", "}}");
         }
 
         #endregion
