@@ -373,7 +373,7 @@ namespace GleamTech.FileVista
 
             if (accessControlList.Count > 0)
             {
-                acl.Remove(acl.Length - 2, 2);
+                acl.Remove(acl.Length - 1, 1);
             }
 
             return acl.ToString();
@@ -414,7 +414,7 @@ namespace GleamTech.FileVista
                         GleamTech.Web.UI.QuotaUnit quotaUnit = GleamTech.Web.UI.QuotaUnit.KB;
                         if (!isUnlimited)
                         {
-                            string[] quotaParts = memberParts[2].Split(',');
+                            string[] quotaParts = memberParts[2].Split(new char[] { ';', ',' });
                             quotaSize = int.Parse(quotaParts[1]);
                             quotaUnit = (GleamTech.Web.UI.QuotaUnit)int.Parse(quotaParts[2]);
                         }
