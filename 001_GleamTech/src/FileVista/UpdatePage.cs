@@ -46,7 +46,7 @@ namespace GleamTech.FileVista
         {
             appSettings = ConfigurationPage.LoadAppSettings();
 
-            if (appSettings[Constants.UpdateWasSuccessful] != null)
+            if (appSettings[Constants.UpdateWasSuccessful] == Constants.True)
             {
                 LabelSetupTitle.Text = Resources.NoPermissionForUpdateTitle;
 
