@@ -72,8 +72,6 @@ namespace GleamTech.FileVista
 
             if (userID != 0)
             {
-                // Any failure while loading the user is swallowed, leaving isEdit false so the
-                // page falls back to the create layout.
                 try
                 {
                     // isEdit is not kept in view state, so it is set again on every request; on
@@ -83,7 +81,7 @@ namespace GleamTech.FileVista
                     else
                         isEdit = true;
                 }
-                catch { }
+                catch { throw; }
             }
 
             if (isEdit)
@@ -237,11 +235,11 @@ namespace GleamTech.FileVista
                         // DemoMode is read as "id;..." with the admin user ID first; when it is
                         // absent, "-1;" yields -1, which no user ID matches.
                         string[] parts = (WebConfigurationManager.AppSettings["DemoMode"] ?? "-1;").Split(';');
-                        int adminUserID = int.Parse(parts[0].Trim());
+                        int adminUserID;
 
-                        // The block needs DemoMode to be exactly "true", but the ID comes from the
-                        // first ';' part of the same setting.
-                        if (WebConfigurationManager.AppSettings["DemoMode"] == "true" && userID == adminUserID)
+                        // The block applies when the first ';' part of the setting is a user ID
+                        // that matches the edited user; a non-numeric value protects no user.
+                        if (int.TryParse(parts[0].Trim(), out adminUserID) && userID == adminUserID)
                         {
                             error = true;
                             message = Language.GetString(ApplicationStrings.U_ModifyAdministratorDeniedDemoMode);
