@@ -150,8 +150,9 @@ namespace GleamTech.FileVista
                     return;
                 }
 
-                // An empty password field leaves the stored password as it is.
-                if (Password.Text != string.Empty)
+                // An empty password field, or a user who cannot change the password, leaves the
+                // stored password as it is.
+                if (Password.Text != string.Empty && !User.CannotChangePassword)
                 {
                     ApplicationManager.DataManager.SetUserPassword(User.ID, Password.Text, false);
                     // The password state is rewritten with the current date, while the
@@ -186,13 +187,13 @@ namespace GleamTech.FileVista
 
                 if (isError)
                 {
-                    OnLoadCommand.Value = "okaysuccess";
+                    OnLoadCommand.Value = "okayerror";
                 }
                 else
                 {
                     OnLoadCommand.Value = (!changePasswordOnly)
                         ? "okaydirty"
-                        : "okayerror";
+                        : "okaysuccess";
                 }
             }
         }
