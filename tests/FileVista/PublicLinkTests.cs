@@ -161,6 +161,18 @@ namespace Tests.FileVista
         }
 
         [Fact]
+        public void ExpiringLink_ReopenedAndClosedUnchanged_KeepsItsDayAndStaysOpen()
+        {
+            var link = _site.CreateLink("one-day.txt", new Dictionary<string, string> { { "CheckBoxExpires", "on" }, { "FieldExpirationDays", "1" } });
+            var url = "PublicLinkDialog.aspx?publicLinkId=" + link.Id;
+            var page = SharingSite.Get(_site.Admin, url);
+            Assert.Equal("1", SharingSite.Field(page, "FieldExpirationDays"));
+
+            SharingSite.Post(_site.Admin, url, page, new Dictionary<string, string> { { "ButtonClose", "OK" } });
+            Assert.Equal((HttpStatusCode.OK, "content of one-day.txt"), Anonymous(link.Url));
+        }
+
+        [Fact]
         public void PasswordLink_AsksForThePassword_RefusesAWrongOne_AndServesWithTheRightOne()
         {
             var link = _site.CreateLink("secret.txt", new Dictionary<string, string>

@@ -158,6 +158,8 @@ namespace GleamTech.FileVista.Web
             try
             {
                 ApplicationContext.DataContext.DeletePublicLink(publicLinkId);
+                NewPublicLinkId.Value = string.Empty;
+                publicLinkId = 0;
                 InitializeForAddMode();
             }
             catch (Exception ex)
@@ -439,9 +441,9 @@ namespace GleamTech.FileVista.Web
             if (publicLinkModel.ExpirationTime != null)
             {
                 CheckBoxExpires.Checked = true;
-                // The remaining whole days are shown, rounded down, so a link expiring in 36 hours
-                // shows 1 and one expiring in under a day shows 0.
-                FieldExpirationDays.Value = (((DateTime)publicLinkModel.ExpirationTime) - DateTime.Now).Days.ToString(CultureInfo.InvariantCulture);
+                // The remaining days are shown, rounded up, so a link expiring in 36 hours
+                // shows 2 and one expiring in under a day shows 1.
+                FieldExpirationDays.Value = ((int)Math.Ceiling((((DateTime)publicLinkModel.ExpirationTime) - DateTime.Now).TotalDays)).ToString(CultureInfo.InvariantCulture);
             }
             else
 	        {
