@@ -77,6 +77,7 @@ namespace GleamTech.FileVista.Web
                 }
                 catch
                 {
+                    throw;
                 }
             }
 
