@@ -145,7 +145,7 @@ namespace GleamTech.FileVista.Web
 				else
 				{
 					//Do not allow changing of password if there is no password.
-					if (Password.Text != String.Empty)
+					if (Password.Text != String.Empty && !this.User.CannotChangePassword)
 					{
 						ApplicationContext.DataContext.SetUserPassword(this.User.ModelId, Password.Text, false);
 						// The expiry and change flags stay as they are, and DateTime.Now is stored
