@@ -121,7 +121,7 @@ namespace GleamTech.Util
         public Language GetLanguage(string languageName)
         {
             if (String.IsNullOrEmpty(languageName))
-                return GetLanguageInternal(_defaultLanguageName);
+                languageName = _defaultLanguageName;
 
             //First seach with the specified language name
             Language requestedLanguage = GetLanguageInternal(languageName);
@@ -129,13 +129,22 @@ namespace GleamTech.Util
             //If not found try with TwoLetterISOLanguageName. For example en-US will become "en"
             if (requestedLanguage == null)
             {
-                string twoLetterISOLanguageName = System.Globalization.CultureInfo.GetCultureInfo(languageName).TwoLetterISOLanguageName;
-                requestedLanguage = GetLanguageInternal(twoLetterISOLanguageName);
+                try
+                {
+                    string twoLetterISOLanguageName = System.Globalization.CultureInfo.GetCultureInfo(languageName).TwoLetterISOLanguageName;
+                    requestedLanguage = GetLanguageInternal(twoLetterISOLanguageName);
+                }
+                catch (System.Globalization.CultureNotFoundException)
+                {
+                }
             }
 
             //If not found get language with default resource name
             if (requestedLanguage == null)
-                return GetLanguageInternal(_defaultLanguageName);
+                requestedLanguage = GetLanguageInternal(_defaultLanguageName);
+
+            if (requestedLanguage == null)
+                return null;
 
             if (_linkedLanguageManagers != null)
             {
@@ -164,8 +173,8 @@ namespace GleamTech.Util
             int skinNumber = 0;
             foreach (var linkedLanguage in languages)
             {
-                Stream resourceStream = linkedLanguage.GetStream();
-                string sectionBeginningJS = string.Format("{0}.features[{1}]={{skinNumber:{2},strings: ", jsVarName, languageName, skinNumber);
+                Stream resourceStream = linkedLanguage.GetStream != null ? linkedLanguage.GetStream() : File.OpenRead(linkedLanguage.FilePath);
+                string sectionBeginningJS = string.Format("{0}.features['{1}']={{skinNumber:{2},strings: ", jsVarName, languageName, skinNumber);
                 resourceStream = XmlToJson.Convert(resourceStream, sectionBeginningJS);
                 result.AddStream(resourceStream);
                 skinNumber++;
@@ -182,7 +191,7 @@ namespace GleamTech.Util
             var maxResult = DateTime.MinValue;
             foreach (var linkedLanguage in linkedLanguages)
             {
-                var currentResult = linkedLanguage.GetLastModifiedTimeUtc();
+                var currentResult = linkedLanguage.GetLastModifiedTimeUtc != null ? linkedLanguage.GetLastModifiedTimeUtc() : File.GetLastWriteTimeUtc(linkedLanguage.FilePath);
                 if (currentResult > maxResult) maxResult = currentResult;
             }
             return maxResult;
