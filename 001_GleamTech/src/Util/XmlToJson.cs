@@ -77,7 +77,7 @@ namespace GleamTech.Util
             }
             foreach (System.Xml.XmlNode node in xe.ChildNodes)
             {
-                if (node is System.Xml.XmlText)
+                if ((node is System.Xml.XmlText) || (node is System.Xml.XmlCDataSection))
                 {
                     GleamTech.Util.XmlToJson.AddItem(eleDic, "#text", node.InnerText);
                 }
@@ -139,9 +139,9 @@ namespace GleamTech.Util
                     }
                     else
                     {
-                        if ((itemNode.ChildNodes.Count == 1) && (itemNode.ChildNodes[0] is System.Xml.XmlText))
+                        if ((itemNode.ChildNodes.Count == 1) && ((itemNode.ChildNodes[0] is System.Xml.XmlText) || (itemNode.ChildNodes[0] is System.Xml.XmlCDataSection)))
                         {
-                            itemValue = ((System.Xml.XmlText)(itemNode.ChildNodes[0])).InnerText;
+                            itemValue = itemNode.ChildNodes[0].InnerText;
                         }
                     }
                 }
