@@ -101,14 +101,19 @@ namespace Tests.FileVista
                 return (response.StatusCode, response.Content.ReadAsStringAsync().Result);
         }
 
-        public byte[] Download(string method, object args)
+        public byte[] Download(string method, object args, string range = null, string ifRange = null, HttpStatusCode status = HttpStatusCode.OK)
         {
             var fields = new Dictionary<string, string> { { "instanceID", JsonConvert.SerializeObject(InstanceID) } };
             foreach (var p in args.GetType().GetProperties())
                 fields[p.Name] = JsonConvert.SerializeObject(p.GetValue(args));
-            using (var response = _client.PostAsync("FileManager.ashx/" + method, new FormUrlEncodedContent(fields)).Result)
+            var request = new HttpRequestMessage(HttpMethod.Post, "FileManager.ashx/" + method) { Content = new FormUrlEncodedContent(fields) };
+            if (range != null)
+                request.Headers.TryAddWithoutValidation("Range", range);
+            if (ifRange != null)
+                request.Headers.TryAddWithoutValidation("If-Range", ifRange);
+            using (var response = _client.SendAsync(request).Result)
             {
-                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+                Assert.Equal(status, response.StatusCode);
                 return response.Content.ReadAsByteArrayAsync().Result;
             }
         }
@@ -158,6 +163,18 @@ namespace Tests.FileVista
             Assert.DoesNotContain("data-name=\"Limited\"", Alice.Page);
             Assert.DoesNotContain("AdministrationLink", Alice.Page);
             Assert.Contains("action.ashx/Logout", Alice.Page);
+
+            // A browser whose copy of a resource is outdated gets it again; one whose copy is current gets 304.
+            var resource = WebUtility.HtmlDecode(Regex.Match(Alice.Page, "\"([^\"]*FileManagerResource\\.ashx[^\"]*)\"").Groups[1].Value);
+            using (var browser = _site.NewClient())
+            {
+                var outdated = new HttpRequestMessage(HttpMethod.Get, resource);
+                outdated.Headers.TryAddWithoutValidation("If-None-Match", "\"0\"");
+                Assert.Equal(HttpStatusCode.OK, browser.SendAsync(outdated).Result.StatusCode);
+                var current = new HttpRequestMessage(HttpMethod.Get, resource);
+                current.Headers.TryAddWithoutValidation("If-None-Match", browser.GetAsync(resource).Result.Headers.ETag.Tag);
+                Assert.Equal(HttpStatusCode.NotModified, browser.SendAsync(current).Result.StatusCode);
+            }
 
             var admin = new FileManagerPage(_site, "admin", FileVistaSite.AdministratorPassword);
             Assert.Contains("id=\"AdministrationLink\" href=\"/administration.aspx\"", admin.Page);
@@ -279,7 +296,14 @@ namespace Tests.FileVista
         {
             Write("fetch.txt", "downloaded content");
 
-            Assert.Equal("downloaded content", Encoding.UTF8.GetString(Alice.Download("Download", new { rootFolderIndex = 0, path = "", fileName = "fetch.txt", openInBrowser = false })));
+            var file = new { rootFolderIndex = 0, path = "", fileName = "fetch.txt", openInBrowser = false };
+            Assert.Equal("downloaded content", Encoding.UTF8.GetString(Alice.Download("Download", file)));
+            // Two ranges come as parts of one multipart body, as long as its Content-Length says; a range
+            // asked of a copy that has changed since (its If-Range ETag is outdated) gets the whole file.
+            var parts = Encoding.UTF8.GetString(Alice.Download("Download", file, "bytes=0-1,3-4", null, HttpStatusCode.PartialContent));
+            Assert.Contains("Content-Range: bytes 0-1/18 \r\n\r\ndo\r\n", parts);
+            Assert.Contains("Content-Range: bytes 3-4/18 \r\n\r\nnl\r\n", parts);
+            Assert.Equal("downloaded content", Encoding.UTF8.GetString(Alice.Download("Download", file, "bytes=0-4", "\"0\"")));
             AssertLogged("alice", EventTypes.Download, "Download File Name: \n\tfetch.txt");
         }
 

@@ -168,7 +168,16 @@ namespace GleamTech.Web
 				throw new HttpException(412, string.Format(LocText.FileResponse_PreconditionFailed, HeaderNameIfUnmodifiedSince));
 
 			if (!EvalIfNoneMatch(eTag))
-				throw new HttpException(412, string.Format(LocText.FileResponse_PreconditionFailed, HeaderNameIfNoneMatch));
+			{
+				if (_request.HttpMethod == HttpMethodPost)
+					throw new HttpException(412, string.Format(LocText.FileResponse_PreconditionFailed, HeaderNameIfNoneMatch));
+
+				_response.StatusCode = 304;
+				_response.AppendHeader(HeaderNameETag, string.Format("\"{0}\"", eTag));
+				_response.SuppressContent = true;
+
+				return false; //request is processed
+			}
 
 			bool result;
 			// A false return either means the ETag matched, which gives 304 with the ETag, or
@@ -195,8 +204,8 @@ namespace GleamTech.Web
 		{
 			long length = 0;
 
-			// If-Range with a different ETag falls back to a full 200 response. The arrays still
-			// hold the requested ranges, which WriteContent iterates.
+			// If-Range with a different ETag falls back to a full 200 response. The arrays are
+			// reset to the whole file, which WriteContent iterates.
 			if (_isRange && EvalIfRange(eTag))
 			{
 				_response.StatusCode = 206;
@@ -208,7 +217,7 @@ namespace GleamTech.Web
 				{
 					for (int i = 0; i < _rangeFromArray.Length; i++)
 					{
-						// Multipart length must match the bytes WriteContent emits exactly. The 49
+						// Multipart length must match the bytes WriteContent emits exactly. The 50
 						// covers the fixed text per part: "--" plus CRLF, "Content-Type: " plus
 						// CRLF, "Content-Range: bytes " plus "-", "/", the trailing space and
 						// CRLF, the blank line, and the CRLF after the data.
@@ -218,7 +227,7 @@ namespace GleamTech.Web
 						length += _rangeFromArray[i].ToString().Length;
 						length += _rangeToArray[i].ToString().Length;
 						length += fileSize.ToString().Length;
-						length += 49;
+						length += 50;
 					}
 
 					length += HeaderValueBoundary.Length;
@@ -237,6 +246,8 @@ namespace GleamTech.Web
 			{
 				_response.StatusCode = 200;
 				length = fileSize;
+				_rangeFromArray = new[] { 0L };
+				_rangeToArray = new[] { fileSize - 1 };
 			}
 
 			if (_context.Request.Browser.Browser == "IE")
@@ -280,6 +291,10 @@ namespace GleamTech.Web
 				// Streaming large files can far exceed the default script timeout, so it is raised
 				// to one day.
 				_context.Server.ScriptTimeout = 86400; //1 day in seconds (24 * 60 * 60)
+
+				// The multipart lines end with CRLF, as the length counted in EvalIncomingHeaders
+				// assumes, also where the platform's new line is LF (Mono).
+				_response.Output.NewLine = "\r\n";
 
 				for (var index = 0; index < _rangeFromArray.Length; index++)
 				{
@@ -507,11 +522,11 @@ namespace GleamTech.Web
 		private bool EvalIfNoneMatch(string eTag)
 		{
 			//POST If-None-Match: "etag"
-			//return false -> return error
+			//return false -> not modified
 
 			var headerValue = GetHeaderValue(HeaderNameIfNoneMatch, "*");
 
-			// A missing header defaults to "*" and passes. Otherwise the request is refused unless
+			// A missing header defaults to "*" and passes. Otherwise the request passes unless
 			// one listed ETag equals the current one.
 			if (headerValue == "*")
 				return true;
@@ -521,10 +536,10 @@ namespace GleamTech.Web
 			foreach (var t in valueArray)
 			{
 				if (t.Trim() == eTag)
-					return true;
+					return false;
 			}
 
-			return false;
+			return true;
 		}
 
 		private bool EvalIfMatch(string eTag, out bool isSameETag)
