@@ -270,7 +270,8 @@ namespace GleamTech.Web.UI
 			instanceEvents = new Dictionary<FileManagerEvent, object>();
 			// Dictionary.Add throws if the key already exists. A freshly generated InstanceID is
 			// expected to be unique.
-			instanceEventTable.Add(InstanceID, instanceEvents);
+			lock (instanceEventTable)
+				instanceEventTable.Add(InstanceID, instanceEvents);
 
 			// This reads Context in the constructor, so the control has to be created during a
 			// request where HttpContext is available.
@@ -765,8 +766,11 @@ namespace GleamTech.Web.UI
 			where TEventArgs : EventArgs
 		{
 			object eventDelegate;
-			instanceEventTable[InstanceID].TryGetValue(eventType, out eventDelegate);
-			instanceEventTable[InstanceID][eventType] = Delegate.Combine((EventHandler <TEventArgs>)eventDelegate, eventHandler);
+			lock (instanceEventTable)
+			{
+				instanceEventTable[InstanceID].TryGetValue(eventType, out eventDelegate);
+				instanceEventTable[InstanceID][eventType] = Delegate.Combine((EventHandler <TEventArgs>)eventDelegate, eventHandler);
+			}
 		}
 
 		/// <summary>
@@ -777,8 +781,11 @@ namespace GleamTech.Web.UI
 			where TEventArgs : EventArgs
 		{
 			object eventDelegate;
-			instanceEventTable[InstanceID].TryGetValue(eventType, out eventDelegate);
-			instanceEventTable[InstanceID][eventType] = Delegate.Remove((EventHandler<TEventArgs>)eventDelegate, eventHandler);
+			lock (instanceEventTable)
+			{
+				instanceEventTable[InstanceID].TryGetValue(eventType, out eventDelegate);
+				instanceEventTable[InstanceID][eventType] = Delegate.Remove((EventHandler<TEventArgs>)eventDelegate, eventHandler);
+			}
 		}
 
 		/// <summary>
@@ -789,7 +796,8 @@ namespace GleamTech.Web.UI
 			where TEventArgs : EventArgs
 		{
 			object eventObject;
-			instanceEventTable[instanceID].TryGetValue(eventType, out eventObject);
+			lock (instanceEventTable)
+				instanceEventTable[instanceID].TryGetValue(eventType, out eventObject);
 
 			var eventDelegate = (EventHandler<TEventArgs>)eventObject;
 			if (eventDelegate != null)
