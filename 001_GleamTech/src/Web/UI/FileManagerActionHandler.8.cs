@@ -37,6 +37,9 @@ namespace GleamTech.Web.UI
                 if (!folder.CheckPermissions(FileManagerPermissions.Extract))
                     throw new ApplicationException(language.GetString("UnauthorizedAction"));
 
+                if (HasParentSegment(zipFileName) || HasParentSegment(folderName))
+                    throw new ApplicationException(language.GetString("UnauthorizedAction"));
+
                 var fileOperation = new FileOperation(rootFolder.MapPath(path));
 
                 if (!folder.QuotaUnlimited)
