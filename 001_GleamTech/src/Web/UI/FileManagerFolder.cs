@@ -300,10 +300,10 @@ namespace GleamTech.Web.UI
                 QuotaSizeInBytes = newQuotaSizeInBytes;
             }
 
-            // This assigns the backing field directly and skips the AllowedFileTypes setter, so
-            // the matching regex is not rebuilt here.
+            // This assigns through the AllowedFileTypes setter, so the matching regex is rebuilt
+            // here.
             if (!String.IsNullOrEmpty(allowedFileTypes))
-                this.allowedFileTypes = allowedFileTypes;
+                AllowedFileTypes = allowedFileTypes;
         }
 
         public string MapPath(string relativePath)
