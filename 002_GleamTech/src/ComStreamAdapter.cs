@@ -89,9 +89,9 @@ class ComStreamAdapter : System.IDisposable, IStream
 
     public void Commit(int flags)
     {
-        // Transactions, locking and native CopyTo are not supported; callers get
-        // NotSupportedException.
-        throw new System.NotSupportedException();
+        // The stream is direct-mode, so Commit only flushes pending writes. Transactions, locking
+        // and native CopyTo are not supported; callers get NotSupportedException.
+        _stream.Flush();
     }
 
     public void CopyTo(IStream targetStream, long bufferSize, System.IntPtr buffer, System.IntPtr bytesWrittenPtr)
