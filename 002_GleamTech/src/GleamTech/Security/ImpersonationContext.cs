@@ -54,7 +54,9 @@ namespace GleamTech.Security
             UndoImpersonate(_currentImpersonationToken);
             // Async continuations resume as the previous identity. This is null when the thread
             // was running as the process itself.
-            _currentImpersonatedToken.Value = _currentImpersonationToken;
+            _currentImpersonatedToken.Value = _currentImpersonationToken == null
+                ? null
+                : WindowsIdentityHelper.DuplicateAccessToken(_currentImpersonationToken);
         }
 
         public void Redo()
@@ -67,7 +69,7 @@ namespace GleamTech.Security
 
         public static void UndoAll()
         {
-            foreach (var kvp in _activeImpersonationAsyncLocalsIndex.OrderBy(kvp => kvp.Value))
+            foreach (var kvp in _activeImpersonationAsyncLocalsIndex.OrderByDescending(kvp => kvp.Value))
             {
                 kvp.Key.Undo();
             }
