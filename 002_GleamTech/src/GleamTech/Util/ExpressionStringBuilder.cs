@@ -61,8 +61,7 @@ namespace GleamTech.Util
             if (node.Arguments.Any())
             {
                 Append("(");
-                foreach (var expression in node.Arguments)
-                    Visit(expression);
+                VisitArguments(node.Arguments.ToArray());
                 Append(")");
             }
 
@@ -208,6 +207,13 @@ namespace GleamTech.Util
                 return node;
             }
 
+            if (node.NodeType == ExpressionType.Negate)
+            {
+                Append("-");
+                Visit(node.Operand);
+                return node;
+            }
+
             return base.VisitUnary(node);
         }
 
@@ -230,8 +236,8 @@ namespace GleamTech.Util
             if (!_addedStringRepresentation && !node.Method.IsStatic)
             {
                 Append(".");
-                _addedStringRepresentation = false;
             }
+            _addedStringRepresentation = false;
 
             Append(node.Method.Name + "(");
 
