@@ -20,6 +20,8 @@ namespace GleamTech.Util
         private static readonly ConcurrentDictionary<string, LockCounter> _lockReferences = 
             new ConcurrentDictionary<string, LockCounter>(StringComparer.Ordinal);
 
+        private static readonly object _referencesSync = new object();
+
         private class LockCounter
         {
             private int _count;
@@ -40,11 +42,14 @@ namespace GleamTech.Util
         /// </summary>
         private static object _GetReference(string key)
         {
-            var lockReference = _lockReferences.GetOrAdd(key, _ => new LockCounter());
+            lock (_referencesSync)
+            {
+                var lockReference = _lockReferences.GetOrAdd(key, _ => new LockCounter());
 
-            lockReference.Increment();
+                lockReference.Increment();
 
-            return lockReference;
+                return lockReference;
+            }
         }
 
         private static void _Release(string key)
@@ -53,8 +58,11 @@ namespace GleamTech.Util
 
             // The entry is removed once its count reaches zero, so a later NamedLock with that key
             // gets a fresh object.
-            if (_lockReferences.TryGetValue(key, out lockReference) && lockReference.Decrement() <= 0)
-                _lockReferences.TryRemove(key, out lockReference);
+            lock (_referencesSync)
+            {
+                if (_lockReferences.TryGetValue(key, out lockReference) && lockReference.Decrement() <= 0)
+                    _lockReferences.TryRemove(key, out lockReference);
+            }
         }
 
         #endregion
