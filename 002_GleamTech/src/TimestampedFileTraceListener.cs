@@ -18,7 +18,8 @@ internal class TimestampedFileTraceListener : TextWriterTraceListener
         {
             try
             {
-                Directory.CreateDirectory(folderPath);
+                if (!string.IsNullOrEmpty(folderPath))
+                    Directory.CreateDirectory(folderPath);
                 Writer = new StreamWriter(filePath, false);
             }
             catch (IOException)
