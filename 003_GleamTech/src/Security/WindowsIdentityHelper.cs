@@ -49,7 +49,7 @@ namespace GleamTech.Security
         {
             #pragma warning disable 618
             //pragma warning disable necessary when targetting .NET 4.0 and building with .NET 4.5
-            return new SafeAccessTokenHandle(windowsIdentity.Token);
+            return windowsIdentity.GetDuplicatedAccessToken();
             #pragma warning restore 618
         }
 
