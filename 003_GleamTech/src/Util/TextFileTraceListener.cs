@@ -19,7 +19,8 @@ namespace GleamTech.Util
             for (int i = 0; i < 2; i++)
                 try
                 {
-                    Directory.CreateDirectory(directoryName);
+                    if (!string.IsNullOrEmpty(directoryName))
+                        Directory.CreateDirectory(directoryName);
 
                     Writer = new StreamWriter(actualFileName, false);
                     break;
