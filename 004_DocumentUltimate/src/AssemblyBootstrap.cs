@@ -182,7 +182,8 @@ public static class AssemblyBootstrap
                 else
                     
                     // App domain's extra probing directory (rarerly used)
-                    probingExtractPath = AppDomain.CurrentDomain.RelativeSearchPath;
+                    probingExtractPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
+                        AppDomain.CurrentDomain.RelativeSearchPath);
             }
 
             // Revert impersonation context temporarily to extract in process context
