@@ -182,9 +182,9 @@ internal class PortableDocumentConverter : ConverterBase
 
 			case DocumentFormat.Pptx:
 				pdfDoc = new PdfDocument();
-				// The path callback passes inputFile rather than the path argument, so the
-				// presentation is read from the original input file name.
-				LoadInput(context, path => PdfConverter.WordToPDF(pdfDoc, inputFile, null), stream =>
+				// The path callback passes the resolved path argument, so the presentation is
+				// read from the path the input handler supplies.
+				LoadInput(context, path => PdfConverter.WordToPDF(pdfDoc, path, null), stream =>
 					{
 						// This conversion accepts only a file path, so stream input is first
 						// copied to a temporary file with the format's default extension, which is
