@@ -20,8 +20,8 @@ namespace GleamTech.DocumentUltimate.AspNet.UI
         internal const string StateIdKey = "StateId";
 
         /// <summary>
-        /// Shared by every request in the process, keyed by state id; access goes through a named
-        /// lock on that id, and each entry lives until GetLastError takes it out.
+        /// Shared by every request in the process, keyed by state id; access goes through a lock
+        /// on this dictionary, and each entry lives until GetLastError takes it out.
         /// </summary>
         private static readonly Dictionary<string, Exception> LastErrors 
             = new Dictionary<string, Exception>();
@@ -118,7 +118,7 @@ namespace GleamTech.DocumentUltimate.AspNet.UI
 
                 // With no state id there is no key to store the error under; it is only thrown.
                 if (stateId != null)
-                    using (NamedLock.CreateAndEnter(stateId))
+                    lock (LastErrors)
                         LastErrors[stateId] = exception;
                 
                 throw Response.GetException(
@@ -133,7 +133,7 @@ namespace GleamTech.DocumentUltimate.AspNet.UI
         [JsonMethodCustomState]
         public Exception GetLastError(string stateId)
         {
-            using (NamedLock.CreateAndEnter(stateId))
+            lock (LastErrors)
             {
                 Exception exception;
 
