@@ -18,7 +18,7 @@ namespace GleamTech.DocumentUltimate.AspNet.UI
         /// <summary>
         /// Errors from DownloadDocument, keyed by state id and shared by all requests because the
         /// field is static. GetLastError hands each one out once and removes it. Every read and
-        /// write takes a NamedLock on that state id.
+        /// write takes a lock on the dictionary itself.
         /// </summary>
         private static readonly Dictionary<string, Exception> _lastErrors = new Dictionary<string, Exception>();
 
@@ -87,7 +87,7 @@ namespace GleamTech.DocumentUltimate.AspNet.UI
                 ex = new DocumentViewerException(ex);
                 if (stateId != null)
                 {
-                    using (NamedLock.CreateAndEnter(stateId))
+                    lock (_lastErrors)
                         _lastErrors[stateId] = ex;
                 }
 
@@ -100,7 +100,7 @@ namespace GleamTech.DocumentUltimate.AspNet.UI
         {
             // Reading removes the entry, so an error is returned at most once. Null means none is
             // stored.
-            using (NamedLock.CreateAndEnter(stateId))
+            lock (_lastErrors)
             {
                 if (_lastErrors.TryGetValue(stateId, out var ex))
                 {
