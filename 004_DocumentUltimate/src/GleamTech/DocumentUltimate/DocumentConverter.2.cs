@@ -761,15 +761,16 @@ namespace GleamTech.DocumentUltimate
             try
             {
                 DocumentEngine result;
-                // The result comes from TryParse's out value even when parsing fails. A name that
-                // is not a DocumentEngine member yields that out value rather than null.
-                Enum<DocumentEngine>.TryParse(
+                // The result comes from TryParse's out value only when parsing succeeds. A name
+                // that is not a DocumentEngine member, or no name at all, yields null.
+                if (!Enum<DocumentEngine>.TryParse(
                     FindConverterEngineName(
                         DocumentFormatInfo.Get(inputFormat),
                         DocumentFormatInfo.Get(outputFormat),
                         null),
                     true,
-                    out result);
+                    out result))
+                    return null;
 
                 return result;
             }
