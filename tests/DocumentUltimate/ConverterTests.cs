@@ -182,6 +182,13 @@ namespace Tests.DocumentUltimate
         }
 
         [Fact]
+        public void NoEngine_ForAPairOrAFormatThatNoEngineTakes()
+        {
+            Assert.Null(DocumentConverter.GetEngine(DocumentFormat.Docx, DocumentFormat.Dwg));
+            Assert.False(DocumentFormatInfo.Get(DocumentFormat.Pdf).SupportedFor(DocumentFormatSupport.Load, DocumentEngineFilter.None));
+        }
+
+        [Fact]
         public void ExpiredTrial_RefusesToConvert()
         {
             var trialFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "GleamTech", "Trials", "d20b7498-3426-4b6f-aa19-7cec0f7943e5");

@@ -542,7 +542,8 @@ namespace GleamTech.DocumentUltimate
             // Any exception during the lookup ends in a null return.
             try
             {
-                Enum<DocumentEngine>.TryParse(_GetEngineName(DocumentFormatInfo.Get(inputFormat), DocumentFormatInfo.Get(outputFormat), null), true, out var engine);
+                if (!Enum<DocumentEngine>.TryParse(_GetEngineName(DocumentFormatInfo.Get(inputFormat), DocumentFormatInfo.Get(outputFormat), null), true, out var engine))
+                    return null;
 
                 return engine;
             }
