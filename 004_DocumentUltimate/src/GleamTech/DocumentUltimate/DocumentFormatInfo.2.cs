@@ -170,9 +170,8 @@ namespace GleamTech.DocumentUltimate
             {
                 case DocumentEngineFilter.All: return ConversionEngine.GetEngineNames().All(SupportedForLoad);
                 case DocumentEngineFilter.Any: return ConversionEngine.GetEngineNames().Any(SupportedForLoad);
-                // None here means "not every engine can load", so it is true when at least one
-                // engine cannot, not only when none can.
-                case DocumentEngineFilter.None: return !ConversionEngine.GetEngineNames().All(SupportedForLoad);
+                // None here means "no engine can load", so it is true only when none can.
+                case DocumentEngineFilter.None: return !ConversionEngine.GetEngineNames().Any(SupportedForLoad);
             }
 
             return false;
@@ -196,8 +195,8 @@ namespace GleamTech.DocumentUltimate
             {
                 case DocumentEngineFilter.All: return ConversionEngine.GetEngineNames().All(SupportedForSave);
                 case DocumentEngineFilter.Any: return ConversionEngine.GetEngineNames().Any(SupportedForSave);
-                // As with loading, None is true when at least one engine cannot save the format.
-                case DocumentEngineFilter.None: return !ConversionEngine.GetEngineNames().All(SupportedForSave);
+                // As with loading, None is true only when no engine can save the format.
+                case DocumentEngineFilter.None: return !ConversionEngine.GetEngineNames().Any(SupportedForSave);
             }
 
             return false;
