@@ -179,7 +179,7 @@ namespace GleamTech.DocumentUltimate
 				case DocumentEngineFilter.Any:
 					return EngineProviderBase.GetEngineNames().Any(IsLoadableBy);
 				case DocumentEngineFilter.None:
-					return !EngineProviderBase.GetEngineNames().All(IsLoadableBy);
+					return !EngineProviderBase.GetEngineNames().Any(IsLoadableBy);
 				default:
 					return false;
 			}
@@ -209,7 +209,7 @@ namespace GleamTech.DocumentUltimate
 				case DocumentEngineFilter.Any:
 					return EngineProviderBase.GetEngineNames().Any(IsSaveableBy);
 				case DocumentEngineFilter.None:
-					return !EngineProviderBase.GetEngineNames().All(IsSaveableBy);
+					return !EngineProviderBase.GetEngineNames().Any(IsSaveableBy);
 				default:
 					return false;
 			}
