@@ -389,6 +389,14 @@ internal class ImageDocumentConverter : ConversionEngine
                 };
                 break;
 
+            case DocumentFormat.Wmf:
+                result.VectorRasterizationOptions = new ImagingEngine.ImageOptions.WmfRasterizationOptions
+                {
+                    PageWidth = image.Width,
+                    PageHeight = image.Height
+                };
+                break;
+
             case DocumentFormat.DjVu:
                 // DjVu input gets multi-page options so multi-page targets keep all pages.
                 result.MultiPageOptions = new DjVuMultiPageOptions();
