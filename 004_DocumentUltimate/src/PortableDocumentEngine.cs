@@ -107,16 +107,16 @@ internal class PortableDocumentEngine : EngineProviderBase
 
             var collection = pdfDoc.GetRoot().FindObj("Collection");
             
-            // Without a /Collection entry the document counts as having no attachments, and its
-            // EmbeddedFiles tree is not read at all.
-            if (collection == default(PdfObject))
-                return;
+            // Without a /Collection entry there are no folders, but the EmbeddedFiles tree is
+            // still read.
+            if (collection != default(PdfObject))
+            {
+                HasAttachments = true;
 
-            HasAttachments = true;
-
-            var foldersObj = collection.FindObj("Folders");
-            if (foldersObj != default(PdfObject))
-                ParseFolders(foldersObj, ForwardSlashPath.Empty);
+                var foldersObj = collection.FindObj("Folders");
+                if (foldersObj != default(PdfObject))
+                    ParseFolders(foldersObj, ForwardSlashPath.Empty);
+            }
 
             // Here is the PDF clause that describes the case where folders are present:
             // "If a folder is associated with an embedded file, the FileAttachment
@@ -131,6 +131,9 @@ internal class PortableDocumentEngine : EngineProviderBase
             var embeddedFiles = PdfNameTree.Find(pdfDoc, "EmbeddedFiles");
             if (embeddedFiles != null && embeddedFiles.IsValid())
                 ParseEmbeddedFiles(embeddedFiles);
+
+            if (_entryNameEmbeddedFileMap.Count > 0)
+                HasAttachments = true;
         }
 
         /// <summary>
