@@ -138,7 +138,7 @@ internal class PortableEngine : ConversionEngine
             case DocumentFormat.Xlsx:
             case DocumentFormat.Pptx:
                 _pdfDoc = new PdfDocument();
-                LoadInput(_conversionContext, path => PdfConverter.OfficeToPDF(_pdfDoc, inputContext.File, null),
+                LoadInput(_conversionContext, path => PdfConverter.OfficeToPDF(_pdfDoc, path, null),
                     s => {
                         // The Office and EMF converters take only file paths, so stream input is
                         // copied to a temporary file. That file lives only until the conversion
