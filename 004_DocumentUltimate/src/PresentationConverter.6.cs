@@ -68,8 +68,8 @@ internal class PresentationConverter : ConverterBase
         // Both the path and the stream loaders choose the load format from the declared input
         // format, not from the file content.
         LoadInput(_context,
-            path => { _presentation = new Presentation(path, GetLoadFormat(inputOptions)); },
-            stream => { _presentation = new Presentation(stream, GetLoadFormat(inputOptions)); }
+            path => { _presentation = new Presentation(path, GetLoadFormat(inputOptions), GetPassword(inputOptions)); },
+            stream => { _presentation = new Presentation(stream, GetLoadFormat(inputOptions), GetPassword(inputOptions)); }
           );
     }
 
