@@ -49,7 +49,8 @@ internal static class TiffImageHelper
                 // Only the first frame's orientation is kept and reused for later frames.
                 firstPageResolutionUnitProperty = GetOrientationProperty(tiffImage);
             }
-            using MemoryStream memoryStream = new MemoryStream();
+            // Not disposed here: GDI+ reads from this stream for the whole lifetime of the image.
+            MemoryStream memoryStream = new MemoryStream();
             tiffImage.Save(memoryStream, ImageFormat.Tiff);
             memoryStream.Position = 0L;
             Image image = Image.FromStream(memoryStream);
