@@ -340,7 +340,7 @@ internal class WordProcessingConverter : ConverterBase
 
             case DocumentFormat.Xps:
             case DocumentFormat.Oxps:
-                return new XpsSaveOptions
+                return new XpsSaveOptions(GetSaveFormat(outputContext))
                 {
                     OutlineOptions =
                     {
