@@ -18,6 +18,8 @@ namespace GleamTech.FileVista
     [HandlerSession(HandlerSessionMode.ReadOnly)]
     public class PublicLinkHandler : Handler
     {
+        private static readonly object _hitCountLock = new object();
+
         #region Properties
 
         public HttpContext Context { get; private set; }
@@ -117,10 +119,10 @@ namespace GleamTech.FileVista
             {
                 // A folder link only counts as found; no content is sent for it.
                 if (publicLinkModel.IsFolder && fileSystem.FolderExists(publicLinkModel.Name))
-                    resourceFound = true;
+                    resourceFound = CountHit(publicLinkModel);
                 else if (fileSystem.FileExists(publicLinkModel.Name))
                 {
-                    resourceFound = true;
+                    resourceFound = CountHit(publicLinkModel);
 
                     // A null threshold is passed through when no
                     // DownloadWithChunkedTransferThreshold is set.
@@ -139,16 +141,37 @@ namespace GleamTech.FileVista
             if (!resourceFound)
                 Context.Server.Transfer("~/publiclinkerror.aspx?error=resourcenotfound");
 
-            // The hit is counted after a successful file or folder lookup; HitCount + 1 is written
-            // from the value read at the start of this request.
-            ApplicationContext.DataContext.UpdatePublicLink(publicLinkModel.Id, publicLinkModel.HitCount + 1);
-            
             ApplicationContext.PublicLinkReceiving(Context, publicLinkModel);
         }
 
         #endregion
 
         #region Private Methods
+
+        /// <summary>
+        /// Counts the hit of a found file or folder before it is sent: the count is re-read, checked
+        /// against the limits and written as that value plus one under a lock, so requests that run at
+        /// the same time neither lose hits nor pass the limit. Returns true, or transfers to the error page.
+        /// </summary>
+        private bool CountHit(PublicLinkModel publicLinkModel)
+        {
+            string error = null;
+            lock (_hitCountLock)
+            {
+                PublicLinkModel currentLink = ApplicationContext.DataContext.GetPublicLink(publicLinkModel.Id, publicLinkModel.NameForUrl, null) ?? publicLinkModel;
+                if (IsPolicyHitLimitReached(currentLink))
+                    error = "linklimitreachedpolicy";
+                else if (IsHitLimitReached(currentLink))
+                    error = "linklimitreached";
+                else
+                    ApplicationContext.DataContext.UpdatePublicLink(currentLink.Id, currentLink.HitCount + 1);
+            }
+
+            if (error != null)
+                Context.Server.Transfer("~/publiclinkerror.aspx?error=" + error);
+
+            return true;
+        }
 
         /// <summary>
         /// Returns the URL version: 1 for "name" with id 0, 2 for "123/name", null for a hashed id,
