@@ -64,7 +64,8 @@ namespace GleamTech.FileVista.Web
                         LoadInEditMode = LoadForm(Id);
                     }
                 }
-                catch { }
+                catch (FormatException) { }
+                catch (OverflowException) { }
             }
 
             if (LoadInEditMode)
