@@ -363,6 +363,14 @@ internal class ImageConverter : EngineProviderBase
                 };
                 break;
 
+            case DocumentFormat.Wmf:
+                options.VectorRasterizationOptions = new WmfRasterizationOptions
+                {
+                    PageWidth = image.Width,
+                    PageHeight = image.Height,
+                };
+                break;
+
 
             case DocumentFormat.DjVu:
                 // DjVu input gets multi-page options, so a multi-page target receives all of its

@@ -278,6 +278,7 @@ namespace ImagingEngine.ImageOptions
 
     public class SvgRasterizationOptions : VectorRasterizationOptions { }
     public class EmfRasterizationOptions : VectorRasterizationOptions { }
+    public class WmfRasterizationOptions : VectorRasterizationOptions { }
 
     public abstract class MultiPageOptions { }
     public class DjvuMultiPageOptions : MultiPageOptions { }
