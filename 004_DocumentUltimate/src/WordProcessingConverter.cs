@@ -453,7 +453,7 @@ internal class WordProcessingConverter : EngineProviderBase
 
             case DocumentFormat.Xps:
             case DocumentFormat.Oxps:
-                return new XpsSaveOptions
+                return new XpsSaveOptions(GetSaveFormat(outputContext))
                 {
                     OutlineOptions =
                     {

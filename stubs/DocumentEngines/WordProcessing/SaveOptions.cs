@@ -66,7 +66,7 @@ public class PdfSaveOptions : PageSetSaveOptions
 
 public class XpsSaveOptions : PageSetSaveOptions
 {
-    public XpsSaveOptions() => SaveFormat = WPE.SaveFormat.Xps;
+    public XpsSaveOptions(WPE.SaveFormat saveFormat) => SaveFormat = saveFormat;
 
     public OutlineOptions OutlineOptions { get; } = new OutlineOptions();
 }
