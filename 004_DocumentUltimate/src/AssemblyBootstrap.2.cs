@@ -153,7 +153,7 @@ public static class AssemblyBootstrap
             {
                 probingExtractPath = string.IsNullOrEmpty(AppDomain.CurrentDomain.RelativeSearchPath)
                     ? AppDomain.CurrentDomain.BaseDirectory
-                    : AppDomain.CurrentDomain.RelativeSearchPath;
+                    : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, AppDomain.CurrentDomain.RelativeSearchPath);
             }
 
             using (GetContext())

@@ -400,6 +400,14 @@ internal class ImageConverter : ConverterBase
                 };
                 break;
 
+            case DocumentFormat.Wmf:
+                saveOptions.VectorRasterizationOptions = new WmfRasterizationOptions
+                {
+                    PageWidth = image.Width,
+                    PageHeight = image.Height
+                };
+                break;
+
             case DocumentFormat.DjVu:
                 saveOptions.MultiPageOptions = new DjVuMultiPageOptions();
                 break;

@@ -329,6 +329,13 @@ class ImageDocumentConverter : DocumentConverter
 					PageHeight = image.Height
 				};
 				break;
+			case DocumentFormat.Wmf:
+				saveOptions.VectorRasterizationOptions = new ImagingEngine.ImageOptions.WmfRasterizationOptions
+				{
+					PageWidth = image.Width,
+					PageHeight = image.Height
+				};
+				break;
 			case DocumentFormat.DjVu:
 				saveOptions.MultiPageOptions = new DjVuMultiPageOptions();
 				break;

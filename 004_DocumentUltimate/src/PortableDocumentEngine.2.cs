@@ -119,9 +119,7 @@ internal class PortableDocumentEngine : ConversionEngine
                 break;
             case DocumentFormat.Pptx:
                 _portableDocument = new PdfDocument();
-                // The path branch passes inputContext.File, not the lambda's path argument, so it
-                // converts whatever file the input context names.
-                Load(conversionContext, path => PdfConverter.WordToPDF(_portableDocument, inputContext.File, null), stream =>
+                Load(conversionContext, path => PdfConverter.WordToPDF(_portableDocument, path, null), stream =>
                 {
                     // The converter here takes only a file path, so stream input is first copied
                     // to a temporary file, which is removed when the using block ends.

@@ -330,7 +330,7 @@ internal class WordProcessingConverter : ConversionEngine
 
             case DocumentFormat.Xps:
             case DocumentFormat.Oxps:
-                return new XpsSaveOptions
+                return new XpsSaveOptions(GetSaveFormat(outputContext))
                            {
                                OutlineOptions =
                                    {

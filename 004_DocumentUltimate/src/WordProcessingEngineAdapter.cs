@@ -352,7 +352,7 @@ internal class WordProcessingEngineAdapter : ConversionEngine
 
             case DocumentFormat.Xps:
             case DocumentFormat.Oxps:
-                saveOptions = new XpsSaveOptions
+                saveOptions = new XpsSaveOptions(CreateSaveFormat(outputContext))
                 {
                     OutlineOptions =
                     {

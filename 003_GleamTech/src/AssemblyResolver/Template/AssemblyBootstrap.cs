@@ -160,7 +160,7 @@ namespace GleamTech.AssemblyResolver.Template
                 {
                     probingExtractPath = string.IsNullOrEmpty(AppDomain.CurrentDomain.RelativeSearchPath)
                         ? AppDomain.CurrentDomain.BaseDirectory
-                        : AppDomain.CurrentDomain.RelativeSearchPath;
+                        : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, AppDomain.CurrentDomain.RelativeSearchPath);
                 }
 
                 #endregion
