@@ -391,18 +391,16 @@ namespace GleamTech.FileVista
                             if (mail == null)
                                 mail = new NotificationMail(DefaultLanguage, Settings.FromEmailAddress, notificationType, currentUserName, ipAddress, description);
 
-                            using (var mailMessage = mail.GetMailMessage(notificationEntry.Email, notificationEntry.Name, notificationEntry.FullName))
+                            // A bad address or send failure for one recipient is swallowed so
+                            // the remaining recipients are still tried.
+                            try
                             {
-                                // A send failure for one recipient is swallowed so the remaining
-                                // recipients are still tried.
-                                try
-                                {
+                                using (var mailMessage = mail.GetMailMessage(notificationEntry.Email, notificationEntry.Name, notificationEntry.FullName))
                                     smtpClient.Send(mailMessage);
-                                }
-                                catch
-                                {
-                                    //Sink SMTP failures here.
-                                }
+                            }
+                            catch
+                            {
+                                //Sink SMTP failures here.
                             }
                         }
                     }
