@@ -4,8 +4,8 @@ using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
 
 /// <summary>
-/// Presents a .NET stream to COM as IStream; only read, write, seek, stat, resize and clone are
-/// supported.
+/// Presents a .NET stream to COM as IStream; only read, write, seek, stat, resize, clone and
+/// commit (a flush, as the stream is direct-mode) are supported.
 /// </summary>
 internal class StreamComAdapter : IDisposable, IStream
 {
@@ -106,7 +106,7 @@ internal class StreamComAdapter : IDisposable, IStream
 
     public void Commit(int flags)
     {
-        throw new NotSupportedException();
+        stream.Flush();
     }
 
     public void CopyTo(IStream targetStream, long bufferSize, IntPtr buffer, IntPtr bytesWrittenPtr)
