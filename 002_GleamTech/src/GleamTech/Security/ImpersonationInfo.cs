@@ -64,7 +64,7 @@ namespace GleamTech.Security
             if (AuthenticatedUser == Security.AuthenticatedUser.WebServer)
             {
                 var windowsIdentity = user.Identity as WindowsIdentity ?? throw new InvalidOperationException("The authenticated user is not a Windows user.");
-                return new ImpersonationContext(windowsIdentity.AccessToken);
+                return new ImpersonationContext(windowsIdentity.GetDuplicatedAccessToken());
             }
 
             var upn = (user as ClaimsPrincipal)?.FindFirst(ClaimTypes.Upn)?.Value ?? throw new InvalidOperationException("The authenticated user has no UPN claim.");
