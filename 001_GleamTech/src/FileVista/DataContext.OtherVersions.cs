@@ -7,7 +7,7 @@ namespace GleamTech.FileVista
 {
     public partial class DataContext
     {
-        // DataContext.cs: GetSettings of DataContext.12.cs is built: this one selects [Setting].[Id], which is not a column
+        // DataContext.cs: GetSettings of DataContext.RootFolderQueries.cs is built: this one selects [Setting].[Id], which is not a column
         /// <summary>
         /// The method is an iterator, so the connection opens only when enumeration starts and
         /// stays open until the caller finishes or disposes the enumerator; nothing runs if the
@@ -42,7 +42,7 @@ namespace GleamTech.FileVista
             }
         }
 
-        // DataContext.cs: GetUsers() of DataContext.13.cs is built: this one selects [RoleIds], [LoginTime] and [LogoutTime], which are not columns
+        // DataContext.cs: GetUsers() of DataContext.UserQueries.cs is built: this one selects [RoleIds], [LoginTime] and [LogoutTime], which are not columns
         /// <summary>
         /// Deferred like GetSettings: the connection lives for as long as the caller is
         /// enumerating, so callers that keep the sequence around should materialise it first.
@@ -106,7 +106,7 @@ namespace GleamTech.FileVista
             }
         }
 
-        // DataContext.2.cs: GetUsers(groupId, groupManagerId, administratorsGroupId) of DataContext.13.cs is built: this one uses members that exist nowhere (AdministratorModel, SearchManager, ...)
+        // DataContext.UserUpdates.cs: GetUsers(groupId, groupManagerId, administratorsGroupId) of DataContext.UserQueries.cs is built: this one uses members that exist nowhere (AdministratorModel, SearchManager, ...)
         /// <summary>
         /// Returns users filtered by who is asking: an administrator, a caller passing -1 as
         /// groupManagerId, or a group manager with a positive id. Any other groupManagerId (0 or
@@ -163,7 +163,7 @@ namespace GleamTech.FileVista
             }
         }
 
-        // DataContext.2.cs: GetUsersLike of DataContext.13.cs is built: this one uses members that exist nowhere
+        // DataContext.UserUpdates.cs: GetUsersLike of DataContext.UserQueries.cs is built: this one uses members that exist nowhere
         /// <summary>
         /// Admins, or users allowed to manage any principal, see every match; everyone else sees
         /// only users in groups they can manage, and Active Directory users only when those users
@@ -198,7 +198,7 @@ namespace GleamTech.FileVista
                 yield return user;
         }
 
-        // DataContext.2.cs: GetGroupMemberUserList of DataContext.14.cs is built: this one uses members that exist nowhere
+        // DataContext.UserUpdates.cs: GetGroupMemberUserList of DataContext.GroupMemberUserList.cs is built: this one uses members that exist nowhere
         public IEnumerable<UserModel> SearchUsersOfGroup(string name, int groupId, int groupManagerId,
             int administratorsGroupId)
         {
@@ -242,7 +242,7 @@ namespace GleamTech.FileVista
             }
         }
 
-        // DataContext.3.cs: GroupGetAll of DataContext.10.cs is built (it also counts the members): this one reads through a cursor API that DbProvider does not have
+        // DataContext.UsersAndGroups.cs: GroupGetAll of DataContext.MembershipQueries.cs is built (it also counts the members): this one reads through a cursor API that DbProvider does not have
         /// <summary>
         /// Gets all existing groups.
         /// </summary>
@@ -271,7 +271,7 @@ namespace GleamTech.FileVista
             }
         }
 
-        // DataContext.3.cs: GetGroupsLike of DataContext.13.cs is built
+        // DataContext.UsersAndGroups.cs: GetGroupsLike of DataContext.UserQueries.cs is built
         /// <summary>
         /// Searches for groups containing the name specified.
         /// </summary>
@@ -296,7 +296,7 @@ namespace GleamTech.FileVista
             }
         }
 
-        // DataContext.4.cs: GroupMembershipGetListByGroupId of DataContext.10.cs is built: this one uses SelectCursor/EscapeC, [IsBuiltIn] and MembershipModel.UserName/GroupName, which do not exist
+        // DataContext.Memberships.cs: GroupMembershipGetListByGroupId of DataContext.MembershipQueries.cs is built: this one uses SelectCursor/EscapeC, [IsBuiltIn] and MembershipModel.UserName/GroupName, which do not exist
         /// <summary>
         /// Lazily yields the members of one group; the connection stays open until the caller
         /// finishes or disposes the enumeration, so the result should not be left half-read.
@@ -338,7 +338,7 @@ namespace GleamTech.FileVista
             }
         }
 
-        // DataContext.4.cs: UserMembershipGetListByUserId of DataContext.10.cs is built: this one uses SelectCursor/EscapeC and members that do not exist
+        // DataContext.Memberships.cs: UserMembershipGetListByUserId of DataContext.MembershipQueries.cs is built: this one uses SelectCursor/EscapeC and members that do not exist
         /// <summary>
         /// Lazily yields the groups of one user, built-in groups first; the connection is held open
         /// while enumerating.
@@ -372,7 +372,7 @@ namespace GleamTech.FileVista
             }
         }
 
-        // DataContext.4.cs: GetRootFolders of DataContext.12.cs is built: this one uses SelectCursor and the column [CreateSubfolders], which does not exist
+        // DataContext.Memberships.cs: GetRootFolders of DataContext.RootFolderQueries.cs is built: this one uses SelectCursor and the column [CreateSubfolders], which does not exist
         /// <summary>
         /// All root folders ordered by name; the location column is decrypted by the cursor and
         /// then secured again for the returned model.
@@ -407,7 +407,7 @@ namespace GleamTech.FileVista
             }
         }
 
-        // DataContext.4.cs: GetRootFoldersByGroup of DataContext.12.cs is built: this one uses SelectCursor
+        // DataContext.Memberships.cs: GetRootFoldersByGroup of DataContext.RootFolderQueries.cs is built: this one uses SelectCursor
         /// <summary>
         /// Lazily yields the root folders a group can use, through the group's access control
         /// lists.
@@ -456,7 +456,7 @@ namespace GleamTech.FileVista
             }
         }
 
-        // DataContext.5.cs: GetAccessControlEntryModelsOfRoot of DataContext.9.cs is built: this one uses the tables [AccessControlEntryUsage] and [GroupUser], which do not exist
+        // DataContext.RootFolders.cs: GetAccessControlEntryModelsOfRoot of DataContext.AccessControlEntryQueries.cs is built: this one uses the tables [AccessControlEntryUsage] and [GroupUser], which do not exist
         /// <summary>
         /// Returns the root-level entry of one group on one root folder, plus a computed free-space
         /// figure. The manager and administrators group ids are left out of that computation.
@@ -550,7 +550,7 @@ namespace GleamTech.FileVista
                 }
         }
 
-        // DataContext.7.cs: GetPublicLinks() of DataContext.11.cs is built (it also reads UrlVersion and HitCount)
+        // DataContext.PublicLinks.cs: GetPublicLinks() of DataContext.PublicLinkQueries.cs is built (it also reads UrlVersion and HitCount)
         public IEnumerable<PublicLinkModel> GetPublicLinks()
         {
             using (DbConnection connection = OpenConnection())
@@ -578,7 +578,7 @@ namespace GleamTech.FileVista
             }
         }
 
-        // DataContext.7.cs: GetPublicLinksByGroupManager of DataContext.12.cs is built: this one uses [UserGroup] and [User].[GroupId], which do not exist, and undeclared members
+        // DataContext.PublicLinks.cs: GetPublicLinksByGroupManager of DataContext.RootFolderQueries.cs is built: this one uses [UserGroup] and [User].[GroupId], which do not exist, and undeclared members
         public IEnumerable<PublicLinkModel> GetPublicLinksOfGroup(int groupId, int groupManagerId, int administratorsGroupId)
         {
             using (DbConnection connection = OpenConnection())
@@ -621,7 +621,7 @@ namespace GleamTech.FileVista
             }
         }
 
-        // DataContext.7.cs: GetPublicLinks(rootFolderId, path, name, ownerId, groupManagerId, administratorsGroupId) of DataContext.11.cs is built: this one uses [User].[UserName] and undeclared members
+        // DataContext.PublicLinks.cs: GetPublicLinks(rootFolderId, path, name, ownerId, groupManagerId, administratorsGroupId) of DataContext.PublicLinkQueries.cs is built: this one uses [User].[UserName] and undeclared members
         public IEnumerable<PublicLinkModel> GetPublicLinksByName(int rootFolderId, string path, string name, int? ownerId, int? groupManagerId, int? administratorsGroupId)
         {
             using (DbConnection connection = OpenConnection())
@@ -687,7 +687,7 @@ namespace GleamTech.FileVista
             }
         }
 
-        // DataContext.7.cs: GetEventModels of DataContext.9.cs is built: this one does not read the event ids its caller lists
+        // DataContext.PublicLinks.cs: GetEventModels of DataContext.AccessControlEntryQueries.cs is built: this one does not read the event ids its caller lists
         public IEnumerable<EventModel> GetEvents(int types, string user, DateTime fromDate, DateTime toDate)
         {
             using (DbConnection connection = OpenConnection())
@@ -725,7 +725,7 @@ namespace GleamTech.FileVista
             }
         }
 
-        // DataContext.7.cs: LogEvents of DataContext.10.cs is built: this one uses [UserGroup] and undeclared members
+        // DataContext.PublicLinks.cs: LogEvents of DataContext.MembershipQueries.cs is built: this one uses [UserGroup] and undeclared members
         public IEnumerable<EventModel> GetEventsOfGroup(int types, string user, DateTime fromDate, DateTime toDate, int groupId, int groupManagerId, int administratorsGroupId)
         {
             using (DbConnection connection = OpenConnection())
@@ -783,7 +783,7 @@ namespace GleamTech.FileVista
             }
         }
 
-        // DataContext.5.cs: GetAccessControlEntryModelsOfUser of DataContext.9.cs is built: this one uses GroupUserModel and AccessControlEntryModel.RootFolderModel, which do not exist
+        // DataContext.RootFolders.cs: GetAccessControlEntryModelsOfUser of DataContext.AccessControlEntryQueries.cs is built: this one uses GroupUserModel and AccessControlEntryModel.RootFolderModel, which do not exist
         /// <summary>
         /// A user gets one row for every group they belong to that has a root-level entry. The same
         /// root folder can therefore appear several times.
