@@ -17,19 +17,19 @@ namespace GleamTech.Web.UI
 
 			// The request values are stored before the try block so that the Failed event still
 			// carries them when the root folder lookup or any later step throws.
-			dynamic responseData = new System.Dynamic.ExpandoObject();
+			dynamic failedActionParameters = new System.Dynamic.ExpandoObject();
 			
-			responseData.State = state;
-			responseData.InstanceID = instanceID;
-			responseData.RootFolderIndex = rootFolderIndex;
-			responseData.Path = path;
-			responseData.ItemNames = itemNames;
-			responseData.ZipFileName = zipFileName;
+			failedActionParameters.State = state;
+			failedActionParameters.InstanceID = instanceID;
+			failedActionParameters.RootFolderIndex = rootFolderIndex;
+			failedActionParameters.Path = path;
+			failedActionParameters.ItemNames = itemNames;
+			failedActionParameters.ZipFileName = zipFileName;
 			
 			try
 			{
 				FileManagerRootFolder rootFolder = state.RootFolders[rootFolderIndex];
-				responseData.RootFolder = rootFolder;
+				failedActionParameters.RootFolder = rootFolder;
 				FileManagerFolder folder = rootFolder.FindSubfolder(path) ?? rootFolder;
 				
 				Language language = FileManager.LanguageManager.GetLanguage(state.LanguageName);
@@ -127,7 +127,7 @@ namespace GleamTech.Web.UI
 			catch (Exception ex)
 			{
 				FileManager.RaiseEvent(instanceID, FileManagerEvent.Failed,
-					new FileManagerFailedEventArgs(ex, FileManagerFailedAction.Compress, responseData));
+					new FileManagerFailedEventArgs(ex, FileManagerFailedAction.Compress, failedActionParameters));
 
 				// The exception is rethrown unchanged after the Failed event, so the caller still
 				// sees the original error.

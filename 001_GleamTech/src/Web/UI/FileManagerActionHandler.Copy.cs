@@ -16,24 +16,24 @@ namespace GleamTech.Web.UI
             var state = FileManager.GetState(instanceID);
 
             // Request details passed along with a failure event
-            dynamic debugObj = new ExpandoObject();
-            debugObj.State = state;
-            debugObj.InstanceID = instanceID;
-            debugObj.RootFolderIndex = rootFolderIndex;
-            debugObj.Path = path;
-            debugObj.TargetRootFolderIndex = targetRootFolderIndex;
-            debugObj.TargetPath = targetPath;
-            debugObj.ItemNames = itemNames;
+            dynamic failedActionParameters = new ExpandoObject();
+            failedActionParameters.State = state;
+            failedActionParameters.InstanceID = instanceID;
+            failedActionParameters.RootFolderIndex = rootFolderIndex;
+            failedActionParameters.Path = path;
+            failedActionParameters.TargetRootFolderIndex = targetRootFolderIndex;
+            failedActionParameters.TargetPath = targetPath;
+            failedActionParameters.ItemNames = itemNames;
 
             try
             {
                 var rootFolder = state.RootFolders[rootFolderIndex];
-                debugObj.RootFolder = rootFolder;
+                failedActionParameters.RootFolder = rootFolder;
                 // An unknown subpath falls back to the root folder, so permission and quota checks
                 // then apply to the root rather than failing.
                 var folder = rootFolder.FindSubfolder(path) ?? rootFolder;
                 var targetRootFolder = state.RootFolders[targetRootFolderIndex];
-                debugObj.TargetRootFolder = targetRootFolder;
+                failedActionParameters.TargetRootFolder = targetRootFolder;
                 var targetFolder = targetRootFolder.FindSubfolder(targetPath) ?? targetRootFolder;
 
                 // Retrieve the language used for error messages
@@ -110,7 +110,7 @@ namespace GleamTech.Web.UI
             {
                 // Notify FileManager of failure
                 FileManager.RaiseEvent<FileManagerFailedEventArgs>(instanceID, FileManagerEvent.Failed,
-                    new FileManagerFailedEventArgs(ex, FileManagerFailedAction.Copy, debugObj));
+                    new FileManagerFailedEventArgs(ex, FileManagerFailedAction.Copy, failedActionParameters));
                 // Rethrows with the original stack after the failure event, so callers still see
                 // the error.
                 throw;

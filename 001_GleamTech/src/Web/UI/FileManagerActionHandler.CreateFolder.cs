@@ -7,17 +7,17 @@ namespace GleamTech.Web.UI
             var state = FileManager.GetState(instanceID);
             // Holds the request details handed to the Failed event; members are added as they
             // become known, so RootFolder is missing if indexing the root list throws.
-            dynamic eventObject = new System.Dynamic.ExpandoObject();
-            eventObject.State = state;
-            eventObject.InstanceID = instanceID;
-            eventObject.RootFolderIndex = rootFolderIndex;
-            eventObject.Path = path;
-            eventObject.NewName = folderName;
+            dynamic failedActionParameters = new System.Dynamic.ExpandoObject();
+            failedActionParameters.State = state;
+            failedActionParameters.InstanceID = instanceID;
+            failedActionParameters.RootFolderIndex = rootFolderIndex;
+            failedActionParameters.Path = path;
+            failedActionParameters.NewName = folderName;
 
             try
             {
                 var rootFolder = state.RootFolders[rootFolderIndex];
-                eventObject.RootFolder = rootFolder;
+                failedActionParameters.RootFolder = rootFolder;
 
                 // An unknown or empty path falls back to the root folder, so the permission check
                 // then applies to the root itself.
@@ -48,7 +48,7 @@ namespace GleamTech.Web.UI
             catch (System.Exception ex)
             {
                 FileManager.RaiseEvent<FileManagerFailedEventArgs>(instanceID, FileManagerEvent.Failed,
-                    new FileManagerFailedEventArgs(ex, FileManagerFailedAction.Create, eventObject));
+                    new FileManagerFailedEventArgs(ex, FileManagerFailedAction.Create, failedActionParameters));
                 // Rethrows with the original stack so the caller still sees the failure after the
                 // Failed event.
                 throw;

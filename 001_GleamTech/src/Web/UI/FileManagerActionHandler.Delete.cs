@@ -22,17 +22,17 @@ namespace GleamTech.Web.UI
 
             // Filled before the try block so the Failed handler still gets the request details
             // when the lookup of the root folder or folder throws.
-            dynamic parameters = new ExpandoObject();
-            parameters.State = state;
-            parameters.InstanceID = instanceID;
-            parameters.RootFolderIndex = rootFolderIndex;
-            parameters.Path = path;
-            parameters.ItemNames = itemNames;
+            dynamic failedActionParameters = new ExpandoObject();
+            failedActionParameters.State = state;
+            failedActionParameters.InstanceID = instanceID;
+            failedActionParameters.RootFolderIndex = rootFolderIndex;
+            failedActionParameters.Path = path;
+            failedActionParameters.ItemNames = itemNames;
 
             try
             {
                 FileManagerRootFolder rootFolder = state.RootFolders[rootFolderIndex];
-                parameters.RootFolder = rootFolder;
+                failedActionParameters.RootFolder = rootFolder;
                 // A path with no matching subfolder falls back to the root folder, so its
                 // permissions and item checks apply.
                 var folder = rootFolder.FindSubfolder(path) ?? rootFolder;
@@ -55,7 +55,7 @@ namespace GleamTech.Web.UI
             }
             catch (Exception ex)
             {
-                FileManager.RaiseEvent<FileManagerFailedEventArgs>(instanceID, FileManagerEvent.Failed, new FileManagerFailedEventArgs(ex, FileManagerFailedAction.Delete, parameters));
+                FileManager.RaiseEvent<FileManagerFailedEventArgs>(instanceID, FileManagerEvent.Failed, new FileManagerFailedEventArgs(ex, FileManagerFailedAction.Delete, failedActionParameters));
                 // A bare throw keeps the original stack trace.
                 throw;
             }

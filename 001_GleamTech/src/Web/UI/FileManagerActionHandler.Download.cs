@@ -33,13 +33,13 @@ namespace GleamTech.Web.UI
 			
 			// The request values are gathered up front so the Failed event can report them even
 			// when validation throws.
-			dynamic request = new System.Dynamic.ExpandoObject();
-			request.State = state;
-			request.InstanceID = instanceID;
-			request.RootFolderIndex = rootFolderIndex;
-			request.Path = path;
-			request.FileName = fileName;
-			request.OpenInBrowser = openInBrowser;
+			dynamic failedActionParameters = new System.Dynamic.ExpandoObject();
+			failedActionParameters.State = state;
+			failedActionParameters.InstanceID = instanceID;
+			failedActionParameters.RootFolderIndex = rootFolderIndex;
+			failedActionParameters.Path = path;
+			failedActionParameters.FileName = fileName;
+			failedActionParameters.OpenInBrowser = openInBrowser;
 			
 			try
 			{
@@ -52,7 +52,7 @@ namespace GleamTech.Web.UI
 					throw new ArgumentException("Invalid file name.", "fileName");
 				
 				FileManagerRootFolder rootFolder = state.RootFolders[rootFolderIndex];
-				request.RootFolder = rootFolder;
+				failedActionParameters.RootFolder = rootFolder;
 				
 				// An unknown subfolder falls back to the root folder, so its permissions and
 				// allowed file types apply.
@@ -83,7 +83,7 @@ namespace GleamTech.Web.UI
 			catch (Exception e)
 			{
 				FileManager.RaiseEvent<FileManagerFailedEventArgs>(instanceID, FileManagerEvent.Failed,
-					new FileManagerFailedEventArgs(e, FileManagerFailedAction.Download, request));
+					new FileManagerFailedEventArgs(e, FileManagerFailedAction.Download, failedActionParameters));
 				TransmitExceptionResponse(e);
 			}
 		}

@@ -25,7 +25,7 @@ namespace GleamTech.Web.UI
             catch (ApplicationException ex)
             {
                 // Only an expired session (or unknown instance) becomes a Forbidden response. Any
-                // other state error is rethrown before the context exists, so no Failed event is
+                // other state error is rethrown before the parameters exist, so no Failed event is
                 // raised for it.
                 if (ex.Message == FileManager.SessionExpiredOrInstanceNotFound)
                 {
@@ -36,21 +36,21 @@ namespace GleamTech.Web.UI
                 throw;
             }
 
-            // The context is built before the main try so the Failed event always carries the
+            // The parameters are built before the main try so the Failed event always carries the
             // request arguments, even if the root index is out of range.
-            dynamic context = new ExpandoObject();
-            context.State = state;
-            context.InstanceID = instanceID;
-            context.RootFolderIndex = rootFolderIndex;
-            context.Path = path;
-            context.ItemNames = itemNames;
-            context.ZipFileName = zipFileName;
+            dynamic failedActionParameters = new ExpandoObject();
+            failedActionParameters.State = state;
+            failedActionParameters.InstanceID = instanceID;
+            failedActionParameters.RootFolderIndex = rootFolderIndex;
+            failedActionParameters.Path = path;
+            failedActionParameters.ItemNames = itemNames;
+            failedActionParameters.ZipFileName = zipFileName;
 
             try
             {
                 var root = state.RootFolders[rootFolderIndex];
 
-                context.RootFolder = root;
+                failedActionParameters.RootFolder = root;
 
                 // An unmatched path falls back to the root, so the permission checks below then
                 // apply to the root folder.
@@ -98,7 +98,7 @@ namespace GleamTech.Web.UI
                 FileManager.RaiseEvent<FileManagerFailedEventArgs>(instanceID,
                     FileManagerEvent.Failed,
                     new FileManagerFailedEventArgs(ex, FileManagerFailedAction.Download,
-                                context));
+                                failedActionParameters));
                 TransmitExceptionResponse(ex);
             }
         }

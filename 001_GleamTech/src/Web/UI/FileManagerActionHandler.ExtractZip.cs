@@ -17,18 +17,18 @@ namespace GleamTech.Web.UI
 
             // The request arguments are collected before the try block, so the Failed event gets
             // them even when the root folder lookup throws.
-            dynamic e = new ExpandoObject();
-            e.State = state;
-            e.InstanceID = instanceID;
-            e.RootFolderIndex = rootFolderIndex;
-            e.Path = path;
-            e.ZipFileName = zipFileName;
-            e.FolderName = folderName;
+            dynamic failedActionParameters = new ExpandoObject();
+            failedActionParameters.State = state;
+            failedActionParameters.InstanceID = instanceID;
+            failedActionParameters.RootFolderIndex = rootFolderIndex;
+            failedActionParameters.Path = path;
+            failedActionParameters.ZipFileName = zipFileName;
+            failedActionParameters.FolderName = folderName;
 
             try
             {
                 var rootFolder = state.RootFolders[rootFolderIndex];
-                e.RootFolder = rootFolder;
+                failedActionParameters.RootFolder = rootFolder;
                 // An unknown subfolder path falls back to the root folder, so permission and quota
                 // checks then apply to the root.
                 var folder = rootFolder.FindSubfolder(path) ?? rootFolder;
@@ -88,7 +88,7 @@ namespace GleamTech.Web.UI
             }
             catch (Exception ex)
             {
-                FileManager.RaiseEvent(instanceID, FileManagerEvent.Failed, new FileManagerFailedEventArgs(ex, FileManagerFailedAction.Extract, e));
+                FileManager.RaiseEvent(instanceID, FileManagerEvent.Failed, new FileManagerFailedEventArgs(ex, FileManagerFailedAction.Extract, failedActionParameters));
                 throw;
             }
 

@@ -22,18 +22,18 @@ namespace GleamTech.Web.UI
 
             // Collects the request arguments so the Failed event can report them; rootFolder is
             // added once it resolves, so a bad index reports without it.
-            dynamic debugYummy = new System.Dynamic.ExpandoObject();
-            debugYummy.State = state;
-            debugYummy.InstanceID = instanceID;
-            debugYummy.RootFolderIndex = rootFolderIndex;
-            debugYummy.Path = path;
-            debugYummy.IsRefresh = isRefresh;
+            dynamic failedActionParameters = new System.Dynamic.ExpandoObject();
+            failedActionParameters.State = state;
+            failedActionParameters.InstanceID = instanceID;
+            failedActionParameters.RootFolderIndex = rootFolderIndex;
+            failedActionParameters.Path = path;
+            failedActionParameters.IsRefresh = isRefresh;
 
 
             try
             {
                 var rootFolder = state.RootFolders[rootFolderIndex];
-                debugYummy.RootFolder = rootFolder;
+                failedActionParameters.RootFolder = rootFolder;
 
                 // A path with no configured subfolder entry falls back to the root folder's
                 // permissions and file filter.
@@ -140,7 +140,7 @@ namespace GleamTech.Web.UI
             catch (Exception exception)
             {
                 FileManager.RaiseEvent(instanceID, FileManagerEvent.Failed,
-                    new FileManagerFailedEventArgs(exception, FileManagerFailedAction.List, debugYummy));
+                    new FileManagerFailedEventArgs(exception, FileManagerFailedAction.List, failedActionParameters));
 
                 throw;
             }

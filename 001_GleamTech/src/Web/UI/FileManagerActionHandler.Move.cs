@@ -21,24 +21,24 @@ namespace GleamTech.Web.UI
             var state = FileManager.GetState(instanceID);
             // This bag is filled step by step, so a Failed handler sees only as much context as
             // was resolved before the throw.
-            dynamic info = new ExpandoObject();
-            info.State = state;
-            info.InstanceID = instanceID;
-            info.RootFolderIndex = rootFolderIndex;
-            info.Path = path;
-            info.TargetRootFolderIndex = targetRootFolderIndex;
-            info.TargetPath = targetPath;
-            info.ItemNames = itemNames;
+            dynamic failedActionParameters = new ExpandoObject();
+            failedActionParameters.State = state;
+            failedActionParameters.InstanceID = instanceID;
+            failedActionParameters.RootFolderIndex = rootFolderIndex;
+            failedActionParameters.Path = path;
+            failedActionParameters.TargetRootFolderIndex = targetRootFolderIndex;
+            failedActionParameters.TargetPath = targetPath;
+            failedActionParameters.ItemNames = itemNames;
 
             try
             {
                 var rootFolder = state.RootFolders[rootFolderIndex];
-                info.RootFolder = rootFolder;
+                failedActionParameters.RootFolder = rootFolder;
                 // An unresolved path falls back to the root itself, so the permission checks then
                 // apply to the root.
                 var sourceFolder = rootFolder.FindSubfolder(path) ?? (FileManagerFolder)rootFolder;
                 var targetRootFolder = state.RootFolders[targetRootFolderIndex];
-                info.TargetRootFolder = targetRootFolder;
+                failedActionParameters.TargetRootFolder = targetRootFolder;
                 var targetFolder = targetRootFolder.FindSubfolder(targetPath) ?? (FileManagerFolder)targetRootFolder;
                 var lang = FileManager.LanguageManager.GetLanguage(state.LanguageName);
 
@@ -92,7 +92,7 @@ namespace GleamTech.Web.UI
             catch (Exception ex)
             {
                 FileManager.RaiseEvent(instanceID, FileManagerEvent.Failed,
-                    new FileManagerFailedEventArgs(ex, FileManagerFailedAction.Move, info));
+                    new FileManagerFailedEventArgs(ex, FileManagerFailedAction.Move, failedActionParameters));
                 // The original exception is rethrown after Failed is raised, so the caller still
                 // sees it.
                 throw;

@@ -17,19 +17,19 @@ namespace GleamTech.Web.UI
             var state = FileManager.GetState(instanceID);
             // Filled before the try so the Failed event always carries the request arguments, even
             // when the root index is out of range.
-            dynamic output = new ExpandoObject();
+            dynamic failedActionParameters = new ExpandoObject();
 
-            output.State = state;
-            output.InstanceID = instanceID;
-            output.RootFolderIndex = rootFolderIndex;
-            output.Path = path;
-            output.ItemName = itemName;
-            output.ItemNewName = itemNewName;
+            failedActionParameters.State = state;
+            failedActionParameters.InstanceID = instanceID;
+            failedActionParameters.RootFolderIndex = rootFolderIndex;
+            failedActionParameters.Path = path;
+            failedActionParameters.ItemName = itemName;
+            failedActionParameters.ItemNewName = itemNewName;
 
             try
             {
                 var rootFolder = state.RootFolders[rootFolderIndex];
-                output.RootFolder = rootFolder;
+                failedActionParameters.RootFolder = rootFolder;
                 // An unmatched path falls back to the root folder, so permissions and allowed
                 // types are then checked on the root.
                 var pathFolder = (rootFolder.FindSubfolder(path) ?? rootFolder);
@@ -72,7 +72,7 @@ namespace GleamTech.Web.UI
             }
             catch (Exception ex)
             {
-                FileManager.RaiseEvent(instanceID, FileManagerEvent.Failed, new FileManagerFailedEventArgs(ex, FileManagerFailedAction.Rename, output));
+                FileManager.RaiseEvent(instanceID, FileManagerEvent.Failed, new FileManagerFailedEventArgs(ex, FileManagerFailedAction.Rename, failedActionParameters));
                 throw;
             }
         }

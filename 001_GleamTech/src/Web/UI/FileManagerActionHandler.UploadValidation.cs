@@ -14,20 +14,20 @@ namespace GleamTech.Web.UI
 		{
 			var state = FileManager.GetState(instanceID);
 
-			// The context is built before the try block so the Failed event gets whatever fields
+			// The parameters are built before the try block so the Failed event gets whatever fields
 			// were set before an exception occurred.
-			dynamic context = new ExpandoObject();
-			context.State = state;
-			context.InstanceID = instanceID;
-			context.RootFolderIndex = rootFolderIndex;
-			context.Path = path;
-			context.FileName = fileName;
-			context.FileSize = fileSize;
+			dynamic failedActionParameters = new ExpandoObject();
+			failedActionParameters.State = state;
+			failedActionParameters.InstanceID = instanceID;
+			failedActionParameters.RootFolderIndex = rootFolderIndex;
+			failedActionParameters.Path = path;
+			failedActionParameters.FileName = fileName;
+			failedActionParameters.FileSize = fileSize;
 
 			try
 			{
 				var rootFolder = state.RootFolders[rootFolderIndex];
-				context.RootFolder = rootFolder;
+				failedActionParameters.RootFolder = rootFolder;
 
 				var folder = (rootFolder.FindSubfolder(path) ?? rootFolder);
 				var language = FileManager.LanguageManager.GetLanguage(state.LanguageName);
@@ -77,7 +77,7 @@ namespace GleamTech.Web.UI
 			catch (Exception ex)
 			{
 				FileManager.RaiseEvent(instanceID, FileManagerEvent.Failed,
-					new FileManagerFailedEventArgs(ex, FileManagerFailedAction.Upload, context));
+					new FileManagerFailedEventArgs(ex, FileManagerFailedAction.Upload, failedActionParameters));
 
 				// Rethrows with the original stack trace, so the caller still sees the failure
 				// after the Failed event has been raised.

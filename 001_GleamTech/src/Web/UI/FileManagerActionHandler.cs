@@ -8,17 +8,17 @@ namespace GleamTech.Web.UI
 
             // Collects the request arguments before the try block so that the Failed event can
             // report them even when the root-folder lookup itself throws.
-            dynamic additional = new System.Dynamic.ExpandoObject();
-            additional.State = state;
-            additional.InstanceID = instanceID;
-            additional.RootFolderIndex = rootFolderIndex;
-            additional.Path = path;
-            additional.IsRefresh = isRefresh;
+            dynamic failedActionParameters = new System.Dynamic.ExpandoObject();
+            failedActionParameters.State = state;
+            failedActionParameters.InstanceID = instanceID;
+            failedActionParameters.RootFolderIndex = rootFolderIndex;
+            failedActionParameters.Path = path;
+            failedActionParameters.IsRefresh = isRefresh;
 
             try
             {
                 var rootFolder = state.RootFolders[rootFolderIndex];
-                additional.RootFolder = rootFolder;
+                failedActionParameters.RootFolder = rootFolder;
 
                 // When the path matches no configured subfolder, the permission check falls back
                 // to the root folder's settings.
@@ -74,7 +74,7 @@ namespace GleamTech.Web.UI
             {
                 // Raises Failed with the request arguments gathered before the try, then rethrows
                 // with "throw;" so the caller still gets the original exception and stack trace.
-                FileManager.RaiseEvent<FileManagerFailedEventArgs>(instanceID, FileManagerEvent.Failed, new FileManagerFailedEventArgs(ex, FileManagerFailedAction.Traverse, additional));
+                FileManager.RaiseEvent<FileManagerFailedEventArgs>(instanceID, FileManagerEvent.Failed, new FileManagerFailedEventArgs(ex, FileManagerFailedAction.Traverse, failedActionParameters));
                 throw;
             }
         }
