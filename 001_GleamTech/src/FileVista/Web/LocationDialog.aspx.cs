@@ -280,7 +280,7 @@ namespace GleamTech.FileVista.Web
         }
 
         #region ResourceBundles
-        internal static ResourceBundle _R;
+        internal static ResourceBundle _scriptBundle;
 
         /// <summary>
         /// The script bundle is built once per AppDomain and shared by every request. The files are
@@ -288,14 +288,14 @@ namespace GleamTech.FileVista.Web
         /// </summary>
         static LocationDialog()
         {
-            var R = new ResourceBundle(FileVistaConfiguration.ResManager("locationdialog-combined.js"));
+            var scriptBundle = new ResourceBundle(FileVistaConfiguration.ResManager("locationdialog-combined.js"));
 
-            R.Add(FileVistaConfiguration.AssemblyResourceStore, "Js\\Util.js");
-            R.Add(FileVistaConfiguration.AssemblyResourceStore, "Js\\ToolTip.js");
-            R.Add(FileVistaConfiguration.AssemblyResourceStore, "Js\\Common.js");
-            R.Add(FileVistaConfiguration.AssemblyResourceStore, "Js\\LocationDialog.js");
+            scriptBundle.Add(FileVistaConfiguration.AssemblyResourceStore, "Js\\Util.js");
+            scriptBundle.Add(FileVistaConfiguration.AssemblyResourceStore, "Js\\ToolTip.js");
+            scriptBundle.Add(FileVistaConfiguration.AssemblyResourceStore, "Js\\Common.js");
+            scriptBundle.Add(FileVistaConfiguration.AssemblyResourceStore, "Js\\LocationDialog.js");
 
-            LocationDialog._R = R;
+            LocationDialog._scriptBundle = scriptBundle;
         }
         #endregion
 
@@ -331,7 +331,7 @@ namespace GleamTech.FileVista.Web
         {
             IncludeCssFile(ResourceManager.GetUrl(FileVistaConfiguration.AssemblyResourceStore, "Css\\Page.css"));
 
-            IncludeJsFile(ResourceManager.GetUrl(LocationDialog._R));
+            IncludeJsFile(ResourceManager.GetUrl(LocationDialog._scriptBundle));
         }
         #endregion
     }

@@ -17,7 +17,7 @@ namespace GleamTech.FileVista.Web
         protected string RememberedUsername;
         protected string DemoInfo;
 
-        internal static ResourceBundle _R;
+        internal static ResourceBundle _scriptBundle;
 
         protected HtmlForm formLogin;
         protected DropDownList DropDownListLanguages;
@@ -32,7 +32,7 @@ namespace GleamTech.FileVista.Web
             bundle.Add(FileVistaConfiguration.AssemblyResourceStore, @"Js\Json.js", null);
             bundle.Add(FileVistaConfiguration.AssemblyResourceStore, @"Js\Util.js", null);
             bundle.Add(FileVistaConfiguration.AssemblyResourceStore, @"Js\Login.js", null);
-            _R = bundle;
+            _scriptBundle = bundle;
         }
 
         /// <summary>
@@ -99,7 +99,7 @@ namespace GleamTech.FileVista.Web
         protected override void PagePreRender(object sender, EventArgs e)
         {
             IncludeCssFile(ResourceManager.GetUrl(FileVistaConfiguration.AssemblyResourceStore, @"Css\Page.css"), false);
-            IncludeJsFile(ResourceManager.GetUrl(_R), false, false);
+            IncludeJsFile(ResourceManager.GetUrl(_scriptBundle), false, false);
             // Runs in PreRender, after PageLoad has settled Language. The display and format
             // culture names are passed as parameters, so each combination gets its own bundle URL.
             IncludeJsFile(ResourceManager.GetUrl(FileVistaConfiguration.LocalizationBundle, new Dictionary<string, string>

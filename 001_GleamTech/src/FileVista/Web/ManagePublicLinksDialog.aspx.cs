@@ -82,47 +82,47 @@ namespace GleamTech.FileVista.Web
         }
 
         #region ResourceBundles
-        internal static ResourceBundle _n;
-        internal static ResourceBundle _R;
+        internal static ResourceBundle _cssBundle;
+        internal static ResourceBundle _jsBundle;
 
         static ManagePublicLinksDialogPage()
         {
-            var n = new ResourceBundle(FileVistaConfiguration.ResManager("managepubliclinksdialog-combined.css"));
+            var cssBundle = new ResourceBundle(FileVistaConfiguration.ResManager("managepubliclinksdialog-combined.css"));
 
-            n.Add(FileVistaConfiguration.AssemblyResourceStore, "Css\\Common.css");
-            n.Add(FileVistaConfiguration.AssemblyResourceStore, "Css\\GridView.css");
-            n.Add(FileVistaConfiguration.AssemblyResourceStore, "Css\\ContextMenu.css");
-            n.Add(FileVistaConfiguration.AssemblyResourceStore, "Css\\ModalDialog.css");
-            n.Add(FileVistaConfiguration.AssemblyResourceStore, "Css\\Page.css");
+            cssBundle.Add(FileVistaConfiguration.AssemblyResourceStore, "Css\\Common.css");
+            cssBundle.Add(FileVistaConfiguration.AssemblyResourceStore, "Css\\GridView.css");
+            cssBundle.Add(FileVistaConfiguration.AssemblyResourceStore, "Css\\ContextMenu.css");
+            cssBundle.Add(FileVistaConfiguration.AssemblyResourceStore, "Css\\ModalDialog.css");
+            cssBundle.Add(FileVistaConfiguration.AssemblyResourceStore, "Css\\Page.css");
 
-            ManagePublicLinksDialogPage._n = n;
+            ManagePublicLinksDialogPage._cssBundle = cssBundle;
 
-            var R = new ResourceBundle(FileVistaConfiguration.ResManager("managepubliclinksdialog-combined.js"));
+            var jsBundle = new ResourceBundle(FileVistaConfiguration.ResManager("managepubliclinksdialog-combined.js"));
 
-            R.Add(FileVistaConfiguration.AssemblyResourceStore, "Js\\Json.js");
-            R.Add(FileVistaConfiguration.AssemblyResourceStore, "Js\\Util.js");
-            R.Add(FileVistaConfiguration.AssemblyResourceStore, "Js\\IScroll.js");
-            R.Add(FileVistaConfiguration.AssemblyResourceStore, "Js\\GridView.js");
-            R.Add(FileVistaConfiguration.AssemblyResourceStore, "Js\\ContextMenu.js");
-            R.Add(FileVistaConfiguration.AssemblyResourceStore, "Js\\ModalDialog.js");
-            R.Add(FileVistaConfiguration.AssemblyResourceStore, "Js\\Common.js");
-            R.Add(FileVistaConfiguration.AssemblyResourceStore, "Js\\ManagePublicLinksDialog.js");
+            jsBundle.Add(FileVistaConfiguration.AssemblyResourceStore, "Js\\Json.js");
+            jsBundle.Add(FileVistaConfiguration.AssemblyResourceStore, "Js\\Util.js");
+            jsBundle.Add(FileVistaConfiguration.AssemblyResourceStore, "Js\\IScroll.js");
+            jsBundle.Add(FileVistaConfiguration.AssemblyResourceStore, "Js\\GridView.js");
+            jsBundle.Add(FileVistaConfiguration.AssemblyResourceStore, "Js\\ContextMenu.js");
+            jsBundle.Add(FileVistaConfiguration.AssemblyResourceStore, "Js\\ModalDialog.js");
+            jsBundle.Add(FileVistaConfiguration.AssemblyResourceStore, "Js\\Common.js");
+            jsBundle.Add(FileVistaConfiguration.AssemblyResourceStore, "Js\\ManagePublicLinksDialog.js");
 
             // The context menu XML is converted to JSON under the given name, so the client script
             // can read it as data.
-            R.Add(FileVistaConfiguration.AssemblyResourceStore, "UI\\Administration.ContextMenus.xml", xmlFileContents =>
+            jsBundle.Add(FileVistaConfiguration.AssemblyResourceStore, "UI\\Administration.ContextMenus.xml", xmlFileContents =>
                 XmlToJson.Convert(xmlFileContents, "GleamTech.FileVista.ManagePublicLinksDialogContextMenusData"));
 
-            ManagePublicLinksDialogPage._R = R;
+            ManagePublicLinksDialogPage._jsBundle = jsBundle;
         }
         #endregion
 
         #region Page Events
         protected override void PagePreRender(object sender, System.EventArgs e)
         {
-            IncludeCssFile(ResourceManager.GetUrl(ManagePublicLinksDialogPage._n));
+            IncludeCssFile(ResourceManager.GetUrl(ManagePublicLinksDialogPage._cssBundle));
 
-            IncludeJsFile(ResourceManager.GetUrl(ManagePublicLinksDialogPage._R));
+            IncludeJsFile(ResourceManager.GetUrl(ManagePublicLinksDialogPage._jsBundle));
 
             // The localization bundle is keyed by both the display culture and the format culture,
             // so each combination gets its own script.

@@ -12,7 +12,7 @@ namespace GleamTech.FileVista.Web
         protected string ActionBasePath;
         protected string InsertFileUltimateResourceBasePath;
 
-        internal static ResourceBundle _R;
+        internal static ResourceBundle _scriptBundle;
 
         static ShowDialogPage()
         {
@@ -22,7 +22,7 @@ namespace GleamTech.FileVista.Web
             bundle.Add(FileVistaConfiguration.AssemblyResourceStore, @"Js\Util.js", null);
             bundle.Add(FileVistaConfiguration.AssemblyResourceStore, @"Js\ModalDialog.js", null);
             bundle.Add(FileVistaConfiguration.AssemblyResourceStore, @"Js\ShowDialog.js", null);
-            _R = bundle;
+            _scriptBundle = bundle;
         }
 
         protected override void PageLoad(object sender, EventArgs e)
@@ -39,7 +39,7 @@ namespace GleamTech.FileVista.Web
         protected override void PagePreRender(object sender, EventArgs e)
         {
             IncludeCssFile(ResourceManager.GetUrl(FileVistaConfiguration.AssemblyResourceStore, @"Css\ModalDialog.css"), false);
-            IncludeJsFile(ResourceManager.GetUrl(_R), false, false);
+            IncludeJsFile(ResourceManager.GetUrl(_scriptBundle), false, false);
         }
     }
 }
