@@ -241,9 +241,9 @@ namespace GleamTech.DocumentUltimate
             var result = new DocumentConverterResult();
             // The engine is chosen first and disposed by the using block, even when Load or Save
             // throws. foundKnownEngine is used only for the Portable check below.
-            using (var iProcess = _GetProcess(DocumentFormatInfo.Get(inputContext.Format), DocumentFormatInfo.Get(outputContext.Format), engine, out foundKnownEngine))
+            using (var engineProvider = CreateEngineProvider(DocumentFormatInfo.Get(inputContext.Format), DocumentFormatInfo.Get(outputContext.Format), engine, out foundKnownEngine))
             {
-                iProcess.Load(inputContext);
+                engineProvider.Load(inputContext);
 
                 var pdfOutputOptions = outputContext.Options as PdfOutputOptions;
                 // The PDF goes through a second pass with the Portable engine when the output is
@@ -263,7 +263,7 @@ namespace GleamTech.DocumentUltimate
                         // The first engine writes to the temporary file with the caller's options.
                         // The Portable engine then reads that file back as PDF and writes the real
                         // output.
-                        iProcess.Save(new OutputContext(intermediateFile, outputContext.Options));
+                        engineProvider.Save(new OutputContext(intermediateFile, outputContext.Options));
 
                         intermediateProcess.Load(new InputContext(intermediateFile, new InputOptions(DocumentFormat.Pdf)));
 
@@ -277,7 +277,7 @@ namespace GleamTech.DocumentUltimate
                     }
                 }
                 else
-                    result.OutputFiles = iProcess.Save(outputContext);
+                    result.OutputFiles = engineProvider.Save(outputContext);
 
                 // result.Attachments is never null: a null value on the context becomes an empty
                 // array.
@@ -561,7 +561,7 @@ namespace GleamTech.DocumentUltimate
         /// Both format infos must be known here. Unlike _GetEngineName, a null info throws instead
         /// of meaning "unsupported".
         /// </summary>
-        private static EngineProviderBase _GetProcess(DocumentFormatInfo inputFormatInfo, DocumentFormatInfo outputFormatInfo, DocumentEngine? forcedEngine,
+        private static EngineProviderBase CreateEngineProvider(DocumentFormatInfo inputFormatInfo, DocumentFormatInfo outputFormatInfo, DocumentEngine? forcedEngine,
             out DocumentEngine foundKnownEngine)
         {
             if (inputFormatInfo == null)
