@@ -216,7 +216,7 @@ namespace GleamTech.FileVista
             return true;
         }
 
-        private User __User()
+        private User GetSignedInUser()
         {
             // Context.User is not a User when the session has expired or the user is not found.
             // Every action depends on this check before authorizing.
@@ -227,13 +227,13 @@ namespace GleamTech.FileVista
             return result;
         }
 
-        private void __RequireAdministrator(User user)
+        private void RequireAdministrator(User user)
         {
             if (!user.IsInRole("Administrator"))
                 throw new ApplicationException("Only administrator can execute this action.");
         }
 
-        private void __RequireAdministratorOrGroupManager(User user, int managedGroupId)
+        private void RequireAdministratorOrGroupManager(User user, int managedGroupId)
         {
             // A non-administrator passes only if all three hold: they are in the GroupManager
             // role, they belong to the requested group, and they are a manager of that group. The
@@ -243,7 +243,7 @@ namespace GleamTech.FileVista
                 throw new ApplicationException("Only administrator or group manager can execute this action.");
         }
 
-        private string __DisplayDateTimeString(DateTime? dateTime, string format = null)
+        private string DisplayDateTimeString(DateTime? dateTime, string format = null)
         {
             if (!dateTime.HasValue)
                 return string.Empty;
@@ -265,12 +265,12 @@ namespace GleamTech.FileVista
             int? managedGroupId
         )
         {
-            var user = __User();
+            var user = GetSignedInUser();
 
             if (managedGroupId.HasValue)
-                __RequireAdministratorOrGroupManager(user, managedGroupId.Value);
+                RequireAdministratorOrGroupManager(user, managedGroupId.Value);
             else
-                __RequireAdministrator(user);
+                RequireAdministrator(user);
 
             try
             {
@@ -284,7 +284,7 @@ namespace GleamTech.FileVista
                 foreach (var u in managedGroupId.HasValue ?
                     ApplicationContext.DataContext.GetUsers(managedGroupId.Value, user.ModelId, ApplicationContext.Settings.AdministratorsGroupId) :
                     ApplicationContext.DataContext.GetUsers())
-                    result.Users.Add(new object[] { u.Id, u.Description, u.Name, u.FullName, u.LoginCount, __DisplayDateTimeString(u.LastLoginTime), __DisplayDateTimeString(u.CreationTime), __DisplayDateTimeString(u.LastModifiedTime) });
+                    result.Users.Add(new object[] { u.Id, u.Description, u.Name, u.FullName, u.LoginCount, DisplayDateTimeString(u.LastLoginTime), DisplayDateTimeString(u.CreationTime), DisplayDateTimeString(u.LastModifiedTime) });
 
                 return result;
             }
@@ -297,8 +297,8 @@ namespace GleamTech.FileVista
 
         public CollectionResult GetGroups()
         {
-            var user = __User();
-            __RequireAdministrator(user);
+            var user = GetSignedInUser();
+            RequireAdministrator(user);
 
             try
             {
@@ -308,7 +308,7 @@ namespace GleamTech.FileVista
                 };
 
                 foreach (var g in ApplicationContext.DataContext.GroupGetAll())
-                    result.Groups.Add(new object[] { g.Id, g.Description, g.Name, g.MemberCount, __DisplayDateTimeString(g.CreationTime), __DisplayDateTimeString(g.LastModifiedTime) });
+                    result.Groups.Add(new object[] { g.Id, g.Description, g.Name, g.MemberCount, DisplayDateTimeString(g.CreationTime), DisplayDateTimeString(g.LastModifiedTime) });
 
                 return result;
             }
@@ -323,12 +323,12 @@ namespace GleamTech.FileVista
             int? managedGroupId
         )
         {
-            var user = __User();
+            var user = GetSignedInUser();
 
             if (managedGroupId.HasValue)
-                __RequireAdministratorOrGroupManager(user, managedGroupId.Value);
+                RequireAdministratorOrGroupManager(user, managedGroupId.Value);
             else
-                __RequireAdministrator(user);
+                RequireAdministrator(user);
 
             try
             {
@@ -349,8 +349,8 @@ namespace GleamTech.FileVista
                         rf.Description,
                         rf.Name,
                         rfLocation.ToCensoredString(), //Censor the sensitive information within the location such as user name and password
-                        __DisplayDateTimeString(rf.CreationTime),
-                        __DisplayDateTimeString(rf.LastModifiedTime)
+                        DisplayDateTimeString(rf.CreationTime),
+                        DisplayDateTimeString(rf.LastModifiedTime)
                     });
                 }
 
@@ -371,12 +371,12 @@ namespace GleamTech.FileVista
             string toDate
         )
         {
-            var user = __User();
+            var user = GetSignedInUser();
 
             if (managedGroupId.HasValue)
-                __RequireAdministratorOrGroupManager(user, managedGroupId.Value);
+                RequireAdministratorOrGroupManager(user, managedGroupId.Value);
             else
-                __RequireAdministrator(user);
+                RequireAdministrator(user);
 
             try
             {
@@ -407,7 +407,7 @@ namespace GleamTech.FileVista
                 foreach (var e in managedGroupId.HasValue ?
                     ApplicationContext.DataContext.LogEvents(typesValue, userNameValue, fromDateValue, toDateValue, managedGroupId.Value, user.ModelId, ApplicationContext.Settings.AdministratorsGroupId) :
                     ApplicationContext.DataContext.GetEventModels(userNameValue, fromDateValue, toDateValue, typesValue))
-                    result.Events.Add(new object[] { e.Id, e.Type, __DisplayDateTimeString(e.DateTime, "dateonly"), __DisplayDateTimeString(e.DateTime, "timeonly"), e.User });
+                    result.Events.Add(new object[] { e.Id, e.Type, DisplayDateTimeString(e.DateTime, "dateonly"), DisplayDateTimeString(e.DateTime, "timeonly"), e.User });
 
                 return result;
             }
@@ -425,7 +425,7 @@ namespace GleamTech.FileVista
             string name
         )
         {
-            var user = __User();
+            var user = GetSignedInUser();
 
             // A search needs all three of root folder, path and name. Only then is the per-role
             // branch below used instead of the role check here.
@@ -434,9 +434,9 @@ namespace GleamTech.FileVista
             if (!searching)
             {
                 if (managedGroupId.HasValue)
-                    __RequireAdministratorOrGroupManager(user, managedGroupId.Value);
+                    RequireAdministratorOrGroupManager(user, managedGroupId.Value);
                 else
-                    __RequireAdministrator(user);
+                    RequireAdministrator(user);
             }
 
             try
@@ -472,15 +472,15 @@ namespace GleamTech.FileVista
                         PublicLinkHandler.GetAbsolutePath(publicLink),  
                         publicLink.UserName, 
                         publicLink.HitCount,
-                        __DisplayDateTimeString(publicLink.LastHitTime), 
+                        DisplayDateTimeString(publicLink.LastHitTime), 
                         !publicLink.ExpirationTime.HasValue ? 
                             string.Empty : 
-                            (PublicLinkHandler.IsExpired(publicLink) ? user.Language.GetEntry("FileVista.Label.Expired") : user.Language.GetEntry("FileVista.Label.NotExpired")) + " (" + __DisplayDateTimeString(publicLink.ExpirationTime, "displayonly") + ")",
+                            (PublicLinkHandler.IsExpired(publicLink) ? user.Language.GetEntry("FileVista.Label.Expired") : user.Language.GetEntry("FileVista.Label.NotExpired")) + " (" + DisplayDateTimeString(publicLink.ExpirationTime, "displayonly") + ")",
                         !publicLink.HitLimit.HasValue ? 
                             string.Empty :
                             (PublicLinkHandler.IsHitLimitReached(publicLink) ? user.Language.GetEntry("FileVista.Label.Reached") : user.Language.GetEntry("FileVista.Label.NotReached")) + " (" + publicLink.HitLimit.ToString() + ")",
-                        __DisplayDateTimeString(publicLink.CreationTime), 
-                        __DisplayDateTimeString(publicLink.LastModifiedTime)  
+                        DisplayDateTimeString(publicLink.CreationTime), 
+                        DisplayDateTimeString(publicLink.LastModifiedTime)  
                     });
 
                 return result;
@@ -498,12 +498,12 @@ namespace GleamTech.FileVista
             int? managedGroupId
         )
         {
-            var user = __User();
+            var user = GetSignedInUser();
 
             if (managedGroupId.HasValue)
-                __RequireAdministratorOrGroupManager(user, managedGroupId.Value);
+                RequireAdministratorOrGroupManager(user, managedGroupId.Value);
             else
-                __RequireAdministrator(user);
+                RequireAdministrator(user);
 
             try
             {
@@ -564,11 +564,11 @@ namespace GleamTech.FileVista
             bool createIfNotExists
         )
         {
-            var user = __User();
+            var user = GetSignedInUser();
 
             if (managedGroupId.HasValue)
             {
-                __RequireAdministratorOrGroupManager(user, managedGroupId.Value);
+                RequireAdministratorOrGroupManager(user, managedGroupId.Value);
 
                 // A group manager must name a root folder that the group has an access control
                 // entry for. A null id is rejected here rather than later.
@@ -576,7 +576,7 @@ namespace GleamTech.FileVista
                     throw new ApplicationException("Group does not have access to this root folder.");
             }
             else
-                __RequireAdministrator(user);
+                RequireAdministrator(user);
 
             Location rootFolderLocation = null;
 
@@ -687,13 +687,13 @@ namespace GleamTech.FileVista
             int? managedGroupId
         )
         {
-            var user = __User();
+            var user = GetSignedInUser();
 
             bool userHasAnotherMembership = false;
 
             if (managedGroupId.HasValue)
             {
-                __RequireAdministratorOrGroupManager(user, managedGroupId.Value);
+                RequireAdministratorOrGroupManager(user, managedGroupId.Value);
 
                 // Neither a group manager nor an administrator can delete themselves.
                 if (userId == user.ModelId)
@@ -716,7 +716,7 @@ namespace GleamTech.FileVista
             }
             else
             {
-                __RequireAdministrator(user);
+                RequireAdministrator(user);
 
                 if (userId == user.ModelId)
                     throw new ApplicationException(user.Language.GetEntry("633"));
@@ -748,12 +748,12 @@ namespace GleamTech.FileVista
 
         public bool DeleteUsers(int[] userIds, int? managedGroupId)
         {
-            var user = __User();
+            var user = GetSignedInUser();
 
             if (managedGroupId.HasValue)
-                __RequireAdministratorOrGroupManager(user, managedGroupId.Value);
+                RequireAdministratorOrGroupManager(user, managedGroupId.Value);
             else
-                __RequireAdministrator(user);
+                RequireAdministrator(user);
 
             // The users are processed one by one, and a failed check throws mid-loop. The users
             // handled earlier stay deleted, and the later ones are left untouched.
@@ -810,11 +810,11 @@ namespace GleamTech.FileVista
             int? managedGroupId
         )
         {
-            var user = __User();
+            var user = GetSignedInUser();
 
             if (managedGroupId.HasValue)
             {
-                __RequireAdministratorOrGroupManager(user, managedGroupId.Value);
+                RequireAdministratorOrGroupManager(user, managedGroupId.Value);
 
                 if (ApplicationContext.DataContext.MembershipExists(userId, ApplicationContext.Settings.AdministratorsGroupId))
                     throw new ApplicationException(user.Language.GetEntry("663"));
@@ -829,7 +829,7 @@ namespace GleamTech.FileVista
             }
             else
             {
-                __RequireAdministrator(user);
+                RequireAdministrator(user);
 
                 if (FileVistaConfiguration.Current.DemoMode.Enabled && userId == FileVistaConfiguration.Current.DemoMode.AdministratorId)
                     throw new ApplicationException(user.Language.GetEntry("519"));
@@ -862,8 +862,8 @@ namespace GleamTech.FileVista
             int groupId
         )
         {
-            var user = __User();
-            __RequireAdministrator(user);
+            var user = GetSignedInUser();
+            RequireAdministrator(user);
 
             // The administrators group can never be deleted, because the authorization checks
             // depend on its id.
@@ -888,8 +888,8 @@ namespace GleamTech.FileVista
             string newGroupName
         )
         {
-            var user = __User();
-            __RequireAdministrator(user);
+            var user = GetSignedInUser();
+            RequireAdministrator(user);
 
             if (ApplicationContext.DataContext.UserOrGroupExists(newGroupName))
                 throw new ApplicationException(user.Language.GetEntry("520"));
@@ -911,8 +911,8 @@ namespace GleamTech.FileVista
             int rootFolderId
         )
         {
-            var user = __User();
-            __RequireAdministrator(user);
+            var user = GetSignedInUser();
+            RequireAdministrator(user);
 
             if (FileVistaConfiguration.Current.DemoMode.Enabled)
                 throw new ApplicationException(user.Language.GetEntry("518"));
@@ -935,8 +935,8 @@ namespace GleamTech.FileVista
             string newRootFolderName
         )
         {
-            var user = __User();
-            __RequireAdministrator(user);
+            var user = GetSignedInUser();
+            RequireAdministrator(user);
 
             if (FileVistaConfiguration.Current.DemoMode.Enabled)
                 throw new ApplicationException(user.Language.GetEntry("521"));
@@ -965,7 +965,7 @@ namespace GleamTech.FileVista
             int? managedGroupId
         )
         {
-            var user = __User();
+            var user = GetSignedInUser();
 
             // The owner is looked up before authorization, so every branch can compare it with the
             // caller.
@@ -973,7 +973,7 @@ namespace GleamTech.FileVista
 
             if (managedGroupId.HasValue)
             {
-                __RequireAdministratorOrGroupManager(user, managedGroupId.Value);
+                RequireAdministratorOrGroupManager(user, managedGroupId.Value);
 
                 // Links owned by the caller are always deletable by a group manager. The checks
                 // below apply only to links created by others.
@@ -1024,7 +1024,7 @@ namespace GleamTech.FileVista
             bool useUpn,
             string nameStartsWith)
         {
-            __RequireAdministrator(__User());
+            RequireAdministrator(GetSignedInUser());
 
             if (FileVistaConfiguration.Current.DemoMode.Enabled)
                 throw new Exception("This feature is disabled in live demo.");
@@ -1126,9 +1126,9 @@ namespace GleamTech.FileVista
             List<ImportedUser> users
         )
         {
-            User user = __User();
+            User user = GetSignedInUser();
 
-            __RequireAdministrator(user);
+            RequireAdministrator(user);
 
             if (FileVistaConfiguration.Current.DemoMode.Enabled)
                 throw new Exception("This feature is disabled in live demo.");
