@@ -144,11 +144,11 @@ internal class CadDocumentConverter : EngineProviderBase
 			ImageOutputOptions imageOutputOptions = conversionContext.OutputContext.Options as ImageOutputOptions ?? new ImageOutputOptions();
 			// Square raster of 1085 units at 96 dpi, scaled to the requested resolution: 300 dpi
 			// gives 1085 * 300 / 96 = 3390.625.
-			double num = 1085.0 * imageOutputOptions.Resolution / 96.0;
-			double num2 = 1085.0 * imageOutputOptions.Resolution / 96.0;
+			double width = 1085.0 * imageOutputOptions.Resolution / 96.0;
+			double height = 1085.0 * imageOutputOptions.Resolution / 96.0;
 			ApplyRenderSettings(conversionContext.InputContext.Options, cadImage.Painter.Settings);
 			cadImage.Painter.Settings.TTFSmoothing = TtfSmoothing.Enabled;
-			cadImage.SaveToStream(stream, TiffImageHelper.GetImageFormat(conversionContext.OutputContext.Format), new CadRectangle(0.0, 0.0, num, num2));
+			cadImage.SaveToStream(stream, TiffImageHelper.GetImageFormat(conversionContext.OutputContext.Format), new CadRectangle(0.0, 0.0, width, height));
 			break;
 		}
 		}

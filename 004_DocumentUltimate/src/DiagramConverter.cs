@@ -79,18 +79,18 @@ internal class DiagramConverter : EngineProviderBase
 		{
 		case GleamTech.DocumentUltimate.DocumentFormat.Svg:
 		{
-			SvgSaveOptions2 tmpOptions = (SvgSaveOptions2)options;
+			SvgSaveOptions2 svgOptions = (SvgSaveOptions2)options;
 			// Writes one output per page. pageNumber counts from 1 but PageIndex counts from 0, so
 			// page 1 is saved with index 0. The same options object is changed before every page,
 			// so pages must be saved one after another.
 			return SavePages(conversionContext, new PageRange("all"), document.Pages.Count, delegate(int pageNumber, string path)
 			{
-				tmpOptions.PageIndex = pageNumber - 1;
-				document.Save(path, tmpOptions);
+				svgOptions.PageIndex = pageNumber - 1;
+				document.Save(path, svgOptions);
 			}, delegate(int pageNumber, Stream stream)
 			{
-				tmpOptions.PageIndex = pageNumber - 1;
-				document.Save(stream, tmpOptions);
+				svgOptions.PageIndex = pageNumber - 1;
+				document.Save(stream, svgOptions);
 			});
 		}
 		case GleamTech.DocumentUltimate.DocumentFormat.Bmp:
@@ -101,15 +101,15 @@ internal class DiagramConverter : EngineProviderBase
 		{
 			// Tif is not in this case. It goes through the default branch and is written as a
 			// single file. Its options set no PageCount, unlike the per-page formats.
-			ImageSaveOptions4 tmpOptions2 = (ImageSaveOptions4)options;
+			ImageSaveOptions4 imageOptions = (ImageSaveOptions4)options;
 			return SavePages(conversionContext, new PageRange("all"), document.Pages.Count, delegate(int pageNumber, string path)
 			{
-				tmpOptions2.PageIndex = pageNumber - 1;
-				document.Save(path, tmpOptions2);
+				imageOptions.PageIndex = pageNumber - 1;
+				document.Save(path, imageOptions);
 			}, delegate(int pageNumber, Stream stream)
 			{
-				tmpOptions2.PageIndex = pageNumber - 1;
-				document.Save(stream, tmpOptions2);
+				imageOptions.PageIndex = pageNumber - 1;
+				document.Save(stream, imageOptions);
 			});
 		}
 		default:

@@ -40,10 +40,10 @@ internal abstract class EngineProviderBase : IDisposable
 
 	internal static void RegisterAssembly(Assembly assembly)
 	{
-		Type inheritedClass = typeof(EngineProviderBase);
-		foreach (Type findInheritedClass in TypeCache.Get(assembly).FindInheritedClasses(inheritedClass, true))
+		Type baseType = typeof(EngineProviderBase);
+		foreach (Type engineType in TypeCache.Get(assembly).FindInheritedClasses(baseType, true))
 		{
-			RegisterType(findInheritedClass);
+			RegisterType(engineType);
 		}
 	}
 
@@ -127,8 +127,8 @@ internal abstract class EngineProviderBase : IDisposable
 			diskLoadCallback((string)physicalPath);
 			return;
 		}
-		using Stream obj = conversionContext.InputContext.File.OpenRead();
-		streamLoadCallback(obj);
+		using Stream stream = conversionContext.InputContext.File.OpenRead();
+		streamLoadCallback(stream);
 	}
 
 	protected static string[] SaveToContext(ConversionContext conversionContext, Action<string> diskSaveCallback, Action<Stream> streamSaveCallback)
@@ -140,8 +140,8 @@ internal abstract class EngineProviderBase : IDisposable
 		}
 		else
 		{
-			using Stream obj = conversionContext.OutputContext.File.OpenWrite();
-			streamSaveCallback(obj);
+			using Stream stream = conversionContext.OutputContext.File.OpenWrite();
+			streamSaveCallback(stream);
 		}
 		// Returns the output name as configured, not the resolved physical path.
 		return new string[1] { conversionContext.OutputContext.File.File };
@@ -152,7 +152,7 @@ internal abstract class EngineProviderBase : IDisposable
 		List<string> list = new List<string>();
 		// All page names are padded to the width of the final page number. For example, with final
 		// page 120, page 7 becomes "007".
-		int num = CountDigits(finalPageNumber);
+		int digitCount = CountDigits(finalPageNumber);
 		conversionContext.FinalPageNumber = finalPageNumber;
 		// An output that cannot be serialized receives only the first page of the range.
 		foreach (int item in (!conversionContext.OutputContext.File.CanSerialize) ? range.Enumerate(finalPageNumber).Take(1) : range.Enumerate(finalPageNumber))
@@ -160,7 +160,7 @@ internal abstract class EngineProviderBase : IDisposable
 			// Each page gets its own clone, so the shared output provider keeps its original file
 			// name.
 			FileProvider fileProvider = conversionContext.OutputContext.File.Clone();
-			fileProvider.File = BuildPageFileName(conversionContext.OutputContext.File.File, item, num);
+			fileProvider.File = BuildPageFileName(conversionContext.OutputContext.File.File, item, digitCount);
 			conversionContext.CurrentPageNumber = item;
 			if (PhysicalFileHelper.TryGetPhysicalPath(fileProvider, out var physicalPath))
 			{
@@ -169,8 +169,8 @@ internal abstract class EngineProviderBase : IDisposable
 			}
 			else
 			{
-				using Stream obj = fileProvider.OpenWrite();
-				streamSaveCallback(item, obj);
+				using Stream stream = fileProvider.OpenWrite();
+				streamSaveCallback(item, stream);
 			}
 			list.Add(fileProvider.File);
 		}

@@ -34,16 +34,16 @@ internal partial class PresentationConverter : EngineProviderBase {
             int index = pageNumber - 1;
             // The scale is taken relative to 72 dpi: Resolution 144 gives 2.0 and 96 gives about
             // 1.33, applied to both axes.
-            float num = (float)(imageOptions.Resolution / 72.0);
-            using (Bitmap bitmap = owner.document.Slides[index].GetThumbnail(num, num)) {
+            float scale = (float)(imageOptions.Resolution / 72.0);
+            using (Bitmap bitmap = owner.document.Slides[index].GetThumbnail(scale, scale)) {
                 bitmap.Save(path, TiffImageHelper.GetImageFormat(outputContext.Format));
             }
         }
 
         internal void RenderPageToStream(int pageNumber, Stream stream) {
             int index = pageNumber - 1;
-            float num = (float)(imageOptions.Resolution / 72.0);
-            using (Bitmap bitmap = owner.document.Slides[index].GetThumbnail(num, num)) {
+            float scale = (float)(imageOptions.Resolution / 72.0);
+            using (Bitmap bitmap = owner.document.Slides[index].GetThumbnail(scale, scale)) {
                 bitmap.Save(stream, TiffImageHelper.GetImageFormat(outputContext.Format));
             }
         }

@@ -151,10 +151,10 @@ internal partial class PresentationConverter : EngineProviderBase {
     }
 
     private static PresentationLoadOptions CreateLoadOptions(GleamTech.DocumentUltimate.InputContext inputContext) {
-        PresentationLoadOptions obj = new PresentationLoadOptions();
-        obj.LoadFormat = GetLoadFormat(inputContext);
-        obj.Password = inputContext.Options.Password;
-        return obj;
+        PresentationLoadOptions loadOptions = new PresentationLoadOptions();
+        loadOptions.LoadFormat = GetLoadFormat(inputContext);
+        loadOptions.Password = inputContext.Options.Password;
+        return loadOptions;
     }
 
     /// <summary>

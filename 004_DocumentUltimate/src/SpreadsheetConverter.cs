@@ -95,9 +95,9 @@ internal partial class SpreadsheetConverter : EngineProviderBase {
     }
 
     private static SpreadsheetLoadOptions CreateLoadOptions(GleamTech.DocumentUltimate.InputContext inputContext) {
-        SpreadsheetLoadOptions obj = new SpreadsheetLoadOptions();
-        obj.Password = inputContext.Options.Password;
-        return obj;
+        SpreadsheetLoadOptions loadOptions = new SpreadsheetLoadOptions();
+        loadOptions.Password = inputContext.Options.Password;
+        return loadOptions;
     }
 
     /// <summary>

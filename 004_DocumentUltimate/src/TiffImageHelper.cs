@@ -19,9 +19,9 @@ internal static class TiffImageHelper
     /// </summary>
     public static Bitmap ScaleToResolution(Image original, float resolution)
     {
-        int num = (int)((float)original.Width * resolution / original.HorizontalResolution);
+        int width = (int)((float)original.Width * resolution / original.HorizontalResolution);
         int height = (int)((float)original.Height * resolution / original.VerticalResolution);
-        Bitmap bitmap = new Bitmap(num, height);
+        Bitmap bitmap = new Bitmap(width, height);
         bitmap.SetResolution(resolution, resolution);
         using (Graphics graphics = Graphics.FromImage(bitmap))
         {

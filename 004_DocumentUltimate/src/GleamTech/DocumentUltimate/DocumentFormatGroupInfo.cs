@@ -69,11 +69,11 @@ namespace GleamTech.DocumentUltimate
 			formats = new HashSet<DocumentFormatInfo>();
 
 			// A format joins this group only when its FormatGroup equals this value.
-			foreach (DocumentFormatInfo current in DocumentFormatInfo.Enumerate())
+			foreach (DocumentFormatInfo formatInfo in DocumentFormatInfo.Enumerate())
 			{
-				if (current.FormatGroup == formatGroup)
+				if (formatInfo.FormatGroup == formatGroup)
 				{
-					formats.Add(current);
+					formats.Add(formatInfo);
 				}
 			}
 
@@ -94,11 +94,11 @@ namespace GleamTech.DocumentUltimate
 		public IEnumerable<DocumentFormatInfo> EnumerateFormats(DocumentFormatSupport formatSupport, DocumentEngine engine)
 		{
 			// Lazy: the support filter runs only when the result is enumerated.
-			foreach (DocumentFormatInfo current in formats)
+			foreach (DocumentFormatInfo formatInfo in formats)
 			{
-				if (current.SupportedFor(formatSupport, engine))
+				if (formatInfo.SupportedFor(formatSupport, engine))
 				{
-					yield return current;
+					yield return formatInfo;
 				}
 			}
 			yield break;
@@ -111,11 +111,11 @@ namespace GleamTech.DocumentUltimate
 		/// <param name="engineFilter">Specifies the engine filter to be tested against supportedForEngines in <see cref="DocumentFormatAttribute"/>.</param>
 		public IEnumerable<DocumentFormatInfo> EnumerateFormats(DocumentFormatSupport formatSupport = DocumentFormatSupport.Either, DocumentEngineFilter engineFilter = DocumentEngineFilter.Any)
 		{
-			foreach (DocumentFormatInfo current in formats)
+			foreach (DocumentFormatInfo formatInfo in formats)
 			{
-				if (current.SupportedFor(formatSupport, engineFilter))
+				if (formatInfo.SupportedFor(formatSupport, engineFilter))
 				{
-					yield return current;
+					yield return formatInfo;
 				}
 			}
 			yield break;
@@ -138,13 +138,13 @@ namespace GleamTech.DocumentUltimate
 		{
 			// A group is yielded at most once, on its first supported format. The break prevents
 			// duplicates, and groups with no supported format are skipped.
-			foreach (DocumentFormatGroupInfo current in groups.Values)
+			foreach (DocumentFormatGroupInfo groupInfo in groups.Values)
 			{
-				foreach (DocumentFormatInfo current2 in current.formats)
+				foreach (DocumentFormatInfo formatInfo in groupInfo.formats)
 				{
-					if (current2.SupportedFor(formatSupport, engine))
+					if (formatInfo.SupportedFor(formatSupport, engine))
 					{
-						yield return current;
+						yield return groupInfo;
 						break;
 					}
 				}
@@ -159,13 +159,13 @@ namespace GleamTech.DocumentUltimate
 		/// <param name="engineFilter">Specifies the engine filter to be tested against supportedForEngines in <see cref="DocumentFormatAttribute"/>.</param>
 		public static IEnumerable<DocumentFormatGroupInfo> Enumerate(DocumentFormatSupport formatSupport = DocumentFormatSupport.Either, DocumentEngineFilter engineFilter = DocumentEngineFilter.Any)
 		{
-			foreach (DocumentFormatGroupInfo current in groups.Values)
+			foreach (DocumentFormatGroupInfo groupInfo in groups.Values)
 			{
-				foreach (DocumentFormatInfo current2 in current.formats)
+				foreach (DocumentFormatInfo formatInfo in groupInfo.formats)
 				{
-					if (current2.SupportedFor(formatSupport, engineFilter))
+					if (formatInfo.SupportedFor(formatSupport, engineFilter))
 					{
-						yield return current;
+						yield return groupInfo;
 						break;
 					}
 				}

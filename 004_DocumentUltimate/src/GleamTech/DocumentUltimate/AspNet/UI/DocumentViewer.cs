@@ -78,12 +78,12 @@ namespace GleamTech.DocumentUltimate.AspNet.UI
             {
                 // GetCultureInfo throws for a null or unknown culture name, so a bad value fails
                 // here and state is left unchanged.
-                var value2 = CultureInfo.GetCultureInfo(value);
+                var culture = CultureInfo.GetCultureInfo(value);
 
                 // State keeps the requested culture name, while _displayLanguage holds the closest
                 // culture the CultureManager finds; the two can differ.
-                State.DisplayCulture = value2.Name;
-                _displayLanguage = DocumentUltimateWebConfiguration.CultureManager.FindClosestCulture(value2, false).Name;
+                State.DisplayCulture = culture.Name;
+                _displayLanguage = DocumentUltimateWebConfiguration.CultureManager.FindClosestCulture(culture, false).Name;
             }
         }
 
