@@ -109,21 +109,21 @@ namespace GleamTech.FileVista.Web
                         managedGroups.Add(group.Value);
                 }
 
-                var builder2 = new StringBuilder();
+                var managedGroupsBuilder = new StringBuilder();
 
-                builder2.Append("[");
+                managedGroupsBuilder.Append("[");
                 // Writes [name, id] pairs and puts a separator between entries only, so no
                 // trailing comma appears; with no managed groups the result is "[]".
                 for (int i = 0; i < managedGroups.Count; i++)
                 {
-                    builder2.AppendFormat("[\"{0}\", \"{1}\"]", HttpUtility.JavaScriptStringEncode(managedGroups[i].Name), managedGroups[i].ModelId);
+                    managedGroupsBuilder.AppendFormat("[\"{0}\", \"{1}\"]", HttpUtility.JavaScriptStringEncode(managedGroups[i].Name), managedGroups[i].ModelId);
 
                     if (i < managedGroups.Count - 1)
-                        builder2.Append(", ");
+                        managedGroupsBuilder.Append(", ");
                 }
-                builder2.Append("]");
+                managedGroupsBuilder.Append("]");
 
-                ManagedGroups = builder2.ToString();
+                ManagedGroups = managedGroupsBuilder.ToString();
             }
             // Closes the sections array for both branches.
             builder.Append("]");

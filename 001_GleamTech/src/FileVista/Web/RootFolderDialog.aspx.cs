@@ -180,7 +180,7 @@ namespace GleamTech.FileVista.Web
 			{
 				return;
 			}
-			bool flag = false;
+			bool failed = false;
 			string text = string.Empty;
 			try
 			{
@@ -259,13 +259,13 @@ namespace GleamTech.FileVista.Web
 			}
 			catch (Exception ex)
 			{
-				flag = true;
+				failed = true;
 				text = ex.Message;
 			}
 			finally
 			{
 				ClientMessage.Value = text;
-				OnLoadCommand.Value = (flag ? "Message" : "RefreshClose");
+				OnLoadCommand.Value = (failed ? "Message" : "RefreshClose");
 			}
 		}
 
@@ -365,70 +365,70 @@ namespace GleamTech.FileVista.Web
 				{
 					accessControlEntryModel.AllowedPermissions &= ~groupAccessControlEntry.DeniedPermissions;
 					accessControlEntryModel.AllowedNotifications &= ~groupAccessControlEntry.DeniedNotifications;
-					ByteSizeValue byteSizeValue = null;
+					ByteSizeValue entryQuota = null;
 					if (accessControlEntryModel.QuotaSize.HasValue && accessControlEntryModel.QuotaUnit.HasValue)
 					{
-						byteSizeValue = new ByteSizeValue(accessControlEntryModel.QuotaSize.Value, (ByteSizeUnit)accessControlEntryModel.QuotaUnit.Value);
+						entryQuota = new ByteSizeValue(accessControlEntryModel.QuotaSize.Value, (ByteSizeUnit)accessControlEntryModel.QuotaUnit.Value);
 					}
-					ByteSizeValue byteSizeValue2 = null;
+					ByteSizeValue groupQuota = null;
 					if (groupAccessControlEntry.QuotaSize.HasValue && groupAccessControlEntry.QuotaUnit.HasValue)
 					{
-						byteSizeValue2 = new ByteSizeValue(groupAccessControlEntry.QuotaSize.Value, (ByteSizeUnit)groupAccessControlEntry.QuotaUnit.Value);
+						groupQuota = new ByteSizeValue(groupAccessControlEntry.QuotaSize.Value, (ByteSizeUnit)groupAccessControlEntry.QuotaUnit.Value);
 					}
 					if (accessControlEntryModel.LimitDiskUsage == true && groupAccessControlEntry.LimitDiskUsage == true)
 					{
-						if (byteSizeValue2 != null && byteSizeValue != null && byteSizeValue2.SizeInBytes < byteSizeValue.SizeInBytes)
+						if (groupQuota != null && entryQuota != null && groupQuota.SizeInBytes < entryQuota.SizeInBytes)
 						{
-							byteSizeValue = byteSizeValue2;
+							entryQuota = groupQuota;
 						}
 					}
-					else if (groupAccessControlEntry.LimitDiskUsage == true && byteSizeValue2 != null)
+					else if (groupAccessControlEntry.LimitDiskUsage == true && groupQuota != null)
 					{
 						accessControlEntryModel.LimitDiskUsage = true;
-						byteSizeValue = byteSizeValue2;
+						entryQuota = groupQuota;
 					}
-					if (byteSizeValue != null)
+					if (entryQuota != null)
 					{
 						// The cast assumes the chosen size fits in an int in its own unit.
-						accessControlEntryModel.QuotaSize = (int)byteSizeValue.Size;
-						accessControlEntryModel.QuotaUnit = (int)byteSizeValue.Unit;
+						accessControlEntryModel.QuotaSize = (int)entryQuota.Size;
+						accessControlEntryModel.QuotaUnit = (int)entryQuota.Unit;
 					}
-					FileTypeSet fileTypeSet = FileTypeSet.Parse(accessControlEntryModel.AllowedFileTypes);
-					FileTypeSet fileTypeSet2 = FileTypeSet.Parse(accessControlEntryModel.DeniedFileTypes);
-					FileTypeSet fileTypeSet3 = FileTypeSet.Parse(groupAccessControlEntry.AllowedFileTypes);
-					FileTypeSet fileTypeSet4 = FileTypeSet.Parse(groupAccessControlEntry.DeniedFileTypes);
+					FileTypeSet allowedFileTypes = FileTypeSet.Parse(accessControlEntryModel.AllowedFileTypes);
+					FileTypeSet deniedFileTypes = FileTypeSet.Parse(accessControlEntryModel.DeniedFileTypes);
+					FileTypeSet groupAllowedFileTypes = FileTypeSet.Parse(groupAccessControlEntry.AllowedFileTypes);
+					FileTypeSet groupDeniedFileTypes = FileTypeSet.Parse(groupAccessControlEntry.DeniedFileTypes);
 					// When both sides restrict file types, the group's denied types are removed
 					// from the entry's allowed list. When only the group restricts, its lists
 					// replace the entry's.
 					if (accessControlEntryModel.RestrictFileTypes == true && groupAccessControlEntry.RestrictFileTypes == true)
 					{
-						if (fileTypeSet != null && fileTypeSet4 != null)
+						if (allowedFileTypes != null && groupDeniedFileTypes != null)
 						{
-							fileTypeSet.ExceptWith(fileTypeSet4);
+							allowedFileTypes.ExceptWith(groupDeniedFileTypes);
 						}
 					}
 					else if (groupAccessControlEntry.RestrictFileTypes == true)
 					{
-						if (fileTypeSet3 != null)
+						if (groupAllowedFileTypes != null)
 						{
-							fileTypeSet = fileTypeSet3;
+							allowedFileTypes = groupAllowedFileTypes;
 						}
-						if (fileTypeSet4 != null)
+						if (groupDeniedFileTypes != null)
 						{
-							fileTypeSet2 = fileTypeSet4;
+							deniedFileTypes = groupDeniedFileTypes;
 						}
-						if (fileTypeSet != null || fileTypeSet2 != null)
+						if (allowedFileTypes != null || deniedFileTypes != null)
 						{
 							accessControlEntryModel.RestrictFileTypes = true;
 						}
 					}
-					if (fileTypeSet != null)
+					if (allowedFileTypes != null)
 					{
-						accessControlEntryModel.AllowedFileTypes = fileTypeSet.ToString();
+						accessControlEntryModel.AllowedFileTypes = allowedFileTypes.ToString();
 					}
-					if (fileTypeSet2 != null)
+					if (deniedFileTypes != null)
 					{
-						accessControlEntryModel.DeniedFileTypes = fileTypeSet2.ToString();
+						accessControlEntryModel.DeniedFileTypes = deniedFileTypes.ToString();
 					}
 				}
 			}

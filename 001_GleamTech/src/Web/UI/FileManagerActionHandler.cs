@@ -31,13 +31,13 @@ namespace GleamTech.Web.UI
 
                 FileManager.RaiseEvent<FileManagerTraversingEventArgs>(instanceID, FileManagerEvent.Traversing, new FileManagerTraversingEventArgs(rootFolder, path, isRefresh));
 
-                var fop = new GleamTech.IO.FileOperation(rootFolder.MapPath(path));
+                var fileOperation = new GleamTech.IO.FileOperation(rootFolder.MapPath(path));
                 var result = new FileManagerActionResult()
                 {
                     Folders = new System.Collections.Generic.List<System.Collections.Generic.List<string>>()
                 };
 
-                foreach (var folderInfo in fop.EnumerateFolders("*", System.IO.SearchOption.TopDirectoryOnly, state.ShowHiddenFilesAndFolders, state.ShowSystemFilesAndFolders))
+                foreach (var folderInfo in fileOperation.EnumerateFolders("*", System.IO.SearchOption.TopDirectoryOnly, state.ShowHiddenFilesAndFolders, state.ShowSystemFilesAndFolders))
                 {
                     var expandable = true;
                     string permissions = null;
