@@ -79,39 +79,39 @@ internal class TagCollector
     /// </summary>
     public IEnumerable<string> GetTags()
     {
-        foreach (string item in metaTags)
+        foreach (string tag in metaTags)
         {
-            yield return item;
+            yield return tag;
         }
         // Last tags follow only their own kind, so a last meta tag still precedes every
         // stylesheet.
-        foreach (string item2 in lastMetaTags)
+        foreach (string tag in lastMetaTags)
         {
-            yield return item2;
+            yield return tag;
         }
-        foreach (string item3 in cssFileTags)
+        foreach (string tag in cssFileTags)
         {
-            yield return item3;
+            yield return tag;
         }
-        foreach (string item4 in lastCssFileTags)
+        foreach (string tag in lastCssFileTags)
         {
-            yield return item4;
+            yield return tag;
         }
-        foreach (string item5 in jsFileTags)
+        foreach (string tag in jsFileTags)
         {
-            yield return item5;
+            yield return tag;
         }
-        foreach (string item6 in lastJsFileTags)
+        foreach (string tag in lastJsFileTags)
         {
-            yield return item6;
+            yield return tag;
         }
-        foreach (string item7 in otherTags)
+        foreach (string tag in otherTags)
         {
-            yield return item7;
+            yield return tag;
         }
-        foreach (string item8 in lastOtherTags)
+        foreach (string tag in lastOtherTags)
         {
-            yield return item8;
+            yield return tag;
         }
     }
 }

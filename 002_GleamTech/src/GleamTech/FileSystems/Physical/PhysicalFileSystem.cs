@@ -55,9 +55,9 @@ namespace GleamTech.FileSystems.Physical
             }
             catch (Exception ex)
             {
-                var fsex = GetFileSystemException(ex);
-                if (fsex != null)
-                    throw fsex;
+                var fileSystemException = GetFileSystemException(ex);
+                if (fileSystemException != null)
+                    throw fileSystemException;
                 throw;
             }
         }
@@ -100,9 +100,9 @@ namespace GleamTech.FileSystems.Physical
             }
             catch (Exception ex)
             {
-                var fsex = GetFileSystemException(ex);
-                if (fsex != null)
-                    throw fsex;
+                var fileSystemException = GetFileSystemException(ex);
+                if (fileSystemException != null)
+                    throw fileSystemException;
                 throw;
             }
         }
@@ -128,9 +128,9 @@ namespace GleamTech.FileSystems.Physical
             }
             catch (Exception ex)
             {
-                var fsex = GetFileSystemException(ex);
-                if (fsex != null)
-                    throw fsex;
+                var fileSystemException = GetFileSystemException(ex);
+                if (fileSystemException != null)
+                    throw fileSystemException;
                 throw;
             }
         }
@@ -155,9 +155,9 @@ namespace GleamTech.FileSystems.Physical
             }
             catch (Exception ex)
             {
-                var fsex = GetFileSystemException(ex);
-                if (fsex != null)
-                    throw fsex;
+                var fileSystemException = GetFileSystemException(ex);
+                if (fileSystemException != null)
+                    throw fileSystemException;
                 throw;
             }
         }
@@ -175,9 +175,9 @@ namespace GleamTech.FileSystems.Physical
             }
             catch (Exception ex)
             {
-                var fsex = GetFileSystemException(ex);
-                if (fsex != null)
-                    throw fsex;
+                var fileSystemException = GetFileSystemException(ex);
+                if (fileSystemException != null)
+                    throw fileSystemException;
                 throw;
             }
         }
@@ -235,9 +235,9 @@ namespace GleamTech.FileSystems.Physical
             }
             catch (Exception ex)
             {
-                var fsex = GetFileSystemException(ex);
-                if (fsex != null)
-                    throw fsex;
+                var fileSystemException = GetFileSystemException(ex);
+                if (fileSystemException != null)
+                    throw fileSystemException;
                 throw;
             }
         }
@@ -252,9 +252,9 @@ namespace GleamTech.FileSystems.Physical
             }
             catch (Exception ex)
             {
-                var fsex = GetFileSystemException(ex);
-                if (fsex != null)
-                    throw fsex;
+                var fileSystemException = GetFileSystemException(ex);
+                if (fileSystemException != null)
+                    throw fileSystemException;
                 throw;
             }
         }
@@ -267,9 +267,9 @@ namespace GleamTech.FileSystems.Physical
             }
             catch (Exception ex)
             {
-                var fsex = GetFileSystemException(ex);
-                if (fsex != null)
-                    throw fsex;
+                var fileSystemException = GetFileSystemException(ex);
+                if (fileSystemException != null)
+                    throw fileSystemException;
                 throw;
             }
         }
@@ -282,9 +282,9 @@ namespace GleamTech.FileSystems.Physical
             }
             catch (Exception ex)
             {
-                var fsex = GetFileSystemException(ex);
-                if (fsex != null)
-                    throw fsex;
+                var fileSystemException = GetFileSystemException(ex);
+                if (fileSystemException != null)
+                    throw fileSystemException;
                 throw;
             }
         }
@@ -316,9 +316,9 @@ namespace GleamTech.FileSystems.Physical
             }
             catch (Exception ex)
             {
-                var fsex = GetFileSystemException(ex);
-                if (fsex != null)
-                    throw fsex;
+                var fileSystemException = GetFileSystemException(ex);
+                if (fileSystemException != null)
+                    throw fileSystemException;
                 throw;
             }
         }
@@ -339,9 +339,9 @@ namespace GleamTech.FileSystems.Physical
             }
             catch (Exception ex)
             {
-                var fsex = GetFileSystemException(ex);
-                if (fsex != null)
-                    throw fsex;
+                var fileSystemException = GetFileSystemException(ex);
+                if (fileSystemException != null)
+                    throw fileSystemException;
                 throw;
             }
         }
@@ -362,9 +362,9 @@ namespace GleamTech.FileSystems.Physical
             }
             catch (Exception ex)
             {
-                var fsex = GetFileSystemException(ex);
-                if (fsex != null)
-                    throw fsex;
+                var fileSystemException = GetFileSystemException(ex);
+                if (fileSystemException != null)
+                    throw fileSystemException;
                 throw;
             }
         }
@@ -381,9 +381,9 @@ namespace GleamTech.FileSystems.Physical
             }
             catch (Exception ex)
             {
-                var fsex = GetFileSystemException(ex);
-                if (fsex != null)
-                    throw fsex;
+                var fileSystemException = GetFileSystemException(ex);
+                if (fileSystemException != null)
+                    throw fileSystemException;
                 throw;
             }
         }
@@ -422,9 +422,9 @@ namespace GleamTech.FileSystems.Physical
                 }
                 catch (Exception ex)
                 {
-                    var fsex = GetFileSystemException(ex);
-                    if (fsex != null)
-                        throw fsex;
+                    var fileSystemException = GetFileSystemException(ex);
+                    if (fileSystemException != null)
+                        throw fileSystemException;
                     throw;
                 }
             }
@@ -449,17 +449,17 @@ namespace GleamTech.FileSystems.Physical
                         if ((object)folder != searchFolder)
                             return TraversalErrorAction.Continue;
 
-                        var fsex = GetFileSystemException(exception);
-                        if (fsex != null)
-                            throw fsex;
+                        var fileSystemException = GetFileSystemException(exception);
+                        if (fileSystemException != null)
+                            throw fileSystemException;
                         return TraversalErrorAction.Throw;
                     });
             }
             catch (Exception ex)
             {
-                var fsex = GetFileSystemException(ex);
-                if (fsex != null)
-                    throw fsex;
+                var fileSystemException = GetFileSystemException(ex);
+                if (fileSystemException != null)
+                    throw fileSystemException;
                 throw;
             }
         }
