@@ -39,7 +39,7 @@ namespace GleamTech.Web.UI
             var fileDirectoryPath = Path.GetDirectoryName(fileExistsPath);
             // Refuse any name whose full path does not sit directly in the target folder, such as
             // one with "..\" or its own directory part; this check runs after GetFullPath has
-            // collapsed those segments, so it must not move before line 38.
+            // collapsed those segments, so it must not move before the GetFullPath calls above.
             if (fileDirectoryPath == null
                 || !string.Equals(
                     fileDirectoryPath.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar),
