@@ -128,7 +128,7 @@ namespace GleamTech.Web.UI
 
 			// Stores the context under this key so later code handling the same request can read
 			// it.
-			e.Context.Items["FileManagerActionContext"] = context;
+			e.Context.Items[ItemKey] = context;
 		}
 	}
 }
