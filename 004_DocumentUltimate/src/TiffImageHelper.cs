@@ -19,8 +19,8 @@ internal static class TiffImageHelper
     /// </summary>
     public static Bitmap ScaleToResolution(Image original, float resolution)
     {
-        int width = (int)((float)original.Width * resolution / original.HorizontalResolution);
-        int height = (int)((float)original.Height * resolution / original.VerticalResolution);
+        int width = (int)(original.Width * resolution / original.HorizontalResolution);
+        int height = (int)(original.Height * resolution / original.VerticalResolution);
         Bitmap bitmap = new Bitmap(width, height);
         bitmap.SetResolution(resolution, resolution);
         using (Graphics graphics = Graphics.FromImage(bitmap))
