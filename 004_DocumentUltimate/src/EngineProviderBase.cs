@@ -124,7 +124,7 @@ internal abstract class EngineProviderBase : IDisposable
 		// returns, so the callback must finish reading inside it.
 		if (PhysicalFileHelper.TryGetPhysicalPath(conversionContext.InputContext.File, out var physicalPath))
 		{
-			diskLoadCallback((string)physicalPath);
+			diskLoadCallback(physicalPath);
 			return;
 		}
 		using Stream stream = conversionContext.InputContext.File.OpenRead();
@@ -136,7 +136,7 @@ internal abstract class EngineProviderBase : IDisposable
 		if (PhysicalFileHelper.TryGetPhysicalPath(conversionContext.OutputContext.File, out var physicalPath))
 		{
 			PhysicalFileHelper.CreateParentIfNotExists(physicalPath);
-			diskSaveCallback((string)physicalPath);
+			diskSaveCallback(physicalPath);
 		}
 		else
 		{
@@ -165,7 +165,7 @@ internal abstract class EngineProviderBase : IDisposable
 			if (PhysicalFileHelper.TryGetPhysicalPath(fileProvider, out var physicalPath))
 			{
 				PhysicalFileHelper.CreateParentIfNotExists(physicalPath);
-				diskSaveCallback(item, (string)physicalPath);
+				diskSaveCallback(item, physicalPath);
 			}
 			else
 			{
@@ -187,7 +187,7 @@ internal abstract class EngineProviderBase : IDisposable
 		if (PhysicalFileHelper.TryGetPhysicalPath(fileProvider, out var physicalPath))
 		{
 			PhysicalFileHelper.CreateParentIfNotExists(physicalPath);
-			return File.Create((string)physicalPath);
+			return File.Create(physicalPath);
 		}
 		return fileProvider.OpenWrite();
 	}
