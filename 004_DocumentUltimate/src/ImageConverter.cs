@@ -132,7 +132,7 @@ internal class ImageConverter : EngineProviderBase
                 // The file is opened and copied into memory, and the copy is what the DICOM image
                 // reads from.
                 LoadFromContext(_conversionContext, fileName => 
-                    _image = new DicomImage(ReadFileToMemory(fileName)),
+                    _image = new DicomImage(new MemoryStream(File.ReadAllBytes(fileName))),
                     stream => 
                     _image = new DicomImage(stream.ToMemoryStream()));
                 break;
@@ -278,12 +278,6 @@ internal class ImageConverter : EngineProviderBase
 
     private EngineImage _image;
     private ConversionContext _conversionContext;
-
-    private static Stream ReadFileToMemory(string fileName)
-    {
-        using (var fileStream = File.OpenRead(fileName))
-            return fileStream.ToMemoryStream();
-    }
 
     private static SaveOptions2 CreateImageOptions(EngineImage image, InputContext inputContext, OutputContext outputContext)
     {

@@ -119,10 +119,14 @@ namespace GleamTech.FileVista
             {
                 // A folder link only counts as found; no content is sent for it.
                 if (publicLinkModel.IsFolder && fileSystem.FolderExists(publicLinkModel.Name))
-                    resourceFound = CountHit(publicLinkModel);
+                {
+                    resourceFound = true;
+                    CountHit(publicLinkModel);
+                }
                 else if (fileSystem.FileExists(publicLinkModel.Name))
                 {
-                    resourceFound = CountHit(publicLinkModel);
+                    resourceFound = true;
+                    CountHit(publicLinkModel);
 
                     // A null threshold is passed through when no
                     // DownloadWithChunkedTransferThreshold is set.
@@ -151,9 +155,9 @@ namespace GleamTech.FileVista
         /// <summary>
         /// Counts the hit of a found file or folder before it is sent: the count is re-read, checked
         /// against the limits and written as that value plus one under a lock, so requests that run at
-        /// the same time neither lose hits nor pass the limit. Returns true, or transfers to the error page.
+        /// the same time neither lose hits nor pass the limit. A reached limit transfers to the error page.
         /// </summary>
-        private bool CountHit(PublicLinkModel publicLinkModel)
+        private void CountHit(PublicLinkModel publicLinkModel)
         {
             string error = null;
             lock (_hitCountLock)
@@ -169,8 +173,6 @@ namespace GleamTech.FileVista
 
             if (error != null)
                 Context.Server.Transfer("~/publiclinkerror.aspx?error=" + error);
-
-            return true;
         }
 
         /// <summary>
