@@ -2848,6 +2848,41 @@ namespace GleamTech.FileVista
         }
 
         /// <summary>
+        /// True when the link was created by the user, so only its owner may change it.
+        /// </summary>
+        public bool DirectLinkOfUserExists(int DLID, int UID)
+        {
+            int matchingDirectLinks = 0;
+
+            using (DbConnection connection = _factory.CreateConnection())
+            {
+                connection.ConnectionString = _connectionString;
+                connection.Open();
+
+                using (DbCommand selectCommand = connection.CreateCommand())
+                {
+                    selectCommand.CommandText = SqlStatements.DirectLinkOfUserExists;
+
+                    DbParameter parameter = selectCommand.CreateParameter();
+                    parameter.ParameterName = "@DLID";
+                    parameter.DbType = DbType.Int32;
+                    parameter.Value = DLID;
+                    selectCommand.Parameters.Add(parameter);
+
+                    parameter = selectCommand.CreateParameter();
+                    parameter.ParameterName = "@UID";
+                    parameter.DbType = DbType.Int32;
+                    parameter.Value = UID;
+                    selectCommand.Parameters.Add(parameter);
+
+                    matchingDirectLinks = (Int32)selectCommand.ExecuteScalar();
+                }
+            }
+
+            return matchingDirectLinks > 0;
+        }
+
+        /// <summary>
         /// A null password clears the hash and salt and so removes the link's password.
         /// </summary>
         public void SetDirectLinkPassword(int DLID, string password)
@@ -3520,6 +3555,8 @@ namespace GleamTech.FileVista
             public static string DirectLinkExists = @"SELECT COUNT([NameForURL]) AS MatchingNameForURLs
                                                 FROM {Prefix}DirectLinks
                                                 WHERE [NameForURL]=@NameForURL";
+
+            public static string DirectLinkOfUserExists = @"SELECT COUNT(*) FROM {Prefix}DirectLinks WHERE [DLID]=@DLID AND [UID]=@UID";
 
             public static string DeleteDirectLinkByUser = @"DELETE FROM {Prefix}DirectLinks WHERE [UID]=@UID";
 

@@ -64,7 +64,13 @@ namespace GleamTech.FileVista
         protected override void PageLoad(object sender, EventArgs e)
         {
             if (Request.QueryString[QueryParameters.FileManagerRootFolderID] != null)
+            {
                 directLinkID = Convert.ToInt32(Request.QueryString[QueryParameters.FileManagerRootFolderID]);
+
+                //Validate that the link is the user's own
+                if (!ApplicationManager.DataManager.DirectLinkOfUserExists(directLinkID, User.ID))
+                    throw new HttpException(403, "You do not have permission to update this direct link.");
+            }
             else
             {
                 fileManagerID = Request.QueryString[QueryParameters.FileManagerID];
