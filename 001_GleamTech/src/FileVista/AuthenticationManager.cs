@@ -69,7 +69,7 @@ namespace GleamTech.FileVista
 			//Check if a remember user cookie exists
 			HttpCookie rememberUserCookie = GetRememberedUserCookie(context);
 			if (rememberUserCookie != null)
-				TryAutoLoginFromCookie(context, rememberUserCookie["name"], rememberUserCookie["hash"]);
+				TryAutoLoginFromCookie(context, rememberUserCookie["name"], rememberUserCookie["expiry"], rememberUserCookie["hash"]);
 		}
 
 		private HttpCookie GetExternalUserCookie(HttpContext context)
@@ -143,10 +143,11 @@ namespace GleamTech.FileVista
 				user.LoggedInByExternal = true;
 		}
 
-		private void TryAutoLoginFromCookie(HttpContext context, string username, string hash)
+		private void TryAutoLoginFromCookie(HttpContext context, string username, string expiry, string hash)
 		{
-			string calculatedHash = CryptoManager.Hash(username + FileVistaConfiguration.Current.AuthenticationKey, false);
-			if (string.Compare(hash, calculatedHash, StringComparison.OrdinalIgnoreCase) != 0)
+			long expiryTicks;
+			if (!long.TryParse(expiry, out expiryTicks) || expiryTicks < DateTime.UtcNow.Ticks
+				|| string.Compare(hash, GetRememberedUserHash(username, expiry), StringComparison.OrdinalIgnoreCase) != 0)
 			{
 				DeleteRememberedUserCookie(true);
 				return;
@@ -160,15 +161,26 @@ namespace GleamTech.FileVista
 		public void CreateRememberedUserCookie(string username, string languageName, bool rememberLogin)
 		{
 			HttpContext context = HttpContext.Current;
+			DateTime expires = DateTime.Now.AddMonths(3);
 
 			context.Response.Cookies[RememberedUserCookieName]["name"] = username;
 			context.Response.Cookies[RememberedUserCookieName]["language"] = languageName;
 
+			//The hash covers the expiry and the stored password, so the login ends with the cookie or when the password changes
 			if (rememberLogin)
-				context.Response.Cookies[RememberedUserCookieName]["hash"] = CryptoManager.Hash(username + FileVistaConfiguration.Current.AuthenticationKey, false);
+			{
+				context.Response.Cookies[RememberedUserCookieName]["expiry"] = expires.ToUniversalTime().Ticks.ToString();
+				context.Response.Cookies[RememberedUserCookieName]["hash"] = GetRememberedUserHash(username, context.Response.Cookies[RememberedUserCookieName]["expiry"]);
+			}
 
 			context.Response.Cookies[RememberedUserCookieName].Path = FileVistaConfiguration.BaseCookieVirtualPath;
-			context.Response.Cookies[RememberedUserCookieName].Expires = DateTime.Now.AddMonths(3);
+			context.Response.Cookies[RememberedUserCookieName].Expires = expires;
+		}
+
+		private static string GetRememberedUserHash(string username, string expiry)
+		{
+			UserModel userModel = ApplicationContext.DataContext.GetUser(username);
+			return CryptoManager.Hash(username + expiry + (userModel != null ? userModel.Password : null) + FileVistaConfiguration.Current.AuthenticationKey, false);
 		}
 
 		public void DeleteRememberedUserCookie(bool rememberInfo)
@@ -211,6 +223,7 @@ namespace GleamTech.FileVista
 			context.Response.Cookies[RememberedUserCookieName].Path = FileVistaConfiguration.BaseCookieVirtualPath;
 			context.Response.Cookies[RememberedUserCookieName]["name"] = context.Request.Cookies[RememberedUserCookieName]["name"];
 			context.Response.Cookies[RememberedUserCookieName]["language"] = languageName;
+			context.Response.Cookies[RememberedUserCookieName]["expiry"] = context.Request.Cookies[RememberedUserCookieName]["expiry"];
 			context.Response.Cookies[RememberedUserCookieName]["hash"] = context.Request.Cookies[RememberedUserCookieName]["hash"];
 		}
 
