@@ -29,8 +29,8 @@ namespace GleamTech.FileVista
         #region Public Methods
 
         /// <summary>
-        /// Only ids present in both lists are combined; ids found only in the parent are not copied
-        /// into this list.
+        /// Ids present in both lists are combined; ids found only in the parent are added to this
+        /// list as the parent has them.
         /// </summary>
         public void InheritFrom(IInheritable parent)
         {
@@ -45,6 +45,12 @@ namespace GleamTech.FileVista
                 NotificationEntry parentEntry;
                 if (parentEntryList.Entries.TryGetValue(entryId, out parentEntry))
                     entry.CombineInherited(parentEntry);
+            }
+
+            foreach (KeyValuePair<int, NotificationEntry> parentEntryPair in parentEntryList.Entries)
+            {
+                if (!Entries.ContainsKey(parentEntryPair.Key))
+                    Entries.Add(parentEntryPair.Key, parentEntryPair.Value);
             }
         }
 
