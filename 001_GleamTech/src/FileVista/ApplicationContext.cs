@@ -433,66 +433,73 @@ namespace GleamTech.FileVista
 
         public static void RefreshNotificationTrees()
         {
-            _isNotificationTreeDirty = true;
+            lock (_notificationTreesLock)
+                _isNotificationTreeDirty = true;
         }
 
         /// <summary>
         /// The trees are rebuilt from the database on first use and after RefreshNotificationTrees.
-        /// Otherwise the cached dictionary is returned as is.
+        /// Otherwise the cached dictionary is returned as is. The lock keeps other threads from
+        /// reading a dictionary that is still being filled, and makes a refresh during a rebuild
+        /// wait for it, so that refresh is not lost when the rebuild clears the flag.
         /// </summary>
         private static Dictionary<int, NotificationTree> GetNotificationTrees()
         {
-            if (!_isNotificationTreeDirty && _notifyTrees != null)
-                return _notifyTrees;
-
-            _notifyTrees = new Dictionary<int, NotificationTree>();
-
-            foreach (var entry in DataContext.GetAclEntries())
+            lock (_notificationTreesLock)
             {
-                NotificationTree notificationTree;
-                // Trees are keyed by root folder id, and entry lists inside a tree are keyed by
-                // path. Rows for the same root and path share one list.
-                if (!_notifyTrees.TryGetValue(entry.ParentAccessControlListModel.RootFolderId, out notificationTree))
-                {
-                    notificationTree = new NotificationTree();
-                    _notifyTrees.Add(entry.ParentAccessControlListModel.RootFolderId, notificationTree);
-                }
+                if (!_isNotificationTreeDirty && _notifyTrees != null)
+                    return _notifyTrees;
 
-                NotificationEntryList entryList;
-                if (!notificationTree.EntryLists.TryGetValue(entry.ParentAccessControlListModel.Path, out entryList))
-                {
-                    entryList = new NotificationEntryList(entry);
-                    notificationTree.EntryLists.Add(entry.ParentAccessControlListModel.Path, entryList);
-                }
+                var notifyTrees = new Dictionary<int, NotificationTree>();
 
-                // A row with user id 0 still creates its entry list and inheritance node but adds
-                // no user entry. This also means an anonymous actor with id 0 never excludes a
-                // real subscriber.
-                if (entry.UserModel.Id != 0)
+                foreach (var entry in DataContext.GetAclEntries())
                 {
-                    NotificationEntry notificationEntry;
-                    if (!entryList.Entries.TryGetValue(entry.UserModel.Id, out notificationEntry))
+                    NotificationTree notificationTree;
+                    // Trees are keyed by root folder id, and entry lists inside a tree are keyed by
+                    // path. Rows for the same root and path share one list.
+                    if (!notifyTrees.TryGetValue(entry.ParentAccessControlListModel.RootFolderId, out notificationTree))
                     {
-                        notificationEntry = new NotificationEntry(entry);
-                        entryList.Entries.Add(entry.UserModel.Id, notificationEntry);
+                        notificationTree = new NotificationTree();
+                        notifyTrees.Add(entry.ParentAccessControlListModel.RootFolderId, notificationTree);
                     }
-                    else
-                        notificationEntry.CombineExplicit(entry);
+
+                    NotificationEntryList entryList;
+                    if (!notificationTree.EntryLists.TryGetValue(entry.ParentAccessControlListModel.Path, out entryList))
+                    {
+                        entryList = new NotificationEntryList(entry);
+                        notificationTree.EntryLists.Add(entry.ParentAccessControlListModel.Path, entryList);
+                    }
+
+                    // A row with user id 0 still creates its entry list and inheritance node but adds
+                    // no user entry. This also means an anonymous actor with id 0 never excludes a
+                    // real subscriber.
+                    if (entry.UserModel.Id != 0)
+                    {
+                        NotificationEntry notificationEntry;
+                        if (!entryList.Entries.TryGetValue(entry.UserModel.Id, out notificationEntry))
+                        {
+                            notificationEntry = new NotificationEntry(entry);
+                            entryList.Entries.Add(entry.UserModel.Id, notificationEntry);
+                        }
+                        else
+                            notificationEntry.CombineExplicit(entry);
+                    }
+
+                    notificationTree.InheritanceTree.AddNode(entry.ParentAccessControlListModel.Path, entryList);
                 }
 
-                notificationTree.InheritanceTree.AddNode(entry.ParentAccessControlListModel.Path, entryList);
+                // Cascade runs only after every node has been added, so inheritance sees the complete
+                // set of paths for each root.
+                foreach (var notificationTree in notifyTrees.Values)
+                    notificationTree.InheritanceTree.Cascade();
+
+                // The trees are kept and the dirty flag is cleared only after a successful build.
+                // If the database read throws, the next call tries again.
+                _notifyTrees = notifyTrees;
+                _isNotificationTreeDirty = false;
+
+                return _notifyTrees;
             }
-
-            // Cascade runs only after every node has been added, so inheritance sees the complete
-            // set of paths for each root.
-            foreach (var notificationTree in _notifyTrees.Values)
-                notificationTree.InheritanceTree.Cascade();
-
-            // The dirty flag is cleared only after a successful build. If the database read
-            // throws, the next call tries again.
-            _isNotificationTreeDirty = false;
-
-            return _notifyTrees;
         }
 
         internal static void FileManager_Expanded(object sender, FileManagerExpandedEventArgs e)
@@ -1155,6 +1162,7 @@ namespace GleamTech.FileVista
 
         private static int _dbEventCount;
 
+        private static readonly object _notificationTreesLock = new object();
         private static bool _isNotificationTreeDirty;
         private static Dictionary<int, NotificationTree> _notifyTrees;
 
