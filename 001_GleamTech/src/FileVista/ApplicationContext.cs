@@ -15,6 +15,7 @@ using System.Net;
 using System.Web;
 using System.Security;
 using System.IO;
+using System.Xml;
 using GleamTech.FileUltimate;
 using GleamTech.Configuration;
 using GleamTech.Web;
@@ -78,9 +79,13 @@ namespace GleamTech.FileVista
         {
             try
             {
-                // Clearing before loading ensures keys removed from the file do not survive. If
-                // the file is missing, the configuration stays empty, which
-                // IsConfigurationRequired then reports.
+                // The file is read before the values are cleared, so one that is locked or
+                // malformed while it is edited leaves them in place. Clearing before loading
+                // ensures keys removed from the file do not survive. If the file is missing, the
+                // configuration stays empty, which IsConfigurationRequired then reports.
+                if (File.Exists(filePath))
+                    new XmlDocument().Load(filePath);
+
                 FileVistaConfiguration.Current.Clear();
 
                 if (File.Exists(filePath))
