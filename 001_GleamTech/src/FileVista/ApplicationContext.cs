@@ -1067,6 +1067,7 @@ namespace GleamTech.FileVista
                 return;
 
             var session = HttpContext.Current.Session;
+            FileManager.RemoveInstances(session);
             lock (stateIds)
                 foreach (var stateId in stateIds)
                     session.Remove(FileManagerStateKeyPrefix + stateId);

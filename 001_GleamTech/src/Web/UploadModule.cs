@@ -78,6 +78,12 @@ namespace GleamTech.Web
             _cookieCollections.TryAdd(cookieCollectionID, cookieCollection);
         }
 
+        public static void RemoveCookieCollection(string cookieCollectionID)
+        {
+            HttpCookieCollection cookieCollection;
+            _cookieCollections.TryRemove(cookieCollectionID, out cookieCollection);
+        }
+
 
         public void Init(HttpApplication application)
         {

@@ -48,6 +48,11 @@ namespace GleamTech.FileVista.Web
             ApplicationContext.HandleError(Context, exception);
         }
 
+        protected void Session_End()
+        {
+            GleamTech.Web.UI.FileManager.RemoveInstances(Session);
+        }
+
         private bool HasSessionState()
         {
             if (Context.CurrentHandler is IRequiresSessionState) return true;

@@ -369,6 +369,21 @@ namespace GleamTech.Web.UI
 			return state != null;
 		}
 
+		/// <summary>
+		/// Forgets the event handlers and the saved cookies of the instances whose states the
+		/// session holds, when it ends or its user logs out; nothing else releases them.
+		/// </summary>
+		public static void RemoveInstances(System.Web.SessionState.HttpSessionState session)
+		{
+			foreach (string key in session.Keys.Cast<string>().Where(key => key.StartsWith("FileManagerState_")).ToList())
+			{
+				string instanceID = key.Substring("FileManagerState_".Length);
+				lock (instanceEventTable)
+					instanceEventTable.Remove(instanceID);
+				UploadModule.RemoveCookieCollection(instanceID);
+			}
+		}
+
 		public static FileManagerState GetState(string instanceID)
 		{
 			var context = HttpContext.Current;
