@@ -1,5 +1,6 @@
 using GleamTech.Util;
 using System;
+using System.Diagnostics;
 using System.IO;
 
 namespace GleamTech.Diagnostics
@@ -31,7 +32,7 @@ namespace GleamTech.Diagnostics
         }
 
         /// <summary>
-        /// Write, WriteLine and Flush silently drop output when no file can be opened.
+        /// Write, WriteLine, Flush and TraceEvent silently drop output when no file can be opened.
         /// </summary>
         public override void Write(string message)
         {
@@ -55,6 +56,14 @@ namespace GleamTech.Diagnostics
                 return;
 
             base.Flush();
+        }
+
+        public override void TraceEvent(TraceEventCache eventCache, string source, TraceEventType eventType, int id, string message)
+        {
+            if (!EnsureWriter())
+                return;
+
+            base.TraceEvent(eventCache, source, eventType, id, message);
         }
 
         /// <summary>
