@@ -22,18 +22,26 @@ namespace GleamTech.Util
 
         /// <summary>
         /// Changes the object in place and returns the same instance. Only public instance
-        /// properties of the runtime type count, and read-only strings are skipped.
+        /// properties of the runtime type count; indexers and read-only strings are skipped, and
+        /// a nested object already visited is not trimmed again.
         /// </summary>
-        public static TSelf TrimStringProperties<TSelf>(this TSelf self, bool includeNested = false) where TSelf : class
+        public static TSelf TrimStringProperties<TSelf>(this TSelf self, bool includeNested = false, HashSet<object> visited = null) where TSelf : class
         {
             if (self == null)
                 return default(TSelf);
+
+            if (includeNested)
+            {
+                visited = visited ?? new HashSet<object>();
+                if (!visited.Add(self))
+                    return self;
+            }
 
             var bindingFlags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.FlattenHierarchy;
 
             foreach (var propertyInfo in self.GetType().GetProperties(bindingFlags))
             {
-                if (!propertyInfo.CanRead)
+                if (!propertyInfo.CanRead || propertyInfo.GetIndexParameters().Length > 0)
                     continue;
 
                 var propertyType = propertyInfo.PropertyType;
@@ -63,7 +71,7 @@ namespace GleamTech.Util
                             var propertyValue = propertyInfo.GetValue(self, null);
 
                             if (propertyValue != null)
-                                TrimStringProperties(propertyValue, true);
+                                TrimStringProperties(propertyValue, true, visited);
 
                             break;
                     }
