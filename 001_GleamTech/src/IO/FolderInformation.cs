@@ -80,9 +80,12 @@ namespace GleamTech.IO
                 File.Copy(file, destFile, copySubDirs);
             }
 
-            foreach (string subdir in Directory.EnumerateDirectories(sourceDirName))
+            if (copySubDirs)
             {
-                DirectoryCopy(subdir, Path.Combine(destDirName, Path.GetFileName(subdir)), copySubDirs);
+                foreach (string subdir in Directory.EnumerateDirectories(sourceDirName))
+                {
+                    DirectoryCopy(subdir, Path.Combine(destDirName, Path.GetFileName(subdir)), copySubDirs);
+                }
             }
         }
 
