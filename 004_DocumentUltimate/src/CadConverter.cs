@@ -27,7 +27,7 @@ internal class CadConverter : ConversionEngine
         {
             case DocumentFormat.Pdf:
             case DocumentFormat.Dxf:
-            case DocumentFormat.Xps:
+            case DocumentFormat.Tif:
             case DocumentFormat.Jpg:
             case DocumentFormat.Png:
             case DocumentFormat.Gif:
