@@ -338,8 +338,8 @@ internal class ImageConverter : ConverterBase
                 break;
 
             case DocumentFormat.Tif:
-                // TIFF output always uses ModifiedHuffman compression.
-                saveOptions = new TiffSaveOptions(TiffCompression.ModifiedHuffman);
+                // TIFF output always uses LZW compression, which keeps colours and tones.
+                saveOptions = new TiffSaveOptions(TiffCompression.Lzw);
                 break;
 
             case DocumentFormat.Svg:
