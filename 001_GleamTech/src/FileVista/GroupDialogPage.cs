@@ -243,11 +243,12 @@ namespace GleamTech.FileVista
                                 }
                             }
 
-                            // With directory sync on, the first ';'-separated value of
-                            // AD_DomainsToSync is parsed as a sync ID. The member entry that
+                            // With directory sync on and AD_DomainsToSync set, its first
+                            // ';'-separated value is parsed as a sync ID. The member entry that
                             // follows "/<syncID>" is then forced into the default group and
                             // stripped from every other group.
-                            if (System.Web.Configuration.WebConfigurationManager.AppSettings["UseActiveDirectory"]=="True")
+                            if (System.Web.Configuration.WebConfigurationManager.AppSettings["UseActiveDirectory"]=="True"
+                                && System.Web.Configuration.WebConfigurationManager.AppSettings["AD_DomainsToSync"] != null)
                             {
                                 string[] values=(System.Web.Configuration.WebConfigurationManager.AppSettings["AD_DomainsToSync"]?? "machinename;xxx").Split(';');
                                 int syncID = int.Parse(values[0].Trim());
