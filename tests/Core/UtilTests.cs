@@ -78,5 +78,41 @@ namespace Tests.Core
             }
             Directory.Delete(root, true);
         }
+
+        public class Node
+        {
+            public string Name { get; set; }
+            public Node Parent { get; set; }
+            public System.Collections.Generic.List<string> Tags { get; set; }
+        }
+
+        [Fact]
+        public void TrimStringProperties_WithNested_TrimsAGraphWithABackReferenceAndAList()
+        {
+            var root = new Node { Name = " root " };
+            var child = new Node { Name = " child ", Parent = root, Tags = new System.Collections.Generic.List<string> { " a " } };
+            root.Parent = child;
+
+            Assert.Same(root, root.TrimStringProperties(true));
+            Assert.Equal(("root", "child"), (root.Name, child.Name));
+        }
+
+        [Fact]
+        public void TextFileTraceListener_WritesATraceEventBeforeAnythingElseOpenedItsFile()
+        {
+            var file = Path.Combine(Path.GetTempPath(), "gt-trace-" + Guid.NewGuid().ToString("N"), "trace.log");
+            var source = new System.Diagnostics.TraceSource("gt-trace", System.Diagnostics.SourceLevels.All);
+            var listener = new GleamTech.Diagnostics.TextFileTraceListener(file);
+            source.Listeners.Add(listener);
+
+            source.TraceEvent(System.Diagnostics.TraceEventType.Warning, 1, "first line\nsecond line");
+            listener.Close();
+
+            var text = File.ReadAllText(listener.File);
+            Assert.Contains("[Warning]", text);
+            Assert.Contains("first line", text);
+            Assert.Contains("second line", text);
+            Directory.Delete(Path.GetDirectoryName(file), true);
+        }
     }
 }

@@ -136,6 +136,33 @@ namespace Tests.FileVista
         }
 
         [Fact]
+        public void RememberedLogin_SignsInOnANewSession_UntilTheUsersPasswordIsChanged()
+        {
+            var admin = SignIn();
+            CreateUser(admin, "remy");
+            var remy = Row(List(admin, "GetUsers", "Users"), 2, "remy");
+            var cookies = new CookieContainer();
+            using (var client = _site.NewClient(cookies))
+                Assert.Equal("true", FileVistaSite.Login(client, "remy", "pw", remember: true).Body);
+            var remembered = cookies.GetCookies(new Uri(_site.BaseUrl))["FileVista.RememberedUser"];
+            Func<HttpStatusCode> mainPage = () =>
+            {
+                var newSession = new CookieContainer();
+                newSession.Add(new Uri(_site.BaseUrl), new Cookie(remembered.Name, remembered.Value, "/"));
+                using (var client = new HttpClient(new HttpClientHandler { CookieContainer = newSession, AllowAutoRedirect = false }) { BaseAddress = new Uri(_site.BaseUrl) })
+                using (var response = client.GetAsync("").Result)
+                    return response.StatusCode;
+            };
+            Assert.Equal(HttpStatusCode.OK, mainPage());
+
+            var url = "UserDialog.aspx?userId=" + remy[0];
+            Assert.Equal("RefreshClose", Field(Postback(admin, url, Get(admin, url),
+                ("CheckBoxChangePassword", "on"), ("Password", "pw2"), ("PasswordConfirm", "pw2"), ("Button1", "OK")), "OnLoadCommand"));
+            Assert.NotEqual(HttpStatusCode.OK, mainPage());
+            DeleteUsers(admin, "remy");
+        }
+
+        [Fact]
         public void UserDialog_RefusesAUserBeyondTheTrialsFive_AndOffersTheLicenceDialog()
         {
             var client = SignIn();

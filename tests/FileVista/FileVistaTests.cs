@@ -139,6 +139,27 @@ namespace Tests.FileVista
                 Assert.Equal("true", FileVistaSite.Login(client, "admin", FileVistaSite.AdministratorPassword).Body);
             }
         }
+
+        [Fact]
+        public void ConfigFileReadWhileHalfWritten_LeavesTheLoadedValuesInPlace()
+        {
+            var config = File.ReadAllText(_site.ConfigFilePath);
+            File.WriteAllText(_site.ConfigFilePath, config.Substring(0, config.Length / 2));
+            Thread.Sleep(1500);
+            try
+            {
+                using (var client = _site.NewClient())
+                {
+                    Assert.Equal("true", FileVistaSite.Login(client, "admin", FileVistaSite.AdministratorPassword).Body);
+                    Assert.Contains("\"admin\"", FileVistaSite.Action(client, "GetUsers").Body);
+                }
+            }
+            finally
+            {
+                File.WriteAllText(_site.ConfigFilePath, config);
+                Thread.Sleep(1500);
+            }
+        }
     }
 
     public class FileVistaSqlServerTests

@@ -24,9 +24,9 @@ namespace Tests.FileVista
             _site = site;
         }
 
-        private string CreateFolder(string folderName)
+        private string CreateFolder(string folderName, string path = "")
         {
-            var body = "instanceID=\"" + _site.StateId + "\"\nrootFolderIndex=0\npath=\"\"\nfolderName=\"" + folderName + "\"";
+            var body = "instanceID=\"" + _site.StateId + "\"\nrootFolderIndex=0\npath=\"" + path + "\"\nfolderName=\"" + folderName + "\"";
             using (var response = _site.Admin.PostAsync("FileManager.ashx/CreateFolder", new StringContent(body, Encoding.UTF8, "application/json")).Result)
                 return response.Content.ReadAsStringAsync().Result;
         }
@@ -61,11 +61,12 @@ namespace Tests.FileVista
             });
             Assert.Equal("RefreshClose", SharingSite.Field(page, "OnLoadCommand"));
             var bobId = Regex.Match(FileVistaSite.Action(_site.Admin, "GetUsers").Body, "\\[(\\d+),\"[^\"]*\",\"bob\"").Groups[1].Value;
+            var rootList = "\"/\":[false,{\"g1\":[true,1,null,null,null,null,null,null,1073774591,0,0,0],"
+                + "\"u" + bobId + "\":[false," + bobId + ",null,null,null,null,null,null,3,0,4,0]}]";
             page = SharingSite.Get(_site.Admin, "RootFolderDialog.aspx?rootFolderId=1");
             page = SharingSite.Post(_site.Admin, "RootFolderDialog.aspx?rootFolderId=1", page, new Dictionary<string, string>
             {
-                { "PostedAccessControlLists", "{\"/\":[false,{\"g1\":[true,1,null,null,null,null,null,null,1073774591,0,0,0],"
-                    + "\"u" + bobId + "\":[false," + bobId + ",null,null,null,null,null,null,3,0,4,0]}]}" },
+                { "PostedAccessControlLists", "{" + rootList + "}" },
                 { "SubmitButton", "OK" }
             });
             Assert.Equal("RefreshClose", SharingSite.Field(page, "OnLoadCommand"));
@@ -85,6 +86,16 @@ namespace Tests.FileVista
             // Braces in the folder's name are text, not places of the mail's format.
             Assert.Equal("\"Report {2024}\"", CreateFolder("Report {2024}"));
             Assert.NotNull(WaitFor(() => Directory.GetFiles(pickupFolder).Select(File.ReadAllText).FirstOrDefault(m => m.Contains("\tReport {2024}"))));
+            // A subfolder's list that inherits and names only the administrator keeps bob, whom the root folder's list names.
+            var adminId = Regex.Match(FileVistaSite.Action(_site.Admin, "GetUsers").Body, "\\[(\\d+),\"[^\"]*\",\"admin\"").Groups[1].Value;
+            page = SharingSite.Post(_site.Admin, "RootFolderDialog.aspx?rootFolderId=1", SharingSite.Get(_site.Admin, "RootFolderDialog.aspx?rootFolderId=1"), new Dictionary<string, string>
+            {
+                { "PostedAccessControlLists", "{" + rootList + ",\"/Mailed by pickup\":[true,{\"u" + adminId + "\":[false," + adminId + ",null,null,null,null,null,null,1073774591,0,0,0]}]}" },
+                { "SubmitButton", "OK" }
+            });
+            Assert.Equal("RefreshClose", SharingSite.Field(page, "OnLoadCommand"));
+            Assert.Equal("\"Inherited\"", CreateFolder("Inherited", "Mailed by pickup"));
+            Assert.NotNull(WaitFor(() => Directory.GetFiles(pickupFolder).Select(File.ReadAllText).FirstOrDefault(m => m.Contains("\tInherited"))));
 
             var port = HostFixture.FreePort();
             var received = new StringBuilder();
